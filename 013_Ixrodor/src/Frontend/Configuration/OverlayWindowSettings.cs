@@ -1,0 +1,8 @@
+using Nicort.Data;
+
+namespace Ixrodor.Frontend.Configuration
+{
+	public partial class OverlayWindowSettings
+	{
+	}
+}

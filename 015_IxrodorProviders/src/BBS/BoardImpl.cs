@@ -1,0 +1,6 @@
+using System.Web;
+using System.Xml.Serialization;
+
+namespace Ixrodor.Providers.BBS
+{
+}

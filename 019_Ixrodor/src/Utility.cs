@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Reflection;
+
+namespace Ixrodor
+{
+	/// <summary>
+	/// Shared network, lobby, locking and stream helpers; the static constructor throws if
+	/// nicort.exe is not beside the entry assembly, so first use of any member can fail.
+	/// </summary>
+	public static class Utility
+	{
+		public const string DateTimeFormat = "yyyy/MM/dd HH:mm:ss.ff";
+		
+		public static readonly string LobbyUri;
+		public static readonly Version ProgramVersion;
+
+		static Utility()
+		{
+			LobbyUri = "http://lobby.example/nicort/query/";
+			
+			// ProgramVersion is read from nicort.exe's assembly metadata without loading it, not
+			// from the running assembly.
+			string s = Assembly.GetEntryAssembly().Location;
+			s = Path.Combine(Path.GetDirectoryName(s), "nicort.exe");
+			if (!File.Exists(s))
+				throw new FileNotFoundException("nicort.exe が見つかりません。");
+			
+			AssemblyName name = AssemblyName.GetAssemblyName(s);
+			ProgramVersion = name.Version;
+		}
+
+		#region Network Utilities
+
+		static IPEndPoint GetEndPoint(string ep, bool querydns, int defaultport)
+		{
+			// LastIndexOf splits on the final colon, so "host:8080" gives port 8080; a string with
+			// no colon uses the default port, or throws FormatException when the default is
+			// negative.
+			int i = ep.LastIndexOf(':');
+			if (i < 0)
+				if (defaultport < 0)
+					throw new FormatException();
+				else
+					return new IPEndPoint(GetIPAddress(ep, querydns), defaultport);
+			string host = ep.Substring(0, i);
+			return new IPEndPoint(GetIPAddress(host, querydns), int.Parse(ep.Substring(i + 1)));
+		}
+
+		public static IPEndPoint GetEndPoint(string ep, int defaultport)
+		{
+			return GetEndPoint(ep, true, defaultport);
+		}
+
+		public static IPEndPoint GetEndPoint(string ep, bool querydns)
+		{
+			return GetEndPoint(ep, querydns, -1);
+		}
+
+		public static IPAddress GetIPAddress(string host, bool querydns)
+		{
+			IPAddress ip;
+			if (IPAddress.TryParse(host, out ip))
+				return ip;
+			if (!querydns)
+				return null;
+			// Only the first IPv4 address is returned; a host with only IPv6 addresses yields
+			// null.
+			return
+				Dns.GetHostEntry(host).AddressList
+					.Where(e => e.AddressFamily == AddressFamily.InterNetwork)
+					.Take(1)
+					.SingleOrDefault()
+					;
+		}
+
+		#region Lobby Access
+
+		/// <summary>
+		/// Produces "address:port", the same shape GetEndPoint parses back.
+		/// </summary>
+		public static string Serialize(IPEndPoint endpoint)
+		{
+			return endpoint.Address.ToString() + ":" + endpoint.Port;
+		}
+
+		public static DateTime GetDateTime(string dt)
+		{
+			return DateTime.ParseExact(dt, DateTimeFormat, null);
+		}
+
+		public static string Serialize(DateTime dt)
+		{
+			return dt.ToString(DateTimeFormat);
+		}
+
+		/// <summary>
+		/// Returns the whole body, or null with mime set to "x-application/exception" on any
+		/// failure; bodies over 10 MiB are rejected either way.
+		/// </summary>
+		public static byte[] QueryUrl(string uri, out string mime)
+		{
+			WebRequest c = WebRequest.Create(uri);
+			((HttpWebRequest)c).Timeout = 5000;
+			((HttpWebRequest)c).ReadWriteTimeout = 3000;
+			try
+			{
+				using (WebResponse r = c.GetResponse())
+				{
+					mime = r.ContentType;
+					long l = r.ContentLength;
+					using (Stream st = r.GetResponseStream())
+						if (l > 0)
+						{
+							// A declared length is read exactly; a stream that ends early throws,
+							// and the catch turns that into null.
+							if (l > 1024 * 1024 * 10)
+								throw new IOException("Uri Resource Size is too huge");
+							byte[] b = new byte[l];
+							int i = 0, j;
+							while (l - i > 0)
+							{
+								j = st.Read(b, i, (int) (l - i));
+								if (j == 0)
+									break;
+								i += j;
+							}
+							if (l - i > 0)
+								throw new IOException();
+							return b;
+						}
+						else
+						{
+							// Without a usable Content-Length the body is read in 10 KiB chunks
+							// until end of stream, then joined; il keeps each chunk's real byte
+							// count because Read may fill a buffer partly.
+							l = 0;
+							List<byte[]> bl = new List<byte[]>();
+							List<int> il = new List<int>();
+							// The loop can overshoot the limit by one chunk before stopping, so
+							// the check below is what rejects oversized bodies.
+							while (l <= 10 * 1024 * 1024)
+							{
+								byte[] b = new byte[1024 * 10];
+								int i = st.Read(b, 0, b.Length);
+								if (i == 0)
+									break;
+								l += i;
+								bl.Add(b);
+								il.Add(i);
+							}
+							if (l > 10 * 1024 * 1024)
+								throw new IOException("Uri Resource Size is too huge");
+							byte[] br = new byte[l];
+							int p = 0;
+							for (int i = 0; i < bl.Count; i++)
+							{
+								Array.Copy(bl[i], 0, br, p, il[i]);
+								p += il[i];
+							}
+							return br;
+						}
+				}
+			}
+			catch
+			{
+				mime = "x-application/exception";
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Arguments are joined with "&amp;" as given, so callers must URL-encode them. Returns
+		/// null on any failure.
+		/// </summary>
+		public static string QueryOfficialServer(string cginame, params string[] args)
+		{
+			try
+			{
+				string mime;
+				byte[] data = QueryUrl(LobbyUri + cginame + (args.Length == 0 ? "" : "?" + string.Join("&", args)), out mime);
+				if (data == null)
+					return null;
+				string r = Encoding.UTF8.GetString(data);
+
+				string tag = "<nicort:response>";
+				int j = r.IndexOf(tag);
+
+				// When the response is wrapped in nicort:response tags only the inner text is
+				// kept; a missing closing tag makes Substring throw, which returns null.
+				if (j >= 0)
+				{
+     				j += tag.Length;
+					int k = r.IndexOf("</nicort:response>", j);
+					r = r.Substring(j, k - j);
+				}
+
+				return r;
+			}
+			catch
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// Asks the lobby for the caller's public address; null when the lobby is unreachable, and
+		/// IPAddress.Parse throws if the reply is not an address.
+		/// </summary>
+		public static IPAddress GetGlobalAddress()
+		{
+			string easl=QueryOfficialServer("p2p.php", "command=showaddress");
+			if (easl == null)
+				return null;
+			return IPAddress.Parse(easl);
+		}
+
+		#endregion
+		
+		#endregion
+
+
+		#region Locked Constructor
+		/// <summary>
+		/// Copies and empties under one lock on the collection, so items added concurrently are
+		/// either returned or kept, never lost.
+		/// </summary>
+		public static T[] FlushLocked<T>(this List<T> list)
+		{
+			T[] l;
+			lock (list)
+			{
+				l = list.ToArray();
+				list.Clear();
+			}
+			return l;
+		}
+
+		public static T[] FlushLocked<T>(this Queue<T> list)
+		{
+			T[] l;
+			lock (list)
+			{
+				l=list.ToArray();
+				list.Clear();
+			}
+			return l;
+		}
+
+		public static T[] ToArrayLocked<T>(this List<T> list)
+		{
+			lock(list)
+				return list.ToArray();
+		}
+
+		/// <summary>
+		/// Locks on the sequence object itself; only useful if writers lock the same object.
+		/// </summary>
+		public static T[] ToArrayLocked<T>(this IEnumerable<T> list)
+		{
+			lock (list)
+				return list.ToArray();
+		}
+
+		public static T[] ToArrayLocked<T>(this List<T> list, object lockobj)
+		{
+			lock (lockobj)
+				return list.ToArray();
+		}
+
+		public static T[] ToArrayLocked<T>(this IEnumerable<T> list, object lockobj)
+		{
+			lock(lockobj)
+				return list.ToArray();
+		}
+
+		public static bool RemoveLocked<T>(this IList<T> list, T item)
+		{
+			lock(list)
+				return list.Remove(item);
+		}
+
+		/// <summary>
+		/// Does nothing for null, the current thread (which would deadlock) or a thread never
+		/// started (Join would throw).
+		/// </summary>
+		public static void JoinSafely(this Thread thread)
+		{
+			if (thread == null || thread == Thread.CurrentThread)
+				return;
+			if (thread.ThreadState == ThreadState.Unstarted)
+				return;
+			thread.Join();
+		}
+		#endregion
+		#region Stream handling
+		/// <summary>
+		/// Writes byte by byte; slow on unbuffered streams.
+		/// </summary>
+		public static void WriteBytes(this Stream stream, byte[] data)
+		{
+			foreach (byte b in data)
+				stream.WriteByte(b);
+		}
+
+		/// <summary>
+		/// Returns null if the stream ends before length bytes arrive.
+		/// </summary>
+		public static byte[] ReadBytes(this Stream stream, int length)
+		{
+			byte[] data = new byte[length];
+			for (int i = 0; i < data.Length; i++)
+			{
+				int b = stream.ReadByte();
+				if (b == -1)
+					return null;
+				data[i] = (byte) b;
+			}
+			return data;
+		}
+
+		/// <summary>
+		/// Integers are sent big-endian: 1 is written as 00 00 00 01.
+		/// </summary>
+		public static void WriteInt(this Stream stream, int value)
+		{
+			WriteBytes(stream, BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value)));
+		}
+
+		public static int ReadInt(this Stream stream)
+		{
+			byte[] b =ReadBytes (stream, 4);
+			if (b == null)
+				throw new IOException();
+			return IPAddress.NetworkToHostOrder(BitConverter.ToInt32(b, 0));
+		}
+		#endregion
+	}
+}

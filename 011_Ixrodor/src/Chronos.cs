@@ -214,6 +214,11 @@ namespace Ixrodor
 
         public static EventWaitHandle CreateManualResetEvent(bool initialState) => new ManualResetEvent(initialState);
 
+        /// <summary>
+        /// Gives up the rest of the time slice, for polling loops.
+        /// </summary>
+        public static void Sleep() => Thread.Sleep(1);
+
         public static void Sleep(TimeSpan timeout) => Thread.Sleep(timeout);
 
         public static void Sleep(int milisecondsTimeout) => Thread.Sleep(milisecondsTimeout);

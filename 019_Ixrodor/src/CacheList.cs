@@ -23,9 +23,33 @@ namespace Ixrodor
 		readonly LinkedList<CacheEntry> list = new LinkedList<CacheEntry>();
 		readonly Dictionary<T, LinkedListNode<CacheEntry>> dict = new Dictionary<T, LinkedListNode<CacheEntry>>();
 
+		readonly string name = "CACHE:CLEN";
+
 		CacheList()
 		{
 			this.cleaner = new Thread(DoClean);
+		}
+
+		public CacheList(int maxsize, string name)
+			: this()
+		{
+			this.maxsize = maxsize;
+			this.name = name;
+			cleaner.Start();
+		}
+
+		public CacheList(TimeSpan duration, string name)
+			: this(duration, -1, name)
+		{
+		}
+
+		public CacheList(TimeSpan duration, int maxsize, string name)
+			: this()
+		{
+			this.duration = duration;
+			this.maxsize = maxsize;
+			this.name = name;
+			cleaner.Start();
 		}
 
 		public CacheList(int maxsize)
@@ -51,7 +75,7 @@ namespace Ixrodor
 
 		void DoClean()
 		{
-			Thread.CurrentThread.Name = "CACHE:CLEN";
+			Thread.CurrentThread.Name = name;
 			Thread.CurrentThread.IsBackground = true;
 
 			// Expired entries are removed from the tail. The wait is capped at 10 minutes and Add
@@ -128,8 +152,6 @@ namespace Ixrodor
 						return false;
 					list.Remove(e);
 				}
-				else
-					signal.Set();
 
 				CacheEntry ce = new CacheEntry(value, time);
 
@@ -152,6 +174,10 @@ namespace Ixrodor
 						e = list.AddLast(ce);
 				}
 				dict[value] = e;
+				// The cleaner is woken once the new value is in the list, so it can time its
+				// expiry.
+				if (!r)
+					signal.Set();
 				return !r;
 			}
 		}
@@ -159,6 +185,26 @@ namespace Ixrodor
 		public bool Add(T value)
 		{
 			return Add(value, DateTime.Now);
+		}
+
+		/// <summary>
+		/// Takes out the newest item that match accepts.
+		/// </summary>
+		public bool PopLatest(Predicate<T> match, out T value)
+		{
+			lock (this)
+			{
+				for (LinkedListNode<CacheEntry> n = list.First; n != null; n = n.Next)
+					if (match(n.Value.Value))
+					{
+						value = n.Value.Value;
+						dict.Remove(value);
+						list.Remove(n);
+						return true;
+					}
+			}
+			value = default(T);
+			return false;
 		}
 
 		public void Remove(T value)

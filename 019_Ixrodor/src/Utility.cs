@@ -298,6 +298,59 @@ namespace Ixrodor
 				return;
 			thread.Join();
 		}
+
+		/// <summary>
+		/// Wakes a worker that waits on signal and checks owner's Disposed, waits for it to end,
+		/// then closes the signal.
+		/// </summary>
+		public static void JoinSafely(this Thread thread, EventWaitHandle signal, IDisposable owner)
+		{
+			signal.Set();
+			thread.JoinSafely();
+			signal.Close();
+		}
+		#endregion
+		#region Disposing
+		public static void DisposeIfNotNull(this IDisposable obj)
+		{
+			if (obj != null)
+				obj.Dispose();
+		}
+
+		public static void DisposeAndNull<T>(ref T obj) where T : class, IDisposable
+		{
+			T o = Interlocked.Exchange(ref obj, null);
+			o.DisposeIfNotNull();
+		}
+
+		public static void DisposeWithoutException(this IDisposable obj)
+		{
+			try
+			{
+				obj.DisposeIfNotNull();
+			}
+			catch
+			{
+			}
+		}
+		#endregion
+		#region Collections
+		/// <summary>
+		/// Creates the list on the first add.
+		/// </summary>
+		public static void Add<T>(ref List<T> list, T item)
+		{
+			if (list == null)
+				list = new List<T>();
+			list.Add(item);
+		}
+
+		public static bool AreEqual<T>(T[] a, T[] b)
+		{
+			if (a == null || b == null)
+				return a == b;
+			return a.SequenceEqual(b);
+		}
 		#endregion
 		#region Stream handling
 		/// <summary>

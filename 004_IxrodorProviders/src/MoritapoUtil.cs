@@ -39,7 +39,7 @@ namespace Ixrodor.Providers
 			var request = (HttpWebRequest)WebRequest.Create("https://2chv.tora3.net/futen.cgi");
 			request.Method = "POST";
 			request.UserAgent = "User-Agent: DOLIB/1.00";
-			var x2chua = "Nicort/" + Ixrodor.Providers.Utility.ProgramVersion;
+			var x2chua = "Nicort/" + Ixrodor.Utility.ProgramVersion;
 			request.Headers["X-2ch-UA"] = x2chua;
 			var requestStream = request.GetRequestStream();
 			postform.WriteTo(requestStream);

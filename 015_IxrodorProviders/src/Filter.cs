@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Chronos;
 using Ixrodor.Providers.FilterStrategies;
 
 namespace Ixrodor.Providers
@@ -19,9 +18,6 @@ namespace Ixrodor.Providers
 
 namespace Ixrodor.Providers.FilterStrategies
 {
-	using Ixrodor.Providers.FilterStrategies.Description;
-	using Lexicalist.Collections;
-
 	/// <summary>
 	/// 取得スレッドメニューに対するキーワードフィルタを表します。
 	/// </summary>

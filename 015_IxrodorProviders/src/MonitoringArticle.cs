@@ -1,6 +1,4 @@
 using System;
-using Zeta;
-using Zeta.Wave;
 
 namespace Ixrodor.Providers
 {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Chronos;
-using Lexicalist.Chronos;
-using Zeta;
 
 namespace Ixrodor.Providers
 {
@@ -46,14 +43,14 @@ namespace Ixrodor.Providers
 		/// <summary>
 		/// スレッド取捨の通知を待機するイベントハンドラです。
 		/// </summary>
-		private readonly EventWaitHandle signalMigrate = Chronos.Chronos.CreateAutoResetEvent(false);
+		private readonly EventWaitHandle signalMigrate = Chronos.CreateAutoResetEvent(false);
 
 		public ThreadTracer(Board board, FilterStrategy filter, RankingStrategy ranker)
 		{
 			this.board = board;
 			this.filters = new FilterStrategy[] { filter };
 			this.ranker = ranker;
-			this.threadKeep = Chronos.Chronos.CreateThread(this.DoKeepThread);
+			this.threadKeep = Chronos.CreateThread(this.DoKeepThread);
 		}
 
 		protected override void DisposeImpl() { threadKeep.JoinSafely(signalMigrate, this); }

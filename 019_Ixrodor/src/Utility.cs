@@ -280,6 +280,15 @@ namespace Ixrodor
 				return list.ToArray();
 		}
 
+		/// <summary>
+		/// Maps each item under the list's lock.
+		/// </summary>
+		public static R[] ToArrayLocked<T, R>(this List<T> list, Func<T, R> selector)
+		{
+			lock (list)
+				return list.Select(selector).ToArray();
+		}
+
 		public static bool RemoveLocked<T>(this IList<T> list, T item)
 		{
 			lock(list)

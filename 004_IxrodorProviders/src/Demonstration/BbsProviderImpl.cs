@@ -20,7 +20,7 @@ namespace Ixrodor.Providers.Demonstration
 		protected override void CreateBoardMenuImpl(BoardMenuHandler handler)
 		{
 			BoardDesc? buff1; ArticleDesc? buff2;
-			var obj = Service.ParseUrl("http://demo.board.example/demo1/", out buff1, out buff2);
+			var obj = Service.ParseUrl("http://demo.viewer.example/demo1/", out buff1, out buff2);
 			// The board entry is reported only when the URL resolves to both a service and a
 			// board.
 			if (obj != null && buff1.HasValue)

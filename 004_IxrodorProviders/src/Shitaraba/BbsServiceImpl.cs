@@ -46,7 +46,7 @@ namespace Ixrodor.Providers.Shitaraba
 			case 6:	// article url
 				var tpath = parts[2] + "/" + parts[3];				
 				bdesc = new BoardDesc(new BoardKey(Domain, tpath), location.Host, tpath);
-				adesc = new ArticleDesc(new ArticleKey(Domain, parts[2], parts[3]), location.Host, tpath, parts[4]);
+				adesc = new ArticleDesc(new ArticleKey(Domain, tpath, parts[4]), location.Host, tpath, parts[4]);
 				return true;
 			default:
 				bdesc = null;

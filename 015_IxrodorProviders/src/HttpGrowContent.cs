@@ -5,16 +5,23 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
-namespace Ixrodor.Providers.BBS
+namespace Ixrodor.Providers
 {
-	public class HttpGrowContent
+	/// <summary>
+	/// A web file that grows at its end (a thread's dat): each request asks only for what came
+	/// after the part already read.
+	/// </summary>
+	public class HttpGrowContent : IDisposable
 	{
 		static readonly Regex reRange = new Regex(@"bytes\s+(?:(?<p0>\d*)-(?<p1>\d*)|\*)/(?:(?<length>\d+)|\*)");
 		static readonly string UserAgent = @"Monazilla/1.00";
 
-		readonly string url;
+		readonly Uri url;
+		readonly bool gzip;
+		readonly string userAgent;
 		string etag;
 		long size;
+		HttpWebRequest pending;
 
 		public long ReadSize
 		{
@@ -29,8 +36,28 @@ namespace Ixrodor.Providers.BBS
 		}
 
 		public HttpGrowContent(string url)
+			: this(new Uri(url), false, null)
+		{
+		}
+
+		/// <summary>
+		/// gzip asks for a compressed answer; userAgent null sends Monazilla's.
+		/// </summary>
+		public HttpGrowContent(Uri url, bool gzip, string userAgent)
 		{
 			this.url = url;
+			this.gzip = gzip;
+			this.userAgent = userAgent ?? UserAgent;
+		}
+
+		/// <summary>
+		/// Aborts a request still under way.
+		/// </summary>
+		public void Dispose()
+		{
+			var request = Interlocked.Exchange(ref pending, null);
+			if (request != null)
+				request.Abort();
 		}
 
 		public void Reset()
@@ -55,7 +82,7 @@ namespace Ixrodor.Providers.BBS
 
 		/// <summary>
 		///   Requests the HTTP resource.  Once some data has been read, only the part
-		///   beyond ReadSize is requested.
+		///   from the last byte read on is requested.
 		///   This method returns null only if a condition-GET HTTP request returns 304 Not Modified.
 		/// </summary>
 		/// <returns>
@@ -85,6 +112,52 @@ namespace Ixrodor.Providers.BBS
 				}
 				throw;
 			}
+			return Accept(webResponse);
+		}
+
+		/// <summary>
+		///   Requests the same part without waiting, and calls handler with the response,
+		///   or with null when it is not modified, or with null and the error. skipCount is not used:
+		///   ReadSize says where to go on. A handler that throws is called again with the error.
+		/// </summary>
+		public void RetrieveData<T>(int skipCount, HttpWebResponseHandler<T> handler, T state)
+		{
+			HttpWebRequest request = this.GetRequestObject();
+			pending = request;
+			request.BeginGetResponse(ar =>
+			{
+				try
+				{
+					HttpWebResponse webResponse;
+					try
+					{
+						webResponse = (HttpWebResponse)request.EndGetResponse(ar);
+					}
+					catch (WebException e)
+					{
+						if (e.Status == WebExceptionStatus.ProtocolError
+							&& ((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.NotModified)
+						{
+							e.Response.Close();
+							handler(null, null, state);
+							return;
+						}
+						throw;
+					}
+					handler(Accept(webResponse), null, state);
+				}
+				catch (Exception ex)
+				{
+					handler(null, ex, state);
+				}
+			}, null);
+		}
+
+		/// <summary>
+		///   Takes in a response's status and range, and returns it, or null for 304.
+		/// </summary>
+		private HttpWebResponse Accept(HttpWebResponse webResponse)
+		{
 			try
 			{
 				switch (webResponse.StatusCode)
@@ -141,7 +214,7 @@ namespace Ixrodor.Providers.BBS
 				request.ReadWriteTimeout = 3000;
 				request.Timeout = 5000;
 				request.KeepAlive = false;
-				request.UserAgent = UserAgent;
+				request.UserAgent = userAgent;
 				try
 				{
 					// Some runtimes do not implement cache policy, so that failure is ignored.
@@ -152,8 +225,12 @@ namespace Ixrodor.Providers.BBS
 				{
 				}
 			}
+			// One byte back, the end of the last line read: the answer then starts with an empty line,
+			// which tells the reader that the file has only grown.
 			if (this.ReadSize > 0)
-				request.AddRange(checked((int)this.ReadSize));
+				request.AddRange(checked((int)this.ReadSize - 1));
+			if (this.gzip)
+				request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip");
 			if (this.etag != null)
 				request.Headers.Add(HttpRequestHeader.IfNoneMatch, this.etag);
 			request.Headers.Add(HttpRequestHeader.Pragma, @"no-cache");

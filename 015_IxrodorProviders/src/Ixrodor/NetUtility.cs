@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net;
+using Ixrodor.Providers;
+
+namespace Ixrodor
+{
+	public delegate void Lambda();
+
+	/// <summary>
+	/// Network helpers of the providers and the viewer.
+	/// </summary>
+	public static partial class NetUtility
+	{
+		/// <summary>
+		/// Starts a GET of url and calls handler once with the whole body, or with null contents
+		/// and the error; returns null when the request could not be made.
+		/// </summary>
+		public static IAsyncResult QueryUrl<T>(string url, HttpWebContentsHandler<T> handler, T state)
+		{
+			HttpWebRequest request;
+			try
+			{
+				request = (HttpWebRequest)WebRequest.Create(url);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("QueryUrl: {0}", ex.Message);
+				return null;
+			}
+			request.Timeout = 10 * 1000;
+			request.ReadWriteTimeout = 3000;
+			return request.BeginGetResponse(ar =>
+			{
+				HttpWebResponse response = null;
+				byte[] contents = null;
+				Exception error = null;
+				try
+				{
+					response = (HttpWebResponse)request.EndGetResponse(ar);
+					using (var stream = response.GetResponseStream())
+					using (var ms = new MemoryStream())
+					{
+						stream.CopyTo(ms);
+						contents = ms.ToArray();
+					}
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+				}
+				finally
+				{
+					if (response != null)
+						response.Close();
+				}
+				handler(response, contents, error, state);
+			}, null);
+		}
+	}
+}

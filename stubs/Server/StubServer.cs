@@ -283,37 +283,24 @@ namespace Ixrodor.Stubs
 			req.Send(status, type, data, headers.ToArray());
 		}
 
+		static readonly Dictionary<string, string> types = new Dictionary<string, string> {
+			{ ".html", "text/html" }, { ".htm", "text/html" }, { ".xml", "text/xml" }, { ".json", "application/json" },
+			{ ".png", "image/png" }, { ".jpg", "image/jpeg" }, { ".jpeg", "image/jpeg" }, { ".gif", "image/gif" } };
+
 		static string ContentType(string file)
 		{
-			switch (System.IO.Path.GetExtension(file).ToLowerInvariant())
-			{
-			case ".html": case ".htm": return "text/html";
-			case ".xml": return "text/xml";
-			case ".json": return "application/json";
-			case ".png": return "image/png";
-			case ".jpg": case ".jpeg": return "image/jpeg";
-			case ".gif": return "image/gif";
-			default: return "text/plain";
-			}
+			string type;
+			return types.TryGetValue(System.IO.Path.GetExtension(file).ToLowerInvariant(), out type) ? type : "text/plain";
 		}
+
+		static readonly Dictionary<int, string> reasons = new Dictionary<int, string> {
+			{ 200, "OK" }, { 206, "Partial Content" }, { 304, "Not Modified" }, { 400, "Bad Request" }, { 401, "Unauthorized" }, { 403, "Forbidden" },
+			{ 404, "Not Found" }, { 406, "Not Acceptable" }, { 416, "Requested Range Not Satisfiable" }, { 501, "Not Implemented" } };
 
 		public static string Reason(int status)
 		{
-			switch (status)
-			{
-			case 100: return "Continue";
-			case 200: return "OK";
-			case 206: return "Partial Content";
-			case 304: return "Not Modified";
-			case 400: return "Bad Request";
-			case 401: return "Unauthorized";
-			case 403: return "Forbidden";
-			case 404: return "Not Found";
-			case 406: return "Not Acceptable";
-			case 416: return "Requested Range Not Satisfiable";
-			case 501: return "Not Implemented";
-			default: return "Internal Server Error";
-			}
+			string reason;
+			return reasons.TryGetValue(status, out reason) ? reason : "Internal Server Error";
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Ixrodor.Stubs
 	static class Twitter
 	{
 		class Token { public string Kind, Value, Secret, ScreenName, Verifier; }
-		class Listener { public Request Request; public string[][] Phrases; }
+		class Listener { public Request Request; public string[][] Phrases; public string[] Follow; }
 
 		static readonly Dictionary<string, Token> tokens = new Dictionary<string, Token>();
 		static readonly List<Listener> listeners = new List<Listener>();
@@ -43,7 +43,7 @@ namespace Ixrodor.Stubs
 			File.WriteAllLines(TokenFile, tokens.Values.Select(t => string.Join("\t", t.Kind, t.Value, t.Secret, t.ScreenName, t.Verifier)));
 		}
 
-		static string Random(int bytes)
+		static string NewToken(int bytes)
 		{
 			var b = new byte[bytes];
 			using (var rng = RandomNumberGenerator.Create())
@@ -84,7 +84,7 @@ namespace Ixrodor.Stubs
 				}
 				if (req.Path == "/oauth/request_token" || req.Path == "/oauth/access_token")
 				{
-					var issued = new Token { Kind = "request", Value = Random(16), Secret = Random(20), ScreenName = "", Verifier = "" };
+					var issued = new Token { Kind = "request", Value = NewToken(16), Secret = NewToken(20), ScreenName = "", Verifier = "" };
 					if (req.Path == "/oauth/access_token")
 					{
 						if (token == null || token.Kind != "request" || token.Verifier == "" || token.Verifier != form["oauth_verifier"])
@@ -107,7 +107,7 @@ namespace Ixrodor.Stubs
 			if (token == null || token.Kind != "access")
 				req.Send(401, "text/plain", Encoding.ASCII.GetBytes("invalid access token"));
 			else if (req.Path == "/1/statuses/filter.json")
-				Filter(req, form["track"]);
+				Filter(req, form["track"], form["follow"], form["locations"]);
 			else if (req.Path.EndsWith("/statuses/update.xml") || req.Path.EndsWith("/statuses/update.json"))
 				Update(req, token, form["status"]);
 			else
@@ -120,18 +120,22 @@ namespace Ixrodor.Stubs
 				return BitConverter.ToUInt32(sha.ComputeHash(Encoding.UTF8.GetBytes(screenName)), 0);
 		}
 
-		/// <summary>The stream: open until the caller leaves, a blank keep-alive line every 30 seconds.</summary>
-		static void Filter(Request req, string track)
+		/// <summary>
+		/// The stream: open until the caller leaves, a blank keep-alive line every 30 seconds. It gets the
+		/// statuses that hold every word of a track phrase or come from a followed user id; the statuses
+		/// here carry no place, so locations match none.
+		/// </summary>
+		static void Filter(Request req, string track, string follow, string locations)
 		{
 			var phrases = (track ?? "").Split(',')
 				.Select(p => p.ToLowerInvariant().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				.Where(p => p.Length > 0).ToArray();
-			if (phrases.Length == 0)
+			if (phrases.Length == 0 && string.IsNullOrEmpty(follow) && string.IsNullOrEmpty(locations))
 			{
-				req.Send(406, "text/plain", Encoding.ASCII.GetBytes("no track given"));
+				req.Send(406, "text/plain", Encoding.ASCII.GetBytes("no track, follow or locations given"));
 				return;
 			}
-			var listener = new Listener { Request = req, Phrases = phrases };
+			var listener = new Listener { Request = req, Phrases = phrases, Follow = (follow ?? "").Split(',') };
 			try
 			{
 				Write(listener, "HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nConnection: close\r\n\r\n");
@@ -192,7 +196,7 @@ namespace Ixrodor.Stubs
 			Listener[] open;
 			lock (listeners)
 				open = listeners.ToArray();
-			foreach (var l in open.Where(l => l.Phrases.Any(p => p.All(lower.Contains))))
+			foreach (var l in open.Where(l => l.Phrases.Any(p => p.All(lower.Contains)) || l.Follow.Contains(userId.ToString())))
 			{
 				try { Write(l, json + "\r\n"); }
 				catch (IOException) { }

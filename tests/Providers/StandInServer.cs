@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace Ixrodor.Tests.Providers
+{
+	/// <summary>
+	/// The stand-in server (out/Ixrodor.Stubs.exe) on a free loopback port with a temporary data
+	/// folder, set as the default web proxy while it runs.
+	/// </summary>
+	public sealed class StandInServer : IDisposable
+	{
+		public readonly string Data = Path.Combine(Path.GetTempPath(), "ixrodor-" + Guid.NewGuid().ToString("N"));
+		readonly Process process;
+		readonly IWebProxy saved = WebRequest.DefaultWebProxy;
+
+		public StandInServer()
+		{
+			Directory.CreateDirectory(Data);
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			var exe = Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "Ixrodor.Stubs.exe");
+			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"", exe, port, Data))
+				{ UseShellExecute = false, RedirectStandardOutput = true });
+			process.BeginOutputReadLine();
+			for (int i = 0; ; i++)
+				try
+				{
+					using (new TcpClient("127.0.0.1", port))
+						break;
+				}
+				catch (SocketException)
+				{
+					if (i == 100)
+						throw;
+					Thread.Sleep(100);
+				}
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+		}
+
+		/// <summary>
+		/// Writes (or with append, adds to) a file of the data folder, e.g. "HOST/board/subject.txt".
+		/// </summary>
+		public void Write(string path, string text, string encoding, bool append = false)
+		{
+			var file = Path.Combine(Data, path);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			using (var fs = new FileStream(file, append ? FileMode.Append : FileMode.Create))
+			{
+				var bytes = Encoding.GetEncoding(encoding).GetBytes(text);
+				fs.Write(bytes, 0, bytes.Length);
+			}
+		}
+
+		public void Dispose()
+		{
+			WebRequest.DefaultWebProxy = saved;
+			process.Kill();
+			process.WaitForExit();
+			Directory.Delete(Data, true);
+		}
+	}
+}

@@ -108,4 +108,16 @@ namespace Ixrodor.Tests.Providers
 			Assert.False(CommentType.System.IsWritten());
 		}
 	}
+
+	public class BodyRuleTests
+	{
+		[Fact]
+		public void AnchorsUrlsAndArtAreFound()
+		{
+			Assert.Equal("同意 ", BbsUtility.RemoveAnchors(">>12同意 >>1-3,5"));
+			Assert.Equal("見て   だ", BbsUtility.RemoveUrls("見て ttp://example.org/a?b=1 https://x.jp/ だ"));
+			Assert.True(BbsUtility.IsAsciiArt(new[] { "　 ∧＿∧", "　（　´∀｀）", "　（　　　　）", "これ" }));
+			Assert.False(BbsUtility.IsAsciiArt(new[] { "きたー", "いい最終回だった", "ｗｋｔｋ" }));
+		}
+	}
 }

@@ -70,8 +70,6 @@ namespace Ixrodor.Providers
 
 		public bool IsInvaild { get { return Domain == null; } }
 
-		public BoardKey BoardKey { get { return new BoardKey(Domain, Board); } }
-
 		/// <summary>
 		/// The path is board then name, so a board with a slash gives three segments.
 		/// </summary>

@@ -85,14 +85,12 @@ namespace Ixrodor.Providers
 	{
 		readonly ArticleInfo[] articles;
 
-		public ArticleMenu(ArticleInfo[] articles, DateTime? responseTime, Exception error)
+		public ArticleMenu(ArticleInfo[] articles, Exception error)
 		{
 			this.articles = articles ?? new ArticleInfo[0];
-			this.ResponseTime = responseTime;
 			this.Error = error;
 		}
 
-		public DateTime? ResponseTime { get; private set; }
 		public Exception Error { get; private set; }
 		public bool HasResponse { get { return Error == null; } }
 

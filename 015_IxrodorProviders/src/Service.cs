@@ -46,7 +46,7 @@ namespace Ixrodor.Providers
 
 		internal static IEnumerable<Provider> AllProviders { get { return Parts.Providers; } }
 
-		public static IEnumerable<Service> Services { get { return Parts.Services; } }
+		static IEnumerable<Service> Services { get { return Parts.Services; } }
 		#endregion
 
 		readonly Dictionary<BoardKey, Board> boards = new Dictionary<BoardKey, Board>();
@@ -164,7 +164,7 @@ namespace Ixrodor.Providers
 			{
 				CreateArticleMenuImpl(desc, (articles, responseTime, error) =>
 				{
-					menu = new ArticleMenu(articles, responseTime, error);
+					menu = new ArticleMenu(articles, error);
 					signal.Set();
 				});
 				signal.WaitOne();
@@ -177,16 +177,6 @@ namespace Ixrodor.Providers
 			return CreateArticleReaderImpl(desc, realtime);
 		}
 
-		public ArticleReader CreateArticleReader(Stream stream)
-		{
-			return CreateArticleReaderImpl(stream);
-		}
-
-		public CommentType CheckCommentType(int number, string[] body, string[] data)
-		{
-			return CheckCommentTypeImpl(number, body, data);
-		}
-
 		public CommentContents ExtractCommectContents(ArticleKey articleKey, Comment comment)
 		{
 			return ExtractCommectContentsImpl(articleKey, comment);
@@ -195,16 +185,6 @@ namespace Ixrodor.Providers
 		public PostingSession CreatePostingSession(ArticleDesc desc, string author, string mailto, string[] body)
 		{
 			return CreatePostingSessionImpl(desc, author, mailto, body);
-		}
-
-		public string[] BuildCommentData(int number, DateTime time, string[] body, string author, string trip, string mail, string hash)
-		{
-			return BuildCommentDataImpl(number, time, body, author, trip, mail, hash);
-		}
-
-		public Uri GetWebPageUrl(ArticleDesc desc)
-		{
-			return GetWebPageUrlImpl(desc);
 		}
 		#endregion
 	}

@@ -28,7 +28,6 @@ namespace Ixrodor.Tests.Providers
 			Assert.Equal("2ch.net", nichannel.Domain);
 			Assert.Equal("http://hayabusa.2ch.net/livenhk/", b.Value.WebEntityUrl.ToString());
 			Assert.Equal(new ArticleKey("2ch.net", "livenhk", "1300000000"), a.Value.Key);
-			Assert.Equal("http://hayabusa.2ch.net/test/read.cgi/livenhk/1300000000/", nichannel.GetWebPageUrl(a.Value).ToString());
 			Assert.Same(nichannel, Service.ParseUrl(a.Value.WebEntityUrl.ToString(), out b, out a));
 			Assert.Equal(new ArticleKey("2ch.net", "livenhk", "1300000000"), a.Value.Key);
 

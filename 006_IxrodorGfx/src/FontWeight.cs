@@ -17,6 +17,9 @@ namespace Ixrodor.Gfx
 		/// <summary> 標準。 </summary>
 		Normal = 400,
 
+		/// <summary> 標準 (Normal の別名)。 </summary>
+		Regular = 400,
+
 		/// <summary> 中字。 </summary>
 		Medium = 500,
 

@@ -1,5 +1,5 @@
 using System;
-using System.Drawing;
+using Ixrodor.Gfx;
 
 namespace Ixrodor.Visualite
 {
@@ -7,16 +7,15 @@ namespace Ixrodor.Visualite
 	{
 		private readonly CacheList<CacheEntry> cache;
 		
-		private readonly Bitmap refsurface;
+		private readonly Device device;
 		
-		public BitmapCache(Bitmap refsurface)
+		public BitmapCache(Device device)
 		{
 			// Bitmaps returned to the cache are held for up to 300 seconds with a limit of 64
 			// entries, per CacheList's arguments.
 			this.cache = new CacheList<CacheEntry>(TimeSpan.FromSeconds(300), 64, "CACHE:Bitmap");
-			// A small private copy is kept so only its pixel format is needed later. The caller's
-			// bitmap is not retained.
-			this.refsurface = new Bitmap(16, 16, refsurface.PixelFormat);
+			// The device the canvases are created on.
+			this.device = device;
 		}
 		
 		protected override void DisposeImpl()
@@ -26,24 +25,22 @@ namespace Ixrodor.Visualite
 		
 		//============================================================
 		
-		public Bitmap ReferenceBitmap {
-			get {return refsurface;}
+		public Device Device {
+			get {return device;}
 		}
 		
 		//----------------
 		
-		public Bitmap CreateCompatibleBitmap(int width, int height)
+		public Canvas CreateCompatibleBitmap(int width, int height)
 		{
-			lock (refsurface) {
-				return new Bitmap(width, height, refsurface.PixelFormat);
-			}
+			return device.CreateCanvas(width, height);
 		}
 		
 		//----------------
 		
 		private int leasing = 0;
 		
-		public Bitmap LeaseBitmap(int minWidth, int minHeight)
+		public Canvas LeaseBitmap(int minWidth, int minHeight)
 		{
 			CacheEntry entry;
 			lock (cache) {
@@ -70,7 +67,7 @@ namespace Ixrodor.Visualite
 			return true;
 		}
 		
-		public void ReturnBitmap(Bitmap surface)
+		public void ReturnBitmap(Canvas surface)
 		{
 			lock (cache) {
 				leasing--;
@@ -88,11 +85,11 @@ namespace Ixrodor.Visualite
 		
 		protected struct CacheEntry : IDisposable
 		{
-			public readonly Bitmap Surface;
+			public readonly Canvas Surface;
 			public readonly int Width;
 			public readonly int Height;
 			
-			public CacheEntry(Bitmap surface)
+			public CacheEntry(Canvas surface)
 			{
 				Surface = surface;
 				Width = surface.Width;
@@ -105,103 +102,4 @@ namespace Ixrodor.Visualite
 			}
 		}
 	}
-	
-	//------------------------------------------------------------
-	
-	public class GridBitmapCache : DisposableImpl
-	{
-		private readonly BitmapCache cache;
-		
-		private readonly int cellWidth;
-		private readonly int cellHeight;
-		
-		private readonly Bitmap buffer;
-		private readonly int bufWidth;
-		private readonly int bufHeight;
-		
-		//----------------------------------------
-		// ctor
-		
-		public GridBitmapCache(Bitmap refsurface, int cellWidth, int cellHeight, int bufWidth, int bufHeight)
-		{
-			// The cell cache accepts any cached entry, since every cell has the same size.
-			cache = new GridCellCache(refsurface);
-			
-			this.cellWidth = cellWidth;
-			this.cellHeight = cellHeight;
-			
-			lock (refsurface) {
-				buffer = new Bitmap(bufWidth, bufHeight, refsurface.PixelFormat);
-				this.bufWidth = bufWidth;
-				this.bufHeight = bufHeight;
-			}
-		}
-		
-		protected override void DisposeImpl()
-		{
-			cache.Dispose();
-			buffer.Dispose();
-		}
-		
-		//============================================================
-		
-		public Bitmap ReferenceBitmap {
-			get {return cache.ReferenceBitmap;}
-		}
-		
-		public Bitmap CreateCompatibleBitmap(Size size)
-		{
-			return CreateCompatibleBitmap(size.Width, size.Height);
-		}
-		
-		public Bitmap CreateCompatibleBitmap(int width, int height)
-		{
-			return cache.CreateCompatibleBitmap(width, height);
-		}
-		
-		//----------------------------------------
-		
-		public GridBitmap LeaseBitmap(Size minSize)
-		{
-			return LeaseBitmap(minSize.Width, minSize.Height);
-		}
-		
-		public GridBitmap LeaseBitmap(int minWidth, int minHeight)
-		{
-			int cxc = GridBitmap.CalcCount(minWidth, this.cellWidth);
-			int cyc = GridBitmap.CalcCount(minHeight, this.cellHeight);
-			Bitmap[] cells = new Bitmap[cxc * cyc];
-			for (int i = 0; i < cells.Length; i++) {
-				cells[i] = cache.LeaseBitmap(this.cellWidth, this.cellHeight);
-			}
-			
-			return new GridBitmap(minWidth, minHeight, cells, this);
-		}
-		
-		//----------------------------------------
-		// Internal
-		
-		internal void ReturnBitmap (Bitmap cell)
-		{
-			cache.ReturnBitmap(cell);
-		}
-		
-		/// <summary>
-		/// The same buffer is returned to every caller. GridBitmap.Draw locks it while in use.
-		/// </summary>
-		internal Bitmap GetBufferBitmap (int minWidth, int minHeight)
-		{
-			return buffer;
-		}
-		
-		private class GridCellCache : BitmapCache
-		{
-			public GridCellCache(Bitmap refsurface) : base(refsurface) {}
-			
-			protected override bool IsSuitable(CacheEntry entry, int minWidth, int minHeight)
-			{
-				return true;
-			}
-		}
-    }
 }

@@ -233,4 +233,103 @@ namespace Ixrodor.Visualite
 			}
 		}
 	}
+	
+	//------------------------------------------------------------
+	
+	public class GridBitmapCache : DisposableImpl
+	{
+		private readonly BitmapCache cache;
+		
+		private readonly int cellWidth;
+		private readonly int cellHeight;
+		
+		private readonly Bitmap buffer;
+		private readonly int bufWidth;
+		private readonly int bufHeight;
+		
+		//----------------------------------------
+		// ctor
+		
+		public GridBitmapCache(Bitmap refsurface, int cellWidth, int cellHeight, int bufWidth, int bufHeight)
+		{
+			// The cell cache accepts any cached entry, since every cell has the same size.
+			cache = new GridCellCache(refsurface);
+			
+			this.cellWidth = cellWidth;
+			this.cellHeight = cellHeight;
+			
+			lock (refsurface) {
+				buffer = new Bitmap(bufWidth, bufHeight, refsurface.PixelFormat);
+				this.bufWidth = bufWidth;
+				this.bufHeight = bufHeight;
+			}
+		}
+		
+		protected override void DisposeImpl()
+		{
+			cache.Dispose();
+			buffer.Dispose();
+		}
+		
+		//============================================================
+		
+		public Bitmap ReferenceBitmap {
+			get {return cache.ReferenceBitmap;}
+		}
+		
+		public Bitmap CreateCompatibleBitmap(Size size)
+		{
+			return CreateCompatibleBitmap(size.Width, size.Height);
+		}
+		
+		public Bitmap CreateCompatibleBitmap(int width, int height)
+		{
+			return cache.CreateCompatibleBitmap(width, height);
+		}
+		
+		//----------------------------------------
+		
+		public GridBitmap LeaseBitmap(Size minSize)
+		{
+			return LeaseBitmap(minSize.Width, minSize.Height);
+		}
+		
+		public GridBitmap LeaseBitmap(int minWidth, int minHeight)
+		{
+			int cxc = GridBitmap.CalcCount(minWidth, this.cellWidth);
+			int cyc = GridBitmap.CalcCount(minHeight, this.cellHeight);
+			Bitmap[] cells = new Bitmap[cxc * cyc];
+			for (int i = 0; i < cells.Length; i++) {
+				cells[i] = cache.LeaseBitmap(this.cellWidth, this.cellHeight);
+			}
+			
+			return new GridBitmap(minWidth, minHeight, cells, this);
+		}
+		
+		//----------------------------------------
+		// Internal
+		
+		internal void ReturnBitmap (Bitmap cell)
+		{
+			cache.ReturnBitmap(cell);
+		}
+		
+		/// <summary>
+		/// The same buffer is returned to every caller. GridBitmap.Draw locks it while in use.
+		/// </summary>
+		internal Bitmap GetBufferBitmap (int minWidth, int minHeight)
+		{
+			return buffer;
+		}
+		
+		private class GridCellCache : BitmapCache
+		{
+			public GridCellCache(Bitmap refsurface) : base(refsurface) {}
+			
+			protected override bool IsSuitable(CacheEntry entry, int minWidth, int minHeight)
+			{
+				return true;
+			}
+		}
+    }
 }

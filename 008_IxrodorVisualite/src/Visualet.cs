@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
+using Ixrodor.Gfx;
 
 namespace Ixrodor.Visualite
 {
@@ -47,53 +47,53 @@ namespace Ixrodor.Visualite
 		//----------------
 		// Dimensions
 		
-		private int x0, y0; // left-top
-		private int x1, y1; // right-bottom, exclusive
+		private float x0, y0; // left-top
+		private float x1, y1; // right-bottom, exclusive
 		
-		public int X {
+		public float X {
 			get { return x0; }
 		}
 		
-		public int Y {
+		public float Y {
 			get { return y0; }
 		}
 		
-		public int X1 {
+		public float X1 {
 			get { return x1; }
 		}
 
-		public int Y1 {
+		public float Y1 {
 			get { return y1; }
 		}
 		
-		public int Width {
+		public float Width {
 			get { return x1 - x0; }
 			set { x1 = x0 + value; }
 		}
 		
-		public int Height {
+		public float Height {
 			get { return y1 - y0; }
 			set { y1 = y0 + value; }
 		}
 		
-		public int Center {
+		public float Center {
 			get { return x0 + (x1 - x0) / 2; }
 		}
 		
-		public int Middle {
+		public float Middle {
 			get { return y0 + (y1 - y0) / 2; }
 		}
 		
-		public Point Location {
-			get { return new Point(x0, y0); }
+		public PointF Location {
+			get { return new PointF(x0, y0); }
 		}
 		
-		public Size Size {
-			get { return new Size (Width, Height); }
+		public SizeF Size {
+			get { return new SizeF (Width, Height); }
 		}
 		
-		public Rectangle BoundingBox {
-			get { return new Rectangle (x0, y0, x1-x0, y1-y0); }
+		public RectangleF BoundingBox {
+			get { return new RectangleF (x0, y0, x1-x0, y1-y0); }
 			set {
 				x0 = value.X;
 				y0 = value.Y;
@@ -102,8 +102,26 @@ namespace Ixrodor.Visualite
 			}
 		}
 		
+		/// <summary>
+		/// The box in this element's own coordinates: the origin and its size.
+		/// </summary>
+		public RectangleF ContentBox {
+			get { return new RectangleF (0, 0, x1-x0, y1-y0); }
+		}
+		
+		/// <summary>
+		/// Opacity from 0 to 1, for elements that draw faded.
+		/// </summary>
+		public float Opacity { get; set; } = 1.0f;
+		
 		//----------------
 		// Visualet Hierarchy
+		
+		public Visualet Parent { get; private set; }
+		
+		public int Order {
+			get { return order; }
+		}
 		
 		public int ChildCount {
 			get { return children.Count; }
@@ -136,12 +154,30 @@ namespace Ixrodor.Visualite
 			}
 			
 			visualet.order = order;
+			visualet.Parent = this;
 			children.Insert(i, visualet);
 		}
 		
 		public void RemoveChild(Visualet visualet)
 		{
-			children.Remove(visualet);
+			if (children.Remove(visualet)) {
+				visualet.Parent = null;
+				if (MouseCapturingChild == visualet) {
+					MouseCapturingChild = null;
+				}
+			}
+		}
+		
+		/// <summary>
+		/// Removes and disposes every child.
+		/// </summary>
+		public void PurgeAllChildren()
+		{
+			while (children.Count > 0) {
+				Visualet visualet = children[children.Count - 1];
+				RemoveChild(visualet);
+				visualet.Dispose();
+			}
 		}
 		
 		//----------------
@@ -172,7 +208,10 @@ namespace Ixrodor.Visualite
 			}
 		}
 		
-		public void AcceptNewChildren()
+		/// <summary>
+		/// Adds the queued children, bound to the given surface first.
+		/// </summary>
+		public void AcceptNewChildren(Device device, Canvas canvas, Surface surface)
 		{
 			if (newchildren == null) {
 				return;
@@ -186,6 +225,7 @@ namespace Ixrodor.Visualite
 			lock (newchildren) {
 				for (int i = 0; i < newchildren.Count; i++) {
 					Visualet visualet = newchildren[i];
+					visualet.Bind(device, canvas, surface);
 					AddChild(visualet.order, visualet);
 				}
 				newchildren.Clear();
@@ -193,16 +233,53 @@ namespace Ixrodor.Visualite
 		}
 		
 		//----------------
+		// Binding
+		
+		/// <summary>
+		/// Binds this element and its children to the surface they draw on; nulls release it.
+		/// </summary>
+		public void Bind(Device device, Canvas canvas, Surface surface)
+		{
+			BindSurface(device, canvas, surface);
+			for (int i = 0; i < children.Count; i++) {
+				children[i].Bind(device, canvas, surface);
+			}
+		}
+		
+		protected virtual void BindSurface(Device device, Canvas canvas, Surface surface)
+		{
+		}
+		
+		//----------------
 		// Layouting
 		
-		public bool Layout (Visualet mother, long time)
+		/// <summary>
+		/// Lays out this element, then its children with the cursor in their own coordinates.
+		/// </summary>
+		public bool Layout (DrawContext context)
 		{
-			bool retain = LayoutSelf (mother, time);
+			bool retain = LayoutSelf (context);
 			if (!retain) {
 				return false;
 			}
 			
-			LayoutChildren (time);
+			PointF cursor = context.CursorPos;
+			for (int i = 0; i < children.Count; i++) {
+				Visualet child = children[i];
+				context.CursorPos = new PointF(cursor.X - child.x0, cursor.Y - child.y0);
+				retain = child.Layout (context);
+				if (!retain) {
+					// The index is decremented so the element that shifts into slot i is not
+					// skipped.
+					children.RemoveAt (i--);
+					child.Parent = null;
+					if (MouseCapturingChild == child) {
+						MouseCapturingChild = null;
+					}
+					child.Dispose ();
+				}
+			}
+			context.CursorPos = cursor;
 			return true;
 		}
 		
@@ -210,34 +287,25 @@ namespace Ixrodor.Visualite
 		/// Returning false asks the parent to remove and dispose this element. Its children are
 		/// then not laid out.
 		/// </summary>
+		protected virtual bool LayoutSelf (DrawContext context)
+		{
+			return LayoutSelf (Parent, context.Time);
+		}
+		
 		protected virtual bool LayoutSelf (Visualet mother, long time)
 		{
 			return true;
 		}
 		
-		private void LayoutChildren (long time)
-		{
-			for (int i = 0; i < children.Count; i++) {
-				Visualet child = children[i];
-				bool retain = child.Layout (this, time);
-				if (!retain) {
-					// The index is decremented so the element that shifts into slot i is not
-					// skipped.
-					children.RemoveAt (i--);
-					child.Dispose ();
-				}
-			}
-		}
-		
 		//----------------
 		// Positioning
 		
-		public void MoveTo(Point pt)
+		public void MoveTo(PointF pt)
 		{
 			MoveTo(pt.X, pt.Y);
 		}
 		
-		public void MoveTo(int x, int y)
+		public void MoveTo(float x, float y)
 		{
 			MoveBy(x - x0, y - y0);
 		}
@@ -246,7 +314,7 @@ namespace Ixrodor.Visualite
 		/// Moves both corners so the size stays the same. Children keep parent-relative coordinates
 		/// and do not move.
 		/// </summary>
-		public void MoveBy(int dx, int dy)
+		public void MoveBy(float dx, float dy)
 		{
 			if (dx == 0 && dy == 0) {
 				return;
@@ -257,12 +325,12 @@ namespace Ixrodor.Visualite
 			y1 += dy;
 		}
 		
-		public void SizeTo (Size sz)
+		public void SizeTo (SizeF sz)
 		{
 			SizeBy(sz.Width - Width, sz.Height - Height);			
 		}
 		
-		public void SizeTo (int w, int h)
+		public void SizeTo (float w, float h)
 		{
 			SizeBy(w - Width, h - Height);
 		}
@@ -270,7 +338,7 @@ namespace Ixrodor.Visualite
 		/// <summary>
 		/// Only the right-bottom corner moves, so the left-top stays fixed.
 		/// </summary>
-		public void SizeBy (int dw, int dh)
+		public void SizeBy (float dw, float dh)
 		{
 			if (dw == 0 && dh == 0) {
 				return;
@@ -282,16 +350,24 @@ namespace Ixrodor.Visualite
 		//----------------
 		// Mouse Events
 		
+		/// <summary>
+		/// The window's hit-test code (WM_NCHITTEST) at a point of this element.
+		/// </summary>
 		public int QueryInteractionTypeAt (int x, int y)
 		{
+			return (int)QueryInteractionTypeAt ((float)x, (float)y);
+		}
+		
+		private InteractionVariation QueryInteractionTypeAt (float x, float y)
+		{
 			// Walks from the topmost (last) child down. Coordinates passed to the child are
-			// relative to its left-top corner. -1 means no interaction, and the search then falls
-			// through to lower children and finally to this element.
+			// relative to its left-top corner. None means no interaction, and the search then
+			// falls through to lower children and finally to this element.
 			for (int i = children.Count - 1; i >= 0; i--) {
 				Visualet child = children[i];
 				if (x >= child.x0 && child.x1 > x && y >= child.y0 && child.y1 > y) {
-					int ret = children[i].QueryInteractionTypeAt (x - child.x0, y - child.y0);
-					if (ret != -1) {
+					InteractionVariation ret = child.QueryInteractionTypeAt (x - child.x0, y - child.y0);
+					if (ret != InteractionVariation.None) {
 						return ret;
 					}
 				}
@@ -299,106 +375,149 @@ namespace Ixrodor.Visualite
 			return GetInteractionTypeAt (x, y);
 		}
 		
-		protected virtual int GetInteractionTypeAt (int x, int y)
+		protected virtual InteractionVariation GetInteractionTypeAt (float x, float y)
 		{
-			return -1;
+			return InteractionVariation.None;
 		}
 		
 		//----------------
 		// Events
 		
-		private static bool TestAndGetLocalPosition (Visualet child, ref int x, ref int y)
-		{
-			// The right and bottom edges are exclusive: a point at x equal to x1 is outside.
-			if (x < child.x0 || child.x1 <= x) {
-				return false;
-			}
-			if (y < child.y0 || child.y1 <= y) {
-				return false;
-			}
-			x -= child.x0;
-			y -= child.y0;
-			return true;
-		}
+		/// <summary>
+		/// The child that took a button press; it gets every mouse message until the buttons are
+		/// released.
+		/// </summary>
+		public Visualet MouseCapturingChild { get; private set; }
 		
-		public virtual bool ProcessMouseMessage (Form form, int x, int y, ref Message msg)
+		/// <summary>
+		/// Offers a mouse message to the children from the top, then to this element. The element
+		/// that handles it sets result and returns true.
+		/// </summary>
+		public virtual bool ProcessMouseMessage (MouseContext context, float x, float y, ref IntPtr result)
 		{
+			Visualet captured = MouseCapturingChild;
+			if (captured != null) {
+				bool handled = captured.ProcessMouseMessage (context, x - captured.x0, y - captured.y0, ref result);
+				if (context.IsButtonUp && context.PressedButtons == MouseButtons.None) {
+					MouseCapturingChild = null;
+					captured.ProcessMouseCaptureLost ();
+				}
+				return handled;
+			}
+			
 			// top-down searching
 			for (int i = children.Count; --i >= 0; ) {
 				Visualet child = children[i];
-				// The coordinates are copied because TestAndGetLocalPosition rewrites them, and
-				// each sibling must be tested with the parent-relative point.
-				int x1 = x;
-				int y1 = y;
-				
-				if (TestAndGetLocalPosition (child, ref x1, ref y1)) {
-					if (child.ProcessMouseMessage (form, x1, y1, ref msg)) {
+				if (x >= child.x0 && child.x1 > x && y >= child.y0 && child.y1 > y) {
+					if (child.ProcessMouseMessage (context, x - child.x0, y - child.y0, ref result)) {
+						if (context.IsButtonDown) {
+							MouseCapturingChild = child;
+						}
 						return true;
 					}
 				}
 			}
 			
 			bool hit;
-			switch (msg.Msg)
-			{
-				case 0x203: // WM_LBUTTONDBLCLK
-					hit = OnMouseDoubleClick (form, x, y, MouseButtons.Left); break;
-				case 0x206: // WM_RBUTTONDBLCLK
-					hit = OnMouseDoubleClick (form, x, y, MouseButtons.Right); break;
-				case 0x209: // WM_MBUTTONDBLCLK
-					hit = OnMouseDoubleClick (form, x, y, MouseButtons.Middle); break;
-				default:
-					hit = false;
-					break;
+			if (context.IsButtonDown) {
+				hit = OnMouseButtonDown (context, x, y);
+			} else if (context.IsButtonUp) {
+				hit = OnMouseButtonUp (context, x, y);
+			} else if (context.IsDoubleClick) {
+				hit = OnMouseDoubleClick (context, x, y);
+			} else if (context.IsMove) {
+				hit = OnMouseMove (context, x, y);
+			} else {
+				hit = false;
 			}
 			
 			if (hit) {
-				// A handled double-click leaves a zero result in the message and stops any further
-				// dispatch.
-				msg.Result = IntPtr.Zero;
-				return true;
+				// A handled message leaves a zero result and stops any further dispatch.
+				result = IntPtr.Zero;
 			}
-
+			return hit;
+		}
+		
+		/// <summary>
+		/// Called when this element loses the mouse; passes it on to the child holding it.
+		/// </summary>
+		public virtual void ProcessMouseCaptureLost ()
+		{
+			Visualet captured = MouseCapturingChild;
+			MouseCapturingChild = null;
+			if (captured != null) {
+				captured.ProcessMouseCaptureLost ();
+			}
+			OnMouseCaptureLost ();
+		}
+		
+		public virtual bool OnMouseButtonDown (MouseContext context, float x, float y)
+		{
 			return false;
 		}
 		
-		public virtual bool OnMouseDoubleClick (Form form, int x, int y, MouseButtons button)
+		public virtual bool OnMouseButtonUp (MouseContext context, float x, float y)
 		{
 			return false;
+		}
+		
+		public virtual bool OnMouseMove (MouseContext context, float x, float y)
+		{
+			return false;
+		}
+		
+		public virtual bool OnMouseDoubleClick (MouseContext context, float x, float y)
+		{
+			return false;
+		}
+		
+		protected virtual void OnMouseCaptureLost ()
+		{
 		}
 		
 		//----------------
 		// Drawing
 		
-		public virtual void Paint (Bitmap canvas, Point origin, Point cursorpos, long time)
+		/// <summary>
+		/// Draws a frame: lays out and renders this element and its children on the surface.
+		/// origin is the point of this element that lands on the canvas's left-top.
+		/// </summary>
+		public void Paint (Device device, Canvas canvas, Surface surface, PointF origin, Point cursorpos, long time, bool alpha)
 		{
-			Draw (canvas, origin, cursorpos, time);
+			using (Context g = surface.BeginDraw()) {
+				g.Origin = new PointF(-origin.X, -origin.Y);
+				var context = new DrawContext(device, canvas, surface, g, cursorpos, time, alpha);
+				Layout (context);
+				Render (context);
+			}
+		}
+		
+		/// <summary>
+		/// Draws this element, then its children over it, each in its own coordinates.
+		/// </summary>
+		public void Render (DrawContext context)
+		{
+			Draw (context);
 			
+			Context g = context.Context;
+			PointF origin = g.Origin;
+			PointF cursor = context.CursorPos;
 			for (int i = 0; i < children.Count; i++) {
 				Visualet child = children[i];
-				// Subtracting the child's position from the origin turns parent coordinates into
-				// child-local ones. For example, origin (10,0) with the child at (4,2) becomes
-				// (6,-2).
-				Point p = origin;
-				p.X -= child.x0;
-				p.Y -= child.y0;
-				Point p2 = cursorpos;
-				p2.X -= child.x0;
-				p2.Y -= child.y0;
-				child.Paint (canvas, p, p2, time);
+				g.Origin = new PointF(origin.X + child.x0, origin.Y + child.y0);
+				context.CursorPos = new PointF(cursor.X - child.x0, cursor.Y - child.y0);
+				child.Render (context);
 			}
+			g.Origin = origin;
+			context.CursorPos = cursor;
 		}
 		
-		protected virtual void Draw (Bitmap canvas, Point origin, Point cursorpos, long time)
+		protected virtual void Draw (DrawContext context)
 		{
-			using (Graphics g = Graphics.FromImage(canvas)) {
-				g.ResetTransform ();
-				g.TranslateTransform (-origin.X, -origin.Y);
-				Draw (g, cursorpos, time);
-			}
+			Draw (context.Context, context.CursorPos, context.Time);
 		}
 		
-		protected virtual void Draw (Graphics g, Point cursorpos, long time)
+		protected virtual void Draw (Context g, PointF cursorpos, long time)
 		{
 		}
     }

@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using Ixrodor.Gfx;
 using Ixrodor.Visualite;
 using Ixrodor.Win32;
+using Point = System.Drawing.Point;
+using Size = System.Drawing.Size;
 
 namespace Ixrodor.Overlay {
 //

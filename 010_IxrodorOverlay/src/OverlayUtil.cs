@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Ixrodor.Win32;
 
 namespace Ixrodor.Overlay {
 //
@@ -32,6 +31,6 @@ public delegate void  CallbackHandler(OverlayAnimator controller, Ixrodor.Gfx.De
 
 public delegate void  WindowAttachHandler(OverlayTracker tracker);
 public delegate int   HitTestHandler(int x, int y);
-public delegate bool  WndMsgHandler(System.Windows.Forms.Form form, ref Message msg);
+public delegate bool  WndMsgHandler(System.Windows.Forms.Form form, ref System.Windows.Forms.Message msg);
 
 } // namespace Ixrodor.Overlay

@@ -54,11 +54,12 @@ namespace Ixrodor.Overlay {
       this.wndhandle = hwnd;
 
       if (this.wndhandle == IntPtr.Zero) {
+        this.context.Dispose();
         this.context = null;
         this.devcontext = IntPtr.Zero;
       }
       else {
-        this.devcontext = this.context.GetDC();
+        this.devcontext = this.surface.Canvas.GetDC();
       }
       return true;
     }
@@ -87,7 +88,7 @@ namespace Ixrodor.Overlay {
         }
         sent |= !result;
         // The DC is released before the context is disposed.
-        this.context.ReleaseDC();
+        this.surface.Canvas.ReleaseDC();
       }
 
       if (this.context != null)

@@ -4,11 +4,9 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using Ixrodor.Visualite;
+using Ixrodor.Win32;
 
 namespace Ixrodor.Overlay {
-  public delegate void SizeValueChangedHandler(Size value);
-  public delegate void PointValueChangedHandler(Point value);
-
   /// <summary>
   /// With a Visualet, the window is layered and hit tests and mouse messages go to it. The
   /// parameterless constructor gives a plain form.
@@ -96,7 +94,7 @@ namespace Ixrodor.Overlay {
       }
     }
 
-    protected override void WndProc(ref Message m) {
+    protected override void WndProc(ref System.Windows.Forms.Message m) {
       switch (m.Msg) {
         // Hit-test coordinates arrive in screen space. They are shifted by Location, and the
         // Visualet's answer becomes the hit-test result, deciding where input lands.
@@ -123,8 +121,12 @@ namespace Ixrodor.Overlay {
             uint y = (uint)(int)(m.LParam) >> 16;
 
             // When the Visualet handles the message, default processing is skipped.
-            if (motherlet.ProcessMouseMessage(this, (int)x, (int)y, ref m))
+            var context = new MouseContext(this, m.Msg, (long)m.WParam, (int)x, (int)y);
+            IntPtr result = m.Result;
+            if (motherlet.ProcessMouseMessage(context, x, y, ref result)) {
+              m.Result = result;
               break;
+            }
           }
           base.WndProc(ref m);
         } break;

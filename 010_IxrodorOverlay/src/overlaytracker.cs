@@ -7,8 +7,6 @@ using User32 = Ixrodor.Win32.User32;
 using System.Windows.Forms;
 
 namespace Ixrodor.Overlay {
-  public delegate void WindowAttachHandler(OverlayTracker sender);
-
   /// <summary>
   /// Keeps the form attached to the window beneath it. A background thread polls that window and
   /// moves the form to keep the same relative margins.
@@ -18,7 +16,14 @@ namespace Ixrodor.Overlay {
     private readonly Thread worker;
 
     public event WindowAttachHandler Attached;
-    public bool Enabled = false;
+    /// <summary>
+    /// Keeps the form above the windows that come over it.
+    /// </summary>
+    public bool SuperTopMostEnabled = false;
+    /// <summary>
+    /// Attaches the form to the window beneath it and follows that window.
+    /// </summary>
+    public bool WindowAttachEnabled = false;
 
     private RelativeRectange relative;
 
@@ -60,6 +65,8 @@ namespace Ixrodor.Overlay {
     /// </summary>
     public void AttachGroundWindow() {
       wndSelf = form.Handle;
+      if (!WindowAttachEnabled)
+        return;
 
       Rectangle rectSelf = form.Bounds;
       IntPtr wndNext = IntPtr.Zero;
@@ -147,13 +154,12 @@ namespace Ixrodor.Overlay {
     }
 
     public void UpdateWindowLocation() {
-      if (!Enabled)
-        return;
-
       // Local copy so this pass uses one handle even if the UI thread reattaches meanwhile.
       IntPtr wndSelf = this.wndSelf;
 
-      if (wndAttached == IntPtr.Zero) {
+      if (wndAttached == IntPtr.Zero || !WindowAttachEnabled) {
+        if (!SuperTopMostEnabled)
+          return;
         IntPtr[] overlays = User32.GetOverlayingWindows(wndSelf);
         if (overlays.Length == 0)
           return; //I don't appear in other's view, so don't display.
@@ -166,6 +172,8 @@ namespace Ixrodor.Overlay {
         // Window unchanged: only re-assert topmost, and only when GetOverlayingWindows reports
         // something.
         if (rectNext == rectAttached) {
+          if (!SuperTopMostEnabled)
+            return;
           IntPtr[] overlays = User32.GetOverlayingWindows(wndSelf);
           if (overlays.Length == 0)
             return; //I don't appear in other's view, so don't display.

@@ -1,0 +1,58 @@
+namespace Nicort.Win32
+{
+	// The same wrappers under the program's older name.
+
+	public class User32 : Ixrodor.Win32.User32
+	{
+		private User32()
+		{
+		}
+	}
+
+	public class Windowsx : Ixrodor.Win32.Windowsx
+	{
+		private Windowsx()
+		{
+		}
+	}
+
+	public class Kernel32 : Ixrodor.Win32.Kernel32
+	{
+		private Kernel32()
+		{
+		}
+	}
+
+	public class Gdi32 : Ixrodor.Win32.Gdi32
+	{
+		private Gdi32()
+		{
+		}
+	}
+
+	public class Winmm : Ixrodor.Win32.Winmm
+	{
+		private Winmm()
+		{
+		}
+	}
+
+	public class DwmApi : Ixrodor.Win32.DwmApi
+	{
+		private DwmApi()
+		{
+		}
+	}
+
+	public enum WindowLongFlags
+	{
+		GWL_EXSTYLE = -20,
+		GWL_STYLE = -16,
+	}
+
+	public enum WindowStyles : uint
+	{
+		WS_EX_TRANSPARENT = 0x00000020,
+		WS_EX_LAYERED = 0x00080000,
+	}
+}

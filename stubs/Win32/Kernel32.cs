@@ -1,0 +1,55 @@
+// Stand-in for the Windows API's kernel32.dll (performance counter, thread priority, process id),
+// for Mono on Linux where it does not exist. The performance counter is the Stopwatch's.
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Ixrodor.Stubs.Win32Api
+{
+	public static class Kernel32
+	{
+		public const int THREAD_PRIORITY_HIGHEST = 2, THREAD_PRIORITY_TIME_CRITICAL = 15;
+
+		/// <summary>
+		/// The pseudo handle of the calling thread.
+		/// </summary>
+		private static readonly IntPtr currentThread = (IntPtr)(-2);
+
+		public static bool QueryPerformanceCounter(out long count)
+		{
+			count = Stopwatch.GetTimestamp();
+			return true;
+		}
+
+		public static bool QueryPerformanceFrequency(out long frequency)
+		{
+			frequency = Stopwatch.Frequency;
+			return true;
+		}
+
+		public static IntPtr GetCurrentThread()
+		{
+			return currentThread;
+		}
+
+		/// <summary>
+		/// Only the calling thread's priority can be set; time-critical and above is Highest.
+		/// </summary>
+		public static bool SetThreadPriority(IntPtr thread, int priority)
+		{
+			if (thread != currentThread)
+				return false;
+			Thread.CurrentThread.Priority =
+				priority >= THREAD_PRIORITY_HIGHEST ? ThreadPriority.Highest :
+				priority > 0 ? ThreadPriority.AboveNormal :
+				priority == 0 ? ThreadPriority.Normal :
+				priority > -2 ? ThreadPriority.BelowNormal : ThreadPriority.Lowest;
+			return true;
+		}
+
+		public static uint GetCurrentProcessId()
+		{
+			return (uint)Process.GetCurrentProcess().Id;
+		}
+	}
+}

@@ -1,6 +1,8 @@
-// Stand-in for the Windows API's kernel32.dll (performance counter, thread priority, process id),
-// for Mono on Linux where it does not exist. The performance counter is the Stopwatch's.
+// Stand-in for the Windows API's kernel32.dll (performance counter, thread priority, processes and
+// their handles), for Mono on Linux where it does not exist. The performance counter is the
+// Stopwatch's; a process handle is an entry of a table in this process.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
@@ -50,6 +52,36 @@ namespace Ixrodor.Stubs.Win32Api
 		public static uint GetCurrentProcessId()
 		{
 			return (uint)Process.GetCurrentProcess().Id;
+		}
+
+		private static readonly Dictionary<IntPtr, int> processes = new Dictionary<IntPtr, int>();
+		private static int lastHandle = 0x4000;
+
+		/// <summary>
+		/// A handle to a running process, or zero when there is no such process.
+		/// </summary>
+		public static IntPtr OpenProcess(uint desiredAccess, bool inheritHandle, uint processId)
+		{
+			try
+			{
+				Process.GetProcessById((int)processId).Dispose();
+			}
+			catch (ArgumentException)
+			{
+				return IntPtr.Zero;
+			}
+			lock (processes)
+			{
+				var handle = (IntPtr)(lastHandle += 4);
+				processes.Add(handle, (int)processId);
+				return handle;
+			}
+		}
+
+		public static bool CloseHandle(IntPtr handle)
+		{
+			lock (processes)
+				return processes.Remove(handle);
 		}
 	}
 }

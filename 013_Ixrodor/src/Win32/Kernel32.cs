@@ -50,6 +50,16 @@ namespace Ixrodor.Win32
 		{
 			return Api.Kernel32.GetCurrentProcessId();
 		}
+
+		public static IntPtr OpenProcess(uint desiredAccess, bool inheritHandle, uint processId)
+		{
+			return Api.Kernel32.OpenProcess(desiredAccess, inheritHandle, processId);
+		}
+
+		public static bool CloseHandle(IntPtr handle)
+		{
+			return Api.Kernel32.CloseHandle(handle);
+		}
 	}
 
 	public enum ThreadPriority

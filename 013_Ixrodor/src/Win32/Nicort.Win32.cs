@@ -1,3 +1,5 @@
+using System;
+
 namespace Nicort.Win32
 {
 	// The same wrappers under the program's older name.
@@ -21,6 +23,11 @@ namespace Nicort.Win32
 		private Kernel32()
 		{
 		}
+
+		public static IntPtr OpenProcess(ProcessAccess desiredAccess, bool inheritHandle, uint processId)
+		{
+			return OpenProcess((uint)desiredAccess, inheritHandle, processId);
+		}
 	}
 
 	public class Gdi32 : Ixrodor.Win32.Gdi32
@@ -42,6 +49,13 @@ namespace Nicort.Win32
 		private DwmApi()
 		{
 		}
+	}
+
+	[Flags]
+	public enum ProcessAccess : uint
+	{
+		QueryInformation = 0x0400,
+		VmRead = 0x0010,
 	}
 
 	public enum WindowLongFlags

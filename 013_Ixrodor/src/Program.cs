@@ -2,6 +2,7 @@ namespace Ixrodor
 {
 	using System;
 	using System.Windows.Forms;
+	using Ixrodor.Frontend.Configuration;
 
 	static partial class Program
 	{
@@ -11,5 +12,7 @@ namespace Ixrodor
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 		}
+
+		public static Preferences Preferences;
 	}
 }

@@ -22,6 +22,8 @@ namespace Ixrodor.Providers
 		{
 		}
 
+		public Uri PermanentUrl { get { return new Uri(ToString()); } }
+
 		/// <summary>
 		/// Reads "http://domain/name/"; the name may hold slashes (e.g. "game/1234").
 		/// </summary>

@@ -33,16 +33,16 @@ namespace Ixrodor.Frontend.Configuration {
             // refreshes even when only one flag changed.
             set {
                 this.alignment = value;
-                this.FirePropertyChanged("Alignment");
-                this.FirePropertyChanged("AlignmentIsTL");
-                this.FirePropertyChanged("AlignmentIsTR");
-                this.FirePropertyChanged("AlignmentIsTC");
-                this.FirePropertyChanged("AlignmentIsML");
-                this.FirePropertyChanged("AlignmentIsMR");
-                this.FirePropertyChanged("AlignmentIsMC");
-                this.FirePropertyChanged("AlignmentIsBL");
-                this.FirePropertyChanged("AlignmentIsBR");
-                this.FirePropertyChanged("AlignmentIsBC");
+                this.OnPropertyChanged("Alignment");
+                this.OnPropertyChanged("AlignmentIsTL");
+                this.OnPropertyChanged("AlignmentIsTR");
+                this.OnPropertyChanged("AlignmentIsTC");
+                this.OnPropertyChanged("AlignmentIsML");
+                this.OnPropertyChanged("AlignmentIsMR");
+                this.OnPropertyChanged("AlignmentIsMC");
+                this.OnPropertyChanged("AlignmentIsBL");
+                this.OnPropertyChanged("AlignmentIsBR");
+                this.OnPropertyChanged("AlignmentIsBC");
             }
         }
 

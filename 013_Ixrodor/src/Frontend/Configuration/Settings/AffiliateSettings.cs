@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using Ixrodor.Providers;
 
 namespace Ixrodor.Frontend.Configuration.Settings {
     /// <summary>

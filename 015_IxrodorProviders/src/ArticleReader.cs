@@ -43,7 +43,11 @@ namespace Ixrodor.Providers
 			if (archive == null)
 				return null;
 			if (Article != null)
+			{
+				if (archive.ServerTime.HasValue && archive.ResponseTime.HasValue)
+					Article.ServerToLocalTime = archive.ResponseTime.Value - archive.ServerTime.Value;
 				Article.RegisterComments(archive);
+			}
 			return archive.ToArray();
 		}
 	}

@@ -68,6 +68,11 @@ namespace Ixrodor.Providers
 		public bool IsTerminated { get { lock (comments) return terminated; } }
 
 		/// <summary>
+		/// How far the local clock is ahead of the thread's server, as the last read told.
+		/// </summary>
+		public TimeSpan ServerToLocalTime { get; internal set; }
+
+		/// <summary>
 		/// A reader of the thread's new comments; what its GetNewComments() returns is registered
 		/// here.
 		/// </summary>

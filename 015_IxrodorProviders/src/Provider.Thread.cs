@@ -24,6 +24,32 @@ namespace Ixrodor.Providers
 		private readonly Board board;
 		private readonly ThreadTracer tracer;
 		private TimeSpan duration;
+
+		/// <summary>
+		/// 読み込み間隔の初期値（遅延の上限）
+		/// </summary>
+		public static readonly TimeSpan InitialDuration = TimeSpan.FromSeconds(20);
+
+		/// <summary>
+		/// 巡回オプションを持たないスレッドマネージャを作成します。スレが終わると切断されます。
+		/// </summary>
+		/// <param name="board"></param>
+		public ThreadManager(Board board)
+			: this(board, null, null)
+		{
+		}
+
+		/// <summary>
+		/// ボードを巡回するスレッドマネージャを作成します。記事を指定した場合は同一タイトルの次スレへ移動します。
+		/// </summary>
+		/// <param name="board"></param>
+		/// <param name="bindingArticle"></param>
+		public ThreadManager(Board board, ArticleInfo? bindingArticle)
+			: this(board, bindingArticle.HasValue
+				? (FilterStrategy)new FilterStrategies.SimilarTitleFilter(board.Service, bindingArticle.Value.Title)
+				: new FilterStrategies.UnconditionalFilter(), new RankingStrategies.ActivityRanking())
+		{
+		}
 		
 		/// <summary>
 		/// スレッドマネージャを作成します。
@@ -201,6 +227,11 @@ namespace Ixrodor.Providers
 		public event CommentHandler<Article> OnReceiveComment;
 
 		/// <summary>
+		/// 記事上でコメントを受信したときに、そのメッセージとともに発生します。
+		/// </summary>
+		public event MessageHandler OnReceive;
+
+		/// <summary>
 		/// 受信タイムアウトしたときに発生します。
 		/// </summary>
 		public event TimeoutHandler<Article> OnTimeout;
@@ -236,6 +267,11 @@ namespace Ixrodor.Providers
 		internal void FireReceiveMessage(ThreadMonitor sender, Comment comment)
 		{
 			if (OnReceiveComment != null) OnReceiveComment(sender.Article, comment);
+			if (OnReceive != null) {
+				ArticleKey key = sender.Article.Key;
+				CommentContents contents = service.ExtractCommectContents(key, comment) ?? new CommentContents(comment, null, null, null, comment.Time);
+				OnReceive(new Message(key, contents));
+			}
 		}
 		
 		#endregion
@@ -497,6 +533,18 @@ namespace Ixrodor.Providers
 			if (tracer != null) {
 				tracer.ReportStatus(dict);
 			}
+		}
+		/// <summary>
+		/// サーバの時刻を、記事のサーバとの時計のずれを補正したローカル時刻にします。
+		/// </summary>
+		/// <param name="key"></param>
+		/// <param name="serverTime">サーバの時刻 (UTC)</param>
+		/// <returns></returns>
+		public DateTime GetLocalTime(ArticleKey key, DateTime serverTime)
+		{
+			Article article = service.FindArticle(key);
+			if (article != null) serverTime += article.ServerToLocalTime;
+			return serverTime.ToLocalTime();
 		}
 		/// <summary>
 		/// 指定したボードキーのボードを監視中の場合 true を返します。

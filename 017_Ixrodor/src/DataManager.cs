@@ -143,7 +143,7 @@ namespace Ixrodor
 			provider = new ThreadManager(this.Board, bindingArticle);
 			provider.OnReceive += provider_OnReceive;
 			provider.OnJoinArticle += provider_OnChangeArticle;
-			provider.OnDropArticle += provider_OnChangeArticle;
+			provider.OnExitArticle += provider_OnChangeArticle;
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace Ixrodor
 			provider = new ThreadManager(this.Board);
 			provider.OnReceive += provider_OnReceive;
 			provider.OnJoinArticle += provider_OnChangeArticle;
-			provider.OnDropArticle += provider_OnChangeArticle;
+			provider.OnExitArticle += provider_OnChangeArticle;
 		}
 
 		/// <summary>

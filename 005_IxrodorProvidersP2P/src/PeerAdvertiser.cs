@@ -1,4 +1,5 @@
 using System;
+using Asynchrony.Threading.Actors;
 namespace Ixrodor.Providers.P2P {
 	/// <summary>
 	/// 接続中の全セッションに対し、

@@ -1,4 +1,5 @@
 using System;
+using Asynchrony.Threading.Actors;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
@@ -77,7 +78,7 @@ namespace Ixrodor.Providers.P2P {
 		}
 
 		protected override TimeSpan? Maintain() {
-			KeyValuePair<PeerSession, SubscriberInfo>[] subs = subscribers.ToArrayLockedWith(subscribers);
+			KeyValuePair<PeerSession, SubscriberInfo>[] subs = subscribers.ToArrayLocked(subscribers);
 			if (subs.Length == 0) {
 				Console.WriteLine("NO SUBSCRIBERS: {0}", Thread.CurrentThread.Name);
 				// With nobody subscribed, check again after three minutes.

@@ -1,4 +1,5 @@
 using System;
+using Asynchrony.Threading.Actors;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;

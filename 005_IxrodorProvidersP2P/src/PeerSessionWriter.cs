@@ -1,4 +1,5 @@
 using System;
+using Asynchrony.Threading.Actors;
 using System.Linq;
 using System.Net.Sockets;
 using System.Web;

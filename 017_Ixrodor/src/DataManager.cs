@@ -220,7 +220,7 @@ namespace Ixrodor
 			}
 
 			p2pnet = new PeerManager(peerId, this.Board.Key, port);
-			p2pnet.OnDidEstablishSession += p2pnet_OnDidEstablishSession;
+			p2pnet.OnEstablishedSession += p2pnet_OnDidEstablishSession;
 			p2pnet.OnReceiveDirective += p2pnet_OnReceiveDirective;
 			p2pnet.OnReceiveMessage += p2pnet_OnReceiveMessage;
 		}

@@ -176,37 +176,11 @@ namespace Ixrodor
 		}
 
 		/// <summary>
-		/// Arguments are joined with "&amp;" as given, so callers must URL-encode them. Returns
-		/// null on any failure.
+		/// A GET of the lobby: see NetUtility.QueryOfficialServer.
 		/// </summary>
 		public static string QueryOfficialServer(string cginame, params string[] args)
 		{
-			try
-			{
-				string mime;
-				byte[] data = QueryUrl(LobbyUri + cginame + (args.Length == 0 ? "" : "?" + string.Join("&", args)), out mime);
-				if (data == null)
-					return null;
-				string r = Encoding.UTF8.GetString(data);
-
-				string tag = "<nicort:response>";
-				int j = r.IndexOf(tag);
-
-				// When the response is wrapped in nicort:response tags only the inner text is
-				// kept; a missing closing tag makes Substring throw, which returns null.
-				if (j >= 0)
-				{
-     				j += tag.Length;
-					int k = r.IndexOf("</nicort:response>", j);
-					r = r.Substring(j, k - j);
-				}
-
-				return r;
-			}
-			catch
-			{
-				return null;
-			}
+			return NetUtility.QueryOfficialServer(cginame, false, args);
 		}
 
 		/// <summary>
@@ -215,7 +189,7 @@ namespace Ixrodor
 		/// </summary>
 		public static IPAddress GetGlobalAddress()
 		{
-			string easl=QueryOfficialServer("p2p.php", "command=showaddress");
+			string easl=NetUtility.QueryOfficialServer("p2p.php", false, "command=showaddress");
 			if (easl == null)
 				return null;
 			return IPAddress.Parse(easl);
@@ -249,6 +223,17 @@ namespace Ixrodor
 			{
 				l=list.ToArray();
 				list.Clear();
+			}
+			return l;
+		}
+
+		public static KeyValuePair<K, V>[] FlushLocked<K, V>(this Dictionary<K, V> dict)
+		{
+			KeyValuePair<K, V>[] l;
+			lock (dict)
+			{
+				l = dict.ToArray();
+				dict.Clear();
 			}
 			return l;
 		}

@@ -1,0 +1,31 @@
+using System;
+
+namespace Asynchrony.Threading.Actors
+{
+	/// <summary>
+	/// An actor that calls Maintain again after the time it returns (at once for zero), or
+	/// earlier when RequestMaintaining is called; it ends on shutdown, when Maintain returns null
+	/// or when it throws.
+	/// </summary>
+	public abstract class Maintainer : Actor
+	{
+		protected abstract TimeSpan? Maintain();
+
+		public void RequestMaintaining()
+		{
+			Signal.Set();
+		}
+
+		protected override void Process()
+		{
+			while (!ShutdownRequested)
+			{
+				TimeSpan? next = Maintain();
+				if (next == null)
+					break;
+				if (next.Value > TimeSpan.Zero)
+					Signal.WaitOne(next.Value);
+			}
+		}
+	}
+}

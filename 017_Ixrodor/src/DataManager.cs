@@ -143,7 +143,7 @@ namespace Ixrodor
 			provider = new ThreadManager(this.Board, bindingArticle);
 			provider.OnReceive += provider_OnReceive;
 			provider.OnJoinArticle += provider_OnChangeArticle;
-			provider.OnDropArticle += provider_OnChangeArticle;
+			provider.OnExitArticle += provider_OnChangeArticle;
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace Ixrodor
 			provider = new ThreadManager(this.Board);
 			provider.OnReceive += provider_OnReceive;
 			provider.OnJoinArticle += provider_OnChangeArticle;
-			provider.OnDropArticle += provider_OnChangeArticle;
+			provider.OnExitArticle += provider_OnChangeArticle;
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace Ixrodor
 			}
 
 			p2pnet = new PeerManager(peerId, this.Board.Key, port);
-			p2pnet.OnDidEstablishSession += p2pnet_OnDidEstablishSession;
+			p2pnet.OnEstablishedSession += p2pnet_OnDidEstablishSession;
 			p2pnet.OnReceiveDirective += p2pnet_OnReceiveDirective;
 			p2pnet.OnReceiveMessage += p2pnet_OnReceiveMessage;
 		}

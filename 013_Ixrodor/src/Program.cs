@@ -1,18 +1,40 @@
 namespace Ixrodor
 {
 	using System;
+	using System.Threading;
 	using System.Windows.Forms;
 	using Ixrodor.Frontend.Configuration;
 
-	static partial class Program
+	static class Program
 	{
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
 		{
+			// A named mutex allows only one running instance; a second launch exits at once.
+			if (mutex.WaitOne(0) == false)
+				return;
+
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
+			Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
+
+			Program.Preferences = Preferences.Read();
+			// ID filters hold for the day they were made.
+			Program.Preferences.NgSettings.RemoveObsoleteFilters();
+
+			Application.Run(new StartupForm());
+		}
+
+		private static void Application_ApplicationExit(object sender, EventArgs e)
+		{
+			Program.Preferences.Write();
 		}
 
 		public static Preferences Preferences;
+
+		private static Mutex mutex = new Mutex (false, "nicort.viewer.exclusive_mutex");
 	}
 }

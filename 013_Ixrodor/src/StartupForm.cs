@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using Ixrodor.Frontend;
+using Ixrodor.Providers;
 
 namespace Ixrodor
 {
@@ -12,7 +16,7 @@ namespace Ixrodor
 	/// </summary>
 	public class StartupForm : System.Windows.Forms.Form, IStartupForm
 	{
-		System.Windows.Forms.Form OverlayForm;
+		ILiveWindow OverlayForm;
 		private System.ComponentModel.IContainer components;
 		private System.ComponentModel.BackgroundWorker threadLoadThreads;
 		private Panel panel2;
@@ -37,16 +41,16 @@ namespace Ixrodor
 			this.DesktopBounds
 				= Program.Preferences.MainWindowPref.GetProperBounds(this.DesktopBounds);
 
-			var boardlist = Ixrodor.Configuration.BoardList.Read();
-
-			foreach (var boardentry in boardlist.boardList) {
-				var vv = new Uri(boardentry.uri);
-				var boardPage = vv.AbsolutePath.Trim('/');
+			// The boards of every provider's board menu (the Bookmarks provider gives those of
+			// boardlist.xml), read on a pool thread: on Mono a web request begun on the UI thread
+			// completes through that thread, which would be waiting here.
+			var boardmenu = Task.Run(() => Provider.Providers.SelectMany(ReadBoardMenu).ToArray()).Result;
+			foreach (var boardentry in boardmenu) {
 				// Subitem 2 shows the top thread title and keeps its ArticleInfo in Tag; subitem 3
 				// shows its comment count.
-				var item = this.threadlist.Items.Add(boardPage);
-				item.Tag = new Board(new BoardInfo(vv.Host, boardPage));
-				item.SubItems.Add(boardentry.title);
+				var item = this.threadlist.Items.Add(boardentry.Desc.Name);
+				item.Tag = boardentry.GetBoard();
+				item.SubItems.Add(boardentry.Title);
 				item.SubItems.Add("");
 				item.SubItems.Add("");
 				item.SubItems.Add("");
@@ -54,8 +58,18 @@ namespace Ixrodor
 				// demand.
 				item.SubItems[2].Tag = null;
 			}
+		}
 
-			this.threadLoadThreads.RunWorkerAsync();
+		/// <summary>
+		/// A provider whose board menu cannot be read gives no boards.
+		/// </summary>
+		static IEnumerable<BoardInfo> ReadBoardMenu(Provider provider)
+		{
+			try {
+				return provider.CreateBoardMenu();
+			} catch {
+				return new BoardInfo[0];
+			}
 		}
 
 		private void threadLoadThreads_DoWork(object sender, DoWorkEventArgs e)
@@ -69,26 +83,25 @@ namespace Ixrodor
 						() => item = this.threadlist.Items[i]));
 
 					var board = (Board)item.Tag;
-					board.UpdateArticleList();
-
-					var articles = board.Articles;
+					var articles = board.CreateSnapshot().Menu;
 					threadlist.Invoke(
 						(System.Windows.Forms.MethodInvoker)
 						  delegate
 						  {
-							  // A null list is shown as a timeout, an empty one as not available.
-							  if (articles == null) {
+							  // A failed read is shown as a timeout, an empty list as not available.
+							  if (!articles.HasResponse) {
 								  item.SubItems[2].Text = "#TIMEOUT#";
 								  item.SubItems[3].Text = "?";
 							  }
-							  else if (articles.Length == 0) {
+							  else if (!articles.Any()) {
 								  item.SubItems[2].Text = "#N/A#";
 								  item.SubItems[3].Text = "?";
 							  }
 							  else {
-								  item.SubItems[2].Tag = articles[0];
-								  item.SubItems[2].Text = articles[0].Title;
-								  item.SubItems[3].Text = articles[0].CommentCount.ToString();
+								  var top = articles.First();
+								  item.SubItems[2].Tag = top;
+								  item.SubItems[2].Text = top.Title;
+								  item.SubItems[3].Text = top.CommentCount.ToString();
 							  }
 						  });
 				}
@@ -97,6 +110,8 @@ namespace Ixrodor
 
 		private void StartupForm_Load(object sender, EventArgs e)
 		{
+			// The worker reads the list through Invoke, which needs the window's handle.
+			this.threadLoadThreads.RunWorkerAsync();
 		}
 
 		private void threadlist_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -111,25 +126,43 @@ namespace Ixrodor
 				article = (ArticleInfo)threadlist.FocusedItem.SubItems[2].Tag;
 			}
 			else {
-				board.UpdateArticleList();
-				article = board.Articles[0];
+				article = Task.Run(() => board.CreateSnapshot()).Result.Menu.First();
 			}
 
-			DataManager manager;
-			// Only in server mode is the manager also told to start listening.
+			var manager = new DataManager(board);
+			manager.PrepareFetch(article);
+			// Only in server mode does the node also listen for peers.
 			if (becomeserver.Checked) {
-				manager = new DataManager(board, false, 38151);
-				manager.StartToListen();
+				manager.PreparePeer(Guid.NewGuid(), DataManager.DefaultListenPort);
 			}
 			else {
-				manager = new DataManager(board, false, true);
+				manager.PreparePeer(Guid.NewGuid());
 			}
-			this.OverlayForm = new OverlayForm(this, manager, article);
+			// The window subscribes to the manager before the comments start to come.
+			this.OverlayForm = CreateLiveWindow(manager);
+			this.OverlayForm.FormClosed += (s, ev) => RestoreState();
+			manager.StartFetch(article.GetArticle());
+			manager.StartPeering();
+			manager.StartToCollaborate();
 			this.OverlayForm.Show();
 			// The timer stays off while a live view is open; RestoreState turns it back on.
 			timer1.Enabled = false;
 
 			WindowState = FormWindowState.Minimized;
+		}
+
+		/// <summary>
+		/// The live window of the mode chosen in the preferences.
+		/// </summary>
+		static ILiveWindow CreateLiveWindow(DataManager manager)
+		{
+			var mode = Program.Preferences.MainWindow.LiveChatMode;
+			switch (mode) {
+			// Overlay: Views.OverlayGdi.OverlayForm, Balloon: Views.BulletinBoard.BalloonForm,
+			// Bbs: Views.BrowseView.BbsForm2, each as it is built.
+			default:
+				throw new NotSupportedException("ライブチャットのウインドウ (" + mode + ") がありません。");
+			}
 		}
 		public void RestoreState()
 		{

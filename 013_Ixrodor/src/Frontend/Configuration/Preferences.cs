@@ -157,6 +157,22 @@ namespace Ixrodor.Frontend.Configuration
 		[XmlAttribute ("deleteImagesCompletely")]
 		public bool DeleteImagesCompletely;
 
+		/// <summary>
+		/// Whether the message is shown as the user's own comment.
+		/// </summary>
+		public bool TreatAsMyComment(Message message)
+		{
+			return message.MyComment;
+		}
+
+		/// <summary>
+		/// Whether the message is shown as a reply to the user.
+		/// </summary>
+		public bool TreatAsReplyToMe(Message message)
+		{
+			return message.ReplyToMe;
+		}
+
 		// Graphics.
 
 		[XmlAttribute ("graphicsMode")]

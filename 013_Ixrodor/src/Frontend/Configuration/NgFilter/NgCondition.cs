@@ -74,8 +74,30 @@ namespace Ixrodor.Frontend.Configuration.NgFilter
 		/// </summary>
 		public bool Process(LiveChatMode mode, ref Message message)
 		{
-			// Written on the data layer's Message (Hash, Body), which is not in the build yet.
-			throw new NotImplementedException();
+			if ((ChatMode & mode) == 0 || string.IsNullOrEmpty(Expression))
+				return true;
+			// An ID matches whole; a text matches where it occurs in a line.
+			bool match = Target == NgTarget.Hash
+				? message.Hash == Expression
+				: Array.Exists(message.Body, line => line.Contains(Expression));
+			if (!match)
+				return true;
+			switch (Action)
+			{
+				case NgAction.Accept:
+					return false;
+				case NgAction.IgnoreComment:
+					message = null;
+					return false;
+				case NgAction.ReplaceComment:
+					message.Body = new[] { Replacement ?? "" };
+					return true;
+				default:
+					// RemoveText and ReplaceText
+					string text = Action == NgAction.ReplaceText ? Replacement ?? "" : "";
+					message.Body = Array.ConvertAll(message.Body, line => line.Replace(Expression, text));
+					return true;
+			}
 		}
 	}
 }

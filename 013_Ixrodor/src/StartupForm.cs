@@ -202,8 +202,9 @@ namespace Ixrodor
 		private void StartupForm_Move(object sender, EventArgs e)
 		{
 			// Wired to both Move and Resize; only normal-state bounds are saved, so minimized or
-			// maximized bounds are not remembered.
-			if (WindowState == FormWindowState.Normal) {
+			// maximized bounds are not remembered. The layout of InitializeComponent (scaled to the
+			// system font) resizes the form before the saved bounds are read, and is not saved.
+			if (this.IsHandleCreated && WindowState == FormWindowState.Normal) {
 				Program.Preferences.MainWindowPref.Bounds = this.DesktopBounds;
 			}
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -13,7 +14,7 @@ namespace Ixrodor.Tests.Viewer
 	public class StartupFormTests
 	{
 		[Fact]
-		public void BoardListShowsEachBoardsTopThread()
+		public void BoardListShowsEachBoardsTopThreadWhereTheWindowWasLeft()
 		{
 			using (var server = new StandInServer())
 			using (new WorkingFolder())
@@ -21,10 +22,13 @@ namespace Ixrodor.Tests.Viewer
 				server.Write("live23.2ch.net/livenhk/subject.txt", "1300000000.dat<>実況スレ (12)\n1300000100.dat<>次スレ (1)\n", "shift_jis");
 				File.WriteAllText("boardlist.xml", "<bookmark><board title=\"番組ch(NHK)\" url=\"http://live23.2ch.net/livenhk/\" /></bookmark>");
 				Program.Preferences = new Preferences();
+				Program.Preferences.MainWindowPref.Bounds = new Rectangle(120, 90, 700, 500);
 				string[] row = null;
+				var bounds = Rectangle.Empty;
 				var ui = new Thread(() =>
 				{
 					var form = new StartupForm();
+					bounds = form.DesktopBounds;
 					var list = form.Controls.OfType<ListView>().Single();
 					var timer = new System.Windows.Forms.Timer { Interval = 100 };
 					timer.Tick += (sender, e) =>
@@ -43,6 +47,7 @@ namespace Ixrodor.Tests.Viewer
 				ui.Start();
 				Assert.True(ui.Join(TimeSpan.FromSeconds(30)));
 				Assert.Equal(new[] { "livenhk", "番組ch(NHK)", "実況スレ", "12" }, row);
+				Assert.Equal(new Rectangle(120, 90, 700, 500), bounds);
 			}
 		}
 	}

@@ -253,6 +253,12 @@ namespace Ixrodor
 			return l;
 		}
 
+		public static void EnqueueLocked<T>(this Queue<T> queue, T item)
+		{
+			lock (queue)
+				queue.Enqueue(item);
+		}
+
 		public static T[] ToArrayLocked<T>(this List<T> list)
 		{
 			lock(list)

@@ -72,7 +72,7 @@ namespace Ixrodor.Providers.Twitter {
             if (!string.IsNullOrEmpty(follow)) // Specifies the users, by ID, to receive public tweets from.
                 p["follow"] = follow;
             if (!string.IsNullOrEmpty(location)) // Specifies a set of bounding boxes to track.
-                p["location"] = location;
+                p["locations"] = location;
 
             // The caller owns the returned response and must dispose it to close the stream.
             return RequestForResponse(STATUS_FILTER_URL, "POST", p);

@@ -52,6 +52,9 @@ namespace Ixrodor.Providers.Twitter
             this.track = param["track"];
             this.follow = param["follow"];
             this.locations = param["locations"];
+            // A channel of the board menu has no query: its name is its hashtags joined by '-'.
+            if (param.Count == 0)
+                this.track = "#" + this.desc.Name.Replace("-", ",#");
 
             // The reader starts as soon as the object is built, so posts can queue before the
             // first call to GetNewCommentsImpl.

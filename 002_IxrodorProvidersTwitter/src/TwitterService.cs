@@ -238,7 +238,7 @@ namespace Ixrodor.Providers.Twitter {
         #region CreatePostingSession
 
         protected override PostingSession CreatePostingSessionImpl(ArticleDesc desc, string author, string mailto, string[] body) {
-            throw new NotSupportedException();
+            return new TwitterPostingSession(desc, author, mailto, body);
         }
 
         #endregion

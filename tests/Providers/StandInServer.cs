@@ -6,6 +6,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+// The stand-in is the process-wide default proxy while it runs, so test classes run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Ixrodor.Tests.Providers
 {
 	/// <summary>

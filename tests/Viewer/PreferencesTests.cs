@@ -6,7 +6,6 @@ using Xunit;
 
 namespace Ixrodor.Tests.Viewer
 {
-	[Collection("Viewer")]
 	public class PreferencesTests
 	{
 		[Fact]

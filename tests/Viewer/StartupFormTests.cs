@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Ixrodor.Tests.Viewer
 {
-	[Collection("Viewer")]
 	public class StartupFormTests
 	{
 		[Fact]

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
-using Xunit;
 
 namespace Ixrodor.Tests.Viewer
 {
 	/// <summary>
 	/// The viewer keeps preferences.xml and reads boardlist.xml in its working folder; its tests
-	/// run one at a time, each in a new temporary working folder.
+	/// each run in a new temporary working folder (test classes run one at a time).
 	/// </summary>
-	[CollectionDefinition("Viewer", DisableParallelization = true)]
 	public sealed class WorkingFolder : IDisposable
 	{
 		public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "nicort-" + Guid.NewGuid().ToString("N"));

@@ -119,6 +119,12 @@ namespace Ixrodor.Frontend.Configuration
 		[XmlElement ("provider")]
 		public ProviderSettings Provider = new ProviderSettings ();
 
+		/// <summary>
+		/// Keeps the Twitter service's access token across runs.
+		/// </summary>
+		[XmlElement ("twitter")]
+		public Twitter Twitter = new Twitter ();
+
 		[XmlAttribute ("amazonAssociateTag")]
 		public string AssociateTag;
 

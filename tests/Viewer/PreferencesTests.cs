@@ -1,7 +1,10 @@
+using System;
 using System.Drawing;
 using Ixrodor.Frontend;
 using Ixrodor.Frontend.Configuration;
+using Ixrodor.Frontend.Configuration.NgFilter;
 using Ixrodor.Frontend.Configuration.Settings;
+using Ixrodor.Providers;
 using Xunit;
 
 namespace Ixrodor.Tests.Viewer
@@ -33,6 +36,33 @@ namespace Ixrodor.Tests.Viewer
 				Assert.Equal(BalloonPosition.TopLeft, run2.BalloonWindow.Position);
 				Assert.Equal("abcd1234", Assert.Single(run2.NgSettings.Filters).Expression);
 			}
+		}
+
+		static Message Comment(string hash, string body)
+		{
+			var comment = new Comment(1, DateTime.UtcNow, new[] { body }, null, CommentType.Normal);
+			return new Message(ArticleKey.Invalid, new CommentContents(comment, null, null, hash, null));
+		}
+
+		[Fact]
+		public void NgFiltersDropInTheirModesAndIdFiltersLastTheDay()
+		{
+			var ng = new NgSettings();
+			ng.AddNgId("abcd1234", LiveChatMode.ALL);
+			ng.AddNgWord("ほげ", LiveChatMode.Balloon);
+
+			var m = Comment("abcd1234", "こんにちは");
+			ng.ProcessMessage(LiveChatMode.Overlay, ref m);
+			Assert.Null(m);
+			m = Comment("efgh5678", "ほげほげ");
+			ng.ProcessMessage(LiveChatMode.Overlay, ref m);
+			Assert.NotNull(m);
+			ng.ProcessMessage(LiveChatMode.Balloon, ref m);
+			Assert.Null(m);
+
+			ng.Filters[0].UpdateUtcTime = DateTime.UtcNow.AddDays(-1);
+			ng.RemoveObsoleteFilters();
+			Assert.Equal(NgTarget.Body, Assert.Single(ng.Filters).Target);
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 
 namespace Ixrodor.Providers.P2P {
 	/// <summary>
@@ -10,7 +11,7 @@ namespace Ixrodor.Providers.P2P {
 	/// 拡散(PeerAdvertiser)、取得の割り振り(PeerConductor)を持ち、確立したセッションのパケットに応じる。
 	/// </summary>
 	/// <remarks>
-	/// コマンド: BYE(終了), INTRODUCE(ノード情報の要求), NODE ノード..., SUBSCRIBE_ARTICLE 記事...,
+	/// コマンド: BYE(終了), INTRODUCE(ノード情報の要求), ENTRYPOINT 送り手の到達先..., NODE ノード..., SUBSCRIBE_ARTICLE 記事...,
 	/// COMMENT 記事 番号 時刻 種別 本文行数 本文... データ..., PRODUCT 種別 ID タグ 記事...;
 	/// その他(RETRIEVE, BOOST)は指示として OnReceiveDirective に [コマンド, 引数...] で渡す。
 	/// </remarks>
@@ -27,6 +28,9 @@ namespace Ixrodor.Providers.P2P {
 		readonly List<PeerSession> sessions = new List<PeerSession>();
 		readonly List<IPEndPoint> entrypoints = new List<IPEndPoint>();
 		ArticleKey[] subscriptions = new ArticleKey[0];
+		bool shuttingDown;
+		/// <summary>受け取ったコメントと送ってきたセッション(そこへは送り返さない)</summary>
+		readonly ConditionalWeakTable<Comment, PeerSession> receivedFrom = new ConditionalWeakTable<Comment, PeerSession>();
 
 		/// <summary>セッションが確立した(Passive: 相手から接続してきた)</summary>
 		public event SessionHandler OnEstablishedSession;
@@ -84,12 +88,15 @@ namespace Ixrodor.Providers.P2P {
 				session.Start();
 			} catch(Exception e) {
 				Console.WriteLine("P2P SESSION FAILED: {0} ({1})", e.Message, session);
-				client.Close();
 				return;
 			}
-			if(session.ListeningPort > 0)
-				session.EntryPointList = new[] { new IPEndPoint(session.RemoteEndPoint.Address, session.ListeningPort) };
-			lock(sessions) sessions.Add(session);
+			lock(sessions) {
+				if(!shuttingDown) sessions.Add(session);
+			}
+			if(shuttingDown) {
+				session.ShutdownPassively();
+				return;
+			}
 			var handler = OnEstablishedSession;
 			if(handler != null) handler(session);
 			AdvertiseNodeInfo(session);
@@ -130,12 +137,12 @@ namespace Ixrodor.Providers.P2P {
 			lock(entrypoints) if(!entrypoints.Contains(endpoint)) entrypoints.Add(endpoint);
 		}
 
-		/// <summary>自ノードと既知のノードを相手に知らせる(相手自身は除く)。</summary>
+		/// <summary>自ノードの到達先(ENTRYPOINT)と、相手自身を除く既知のノード(NODE)を相手に知らせる。</summary>
 		internal void AdvertiseNodeInfo(PeerSession session) {
-			var nodes = GetEntryPoints(session).Select(ep => new NodeInfo(ep))
-				.Concat(maintainer.GetCachedNodeInfo().Where(n => !n.Failed))
-				.Where(n => !session.EntryPointList.Contains(n.EndPoint) && !n.EndPoint.Equals(session.RemoteEndPoint))
-				.Distinct()
+			var own = GetEntryPoints(session).Select(NetUtility.Serialize).ToArray();
+			if(own.Length > 0) session.SendNotify("ENTRYPOINT", own);
+			var nodes = maintainer.GetCachedNodeInfo()
+				.Where(n => !n.Failed && !session.EntryPointList.Contains(n.EndPoint))
 				.Select(n => n.Serialize(session)).ToArray();
 			if(nodes.Length > 0) session.SendNotify("NODE", nodes);
 		}
@@ -150,14 +157,16 @@ namespace Ixrodor.Providers.P2P {
 			});
 		}
 
-		/// <summary>コメントを source(受け取ったセッション)以外の全セッションに送る。</summary>
+		/// <summary>コメントを、それを送ってきたセッション以外の全セッションに送る。</summary>
 		public void Broadcast(object source, ArticleKey key, Comment comment) {
+			PeerSession from;
+			receivedFrom.TryGetValue(comment, out from);
 			var args = new List<string> { key.ToString(), comment.Number.ToString(), comment.Time.ToBinary().ToString(), ((int)comment.Type).ToString(), comment.Body.Length.ToString() };
 			args.AddRange(comment.Body);
 			args.AddRange(comment.Data ?? new string[0]);
 			var packet = args.ToArray();
 			ForEachSession(new Version(0, 0), session => {
-				if(session != source) session.SendNotify("COMMENT", packet);
+				if(session != source && session != from) session.SendNotify("COMMENT", packet);
 				return true;
 			});
 		}
@@ -181,8 +190,15 @@ namespace Ixrodor.Providers.P2P {
 			case "INTRODUCE":
 				AdvertiseNodeInfo(session);
 				return;
+			case "ENTRYPOINT":
+				session.EntryPointList = values.Select(v => NetUtility.GetEndPoint(v, false)).ToArray();
+				foreach(var endpoint in session.EntryPointList) maintainer.RegisterNode(new NodeInfo(endpoint));
+				return;
 			case "NODE":
 				foreach(var line in values) maintainer.RegisterNode(NodeInfo.Parse(line, session.ProtocolVersion));
+				return;
+			case "COMMENT":
+				ReceiveComment(session, values);
 				return;
 			case "SUBSCRIBE_ARTICLE":
 				conductor.UpdateSubscriptions(session, values.Select(ArticleKey.Parse).ToArray());
@@ -192,6 +208,19 @@ namespace Ixrodor.Providers.P2P {
 			var args = new[] { packet.Command }.Concat(values).ToArray();
 			if(handler == null || !handler(session, args))
 				Console.WriteLine("P2P UNKNOWN COMMAND: {0} ({1})", packet.Command, session);
+		}
+
+		/// <summary>受け取ったコメントを、記事を読み込んでいればそのサービスで読み解いて Warning として知らせる。</summary>
+		void ReceiveComment(PeerSession session, string[] values) {
+			var key = ArticleKey.Parse(values[0]);
+			var lines = int.Parse(values[4]);
+			var comment = new Comment(int.Parse(values[1]), DateTime.FromBinary(long.Parse(values[2])),
+				values.Skip(5).Take(lines).ToArray(), values.Skip(5 + lines).ToArray(), (CommentType)int.Parse(values[3]));
+			receivedFrom.Add(comment, session);
+			var article = Service.SearchArticle(key);
+			var contents = article == null ? null : article.Service.ExtractCommectContents(key, comment);
+			var handler = OnReceiveMessage;
+			if(handler != null) handler(new Message(MessageType.Warning, key, contents ?? new CommentContents(comment, null, null, null, comment.Time)));
 		}
 
 		void FireShutdownSession(PeerSession session) {
@@ -240,18 +269,22 @@ namespace Ixrodor.Providers.P2P {
 			conductor.ReportStatus(dict);
 		}
 
-		/// <summary>待ち受けと各スレッドを止め、全セッションに BYE を送って閉じる。</summary>
+		/// <summary>待ち受けを止め、全セッションに BYE を送って閉じてから各スレッドを止める。</summary>
 		public void Shutdown() {
+			PeerSession[] list;
+			lock(sessions) {
+				shuttingDown = true;
+				list = sessions.ToArray();
+			}
 			if(listener != null) listener.Dispose();
-			maintainer.ShutdownAsync();
-			advertiser.ShutdownAsync();
-			conductor.ShutdownAsync();
-			var list = GetSessionList();
 			foreach(var session in list) {
 				FireShutdownSession(session);
 				session.ShutdownPassively();
 			}
 			foreach(var session in list) session.WaitForExit();
+			maintainer.ShutdownAsync();
+			advertiser.ShutdownAsync();
+			conductor.ShutdownAsync();
 			maintainer.WaitForExit();
 			advertiser.WaitForExit();
 			conductor.WaitForExit();

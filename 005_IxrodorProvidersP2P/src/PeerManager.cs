@@ -27,7 +27,6 @@ namespace Ixrodor.Providers.P2P {
 		readonly PeerConductor conductor;
 		readonly List<PeerSession> sessions = new List<PeerSession>();
 		readonly List<IPEndPoint> entrypoints = new List<IPEndPoint>();
-		ArticleKey[] subscriptions = new ArticleKey[0];
 		bool shuttingDown;
 		/// <summary>受け取ったコメントと送ってきたセッション(そこへは送り返さない)</summary>
 		readonly ConditionalWeakTable<Comment, PeerSession> receivedFrom = new ConditionalWeakTable<Comment, PeerSession>();
@@ -100,9 +99,6 @@ namespace Ixrodor.Providers.P2P {
 			var handler = OnEstablishedSession;
 			if(handler != null) handler(session);
 			AdvertiseNodeInfo(session);
-			var keys = subscriptions;
-			if(keys.Length > 0 && session.ProtocolVersion >= Protocol.VersionToSubscribeArticle)
-				session.SendNotify("SUBSCRIBE_ARTICLE", keys.Select(k => k.ToString()).ToArray());
 		}
 
 		internal PeerSession[] GetSessionList() {
@@ -147,9 +143,8 @@ namespace Ixrodor.Providers.P2P {
 			if(nodes.Length > 0) session.SendNotify("NODE", nodes);
 		}
 
-		/// <summary>監視中の記事を全セッションに知らせる(新しいセッションにも確立時に知らせる)。</summary>
+		/// <summary>監視中の記事を全セッションに知らせる。</summary>
 		public void Subscribe(ArticleKey[] keys) {
-			subscriptions = keys;
 			var args = keys.Select(k => k.ToString()).ToArray();
 			ForEachSession(Protocol.VersionToSubscribeArticle, session => {
 				session.SendNotify("SUBSCRIBE_ARTICLE", args);

@@ -3,9 +3,9 @@ using System;
 namespace Asynchrony.Threading.Actors
 {
 	/// <summary>
-	/// An actor that calls Maintain again after the time it returns (at once for zero), or
-	/// earlier when RequestMaintaining is called; it ends on shutdown, when Maintain returns null
-	/// or when it throws.
+	/// An actor that calls Maintain again after the time it returns (at once for zero; for null,
+	/// only when asked), or earlier when RequestMaintaining is called; it ends on shutdown or when
+	/// Maintain throws.
 	/// </summary>
 	public abstract class Maintainer : Actor
 	{
@@ -22,8 +22,8 @@ namespace Asynchrony.Threading.Actors
 			{
 				TimeSpan? next = Maintain();
 				if (next == null)
-					break;
-				if (next.Value > TimeSpan.Zero)
+					Signal.WaitOne();
+				else if (next.Value > TimeSpan.Zero)
 					Signal.WaitOne(next.Value);
 			}
 		}

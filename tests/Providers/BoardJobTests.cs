@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Ixrodor.Tests.Providers
 {
-	public class BoardJobTests : IClassFixture<StandInServer>
+	[Collection(StandInServer.Collection)]
+	public class BoardJobTests
 	{
 		readonly StandInServer server;
 

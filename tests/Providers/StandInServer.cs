@@ -5,15 +5,25 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Xunit;
 
 namespace Ixrodor.Tests.Providers
 {
+	/// <summary>
+	/// Tests that use the stand-in server run one at a time, since it is the process's web proxy.
+	/// </summary>
+	[CollectionDefinition(StandInServer.Collection)]
+	public class StandInCollection : ICollectionFixture<StandInServer>
+	{
+	}
+
 	/// <summary>
 	/// The stand-in server (out/Ixrodor.Stubs.exe) on a free loopback port with a temporary data
 	/// folder, set as the default web proxy while it runs.
 	/// </summary>
 	public sealed class StandInServer : IDisposable
 	{
+		public const string Collection = "stand-in server";
 		public readonly string Data = Path.Combine(Path.GetTempPath(), "ixrodor-" + Guid.NewGuid().ToString("N"));
 		readonly Process process;
 		readonly IWebProxy saved = WebRequest.DefaultWebProxy;

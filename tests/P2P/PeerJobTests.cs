@@ -15,7 +15,8 @@ namespace Ixrodor.Tests.P2P
 	/// <summary>
 	/// Two nodes in one process on loopback, with the stand-in server as the lobby and the board.
 	/// </summary>
-	public class PeerJobTests : IClassFixture<StandInServer>
+	[Collection(StandInServer.Collection)]
+	public class PeerJobTests
 	{
 		static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 		readonly StandInServer server;

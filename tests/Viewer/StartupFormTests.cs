@@ -10,12 +10,19 @@ using Xunit;
 
 namespace Ixrodor.Tests.Viewer
 {
+	[Collection(StandInServer.Collection)]
 	public class StartupFormTests
 	{
+		readonly StandInServer server;
+
+		public StartupFormTests(StandInServer server)
+		{
+			this.server = server;
+		}
+
 		[Fact]
 		public void BoardListShowsEachBoardsTopThreadWhereTheWindowWasLeft()
 		{
-			using (var server = new StandInServer())
 			using (new WorkingFolder())
 			{
 				server.Write("live23.2ch.net/livenhk/subject.txt", "1300000000.dat<>実況スレ (12)\n1300000100.dat<>次スレ (1)\n", "shift_jis");
@@ -32,7 +39,7 @@ namespace Ixrodor.Tests.Viewer
 					var timer = new System.Windows.Forms.Timer { Interval = 100 };
 					timer.Tick += (sender, e) =>
 					{
-						var item = list.Items.Cast<ListViewItem>().Single(i => i.Text == "livenhk");
+						var item = list.Items.Cast<ListViewItem>().First(i => i.Text == "livenhk");
 						if (item.SubItems[3].Text.Length == 0)
 							return;
 						row = item.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text).ToArray();

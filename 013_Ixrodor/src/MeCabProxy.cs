@@ -18,8 +18,9 @@ namespace Ixrodor
 
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
 		static extern IntPtr mecab_new2(string arg);
+		// The answer is MeCab's own buffer: read with Marshal.PtrToStringAnsi, never freed here.
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
-		static extern string mecab_sparse_tostr(IntPtr m, string str);
+		static extern IntPtr mecab_sparse_tostr(IntPtr m, string str);
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
 		static extern void mecab_destroy(IntPtr m);
 
@@ -30,9 +31,9 @@ namespace Ixrodor
 			this.stub = !Program.Preferences.LiveWindowPref.UseMeCab;
 
 			if (!this.stub) {
-				// The -Ochasen output is parsed by Analyze as tab-separated lines with a
+				// MeCab's default output is parsed by Analyze as tab-separated lines with a
 				// comma-separated part of speech in the second field.
-				this.mecab = mecab_new2(("-Ochasen"));
+				this.mecab = mecab_new2("");
 			}
 		}
 
@@ -96,7 +97,7 @@ namespace Ixrodor
 			string ret;
 			// Calls on the single native handle are serialised.
 			lock (this) {
-				ret = mecab_sparse_tostr(mecab, text);
+				ret = Marshal.PtrToStringAnsi(mecab_sparse_tostr(mecab, text));
 			}
 			string[] lines = ret.Split('\r', '\n');
 			// Lines without a tab are dropped.

@@ -49,6 +49,9 @@ namespace Ixrodor.Frontend.Configuration.Settings {
         [XmlElement("position")]
         public PositionSettings Position = new PositionSettings();
 
+        [XmlElement("postingWindow")]
+        public PostingWindow PostingWindow = new PostingWindow();
+
         // スタイル
 
         [XmlAttribute("viewStyle")]
@@ -216,5 +219,13 @@ namespace Ixrodor.Frontend.Configuration.Settings {
 
         [XmlAttribute("transparentMouseGuideClicked")]
         public bool TransparentMouseGuideClicked { get; set; }
+    }
+
+    /// <summary>
+    /// 書き込みウインドウ
+    /// </summary>
+    public class PostingWindow {
+        [XmlElement("position")]
+        public PositionSettings Position = new PositionSettings();
     }
 }

@@ -5,33 +5,10 @@ using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Net.Evrelix.Nicort;
+using Ixrodor.Providers;
 
 namespace Ixrodor.Frontend.Views.OverlayView
 {
-	/// <summary>
-	/// Each field is an inset fraction from that edge. Example: L=0.1, R=0.2 on a 100-wide rect at
-	/// x=0 gives x 10, width 70.
-	/// </summary>
-	public struct RelativeRectange
-	{
-		public double L;
-		public double T;
-		public double R;
-		public double B;
-
-		public Rectangle GetAbsoluteRect(Rectangle rc)
-		{
-			double l = rc.Left + rc.Width * L;
-			double r = rc.Right - rc.Width * R;
-			double t = rc.Top + rc.Height * T;
-			double b = rc.Bottom - rc.Height * B;
-			return new Rectangle(
-				(int)l , (int)t ,
-				(int)(r - l) , (int)(b - t));
-		}
-	}
-
 	public class PostingForm : Form
 	{
 		private readonly Service service;
@@ -39,6 +16,8 @@ namespace Ixrodor.Frontend.Views.OverlayView
 		private readonly HttpPostingContext context = new HttpPostingContext();
 
 		private PostingSession session = null;
+
+		private readonly PostingManager postManager;
 
 		private Size savedCurSize = Size.Empty;
 		private Size savedMinSize = Size.Empty;
@@ -96,6 +75,15 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			InitializeComponent();
 			tabBody.BackColor = SystemColors.Control;
 			tabAttr.BackColor = SystemColors.Control;
+		}
+
+		/// <summary>
+		/// The posting window of a live window: the manager hears of each comment the board took.
+		/// </summary>
+		internal PostingForm(PostingManager postManager, Ixrodor.Providers.ThreadManager manager)
+			: this(manager)
+		{
+			this.postManager = postManager;
 		}
 
 		protected override void Dispose(bool disposing)
@@ -312,10 +300,12 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			// Restores the saved window bounds, clamped by the preferences helper.
 			DesktopBounds = Program.Preferences.OverlayWindow.PostingWindow.Position.GetProperBounds(DesktopBounds);
 			updateArticleList(false);
+			manager.OnJoinArticle += manager_OnJoinArticle;
 		}
 
 		private void PostingForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
+			manager.OnJoinArticle -= manager_OnJoinArticle;
 			clearList();
 			Rectangle bounds = DesktopBounds;
 			// While deactivated the window is collapsed, so the size saved at deactivation is
@@ -327,7 +317,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			Program.Preferences.OverlayWindow.PostingWindow.Position.Bounds = bounds;
 		}
 
-		protected override bool ProcessKeyPreview(ref Message m)
+		protected override bool ProcessKeyPreview(ref System.Windows.Forms.Message m)
 		{
 			switch ((int)m.Msg)
 			{
@@ -510,6 +500,10 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			}
 			else if (txt.Contains("<!-- 2ch_X:true -->") || txt.Contains("書きこみが終わりました"))
 			{
+				if (postManager != null)
+				{
+					postManager.Announce(session.ArticleDesc.Key, session.Body);
+				}
 				startToCountDown();
 				body.Text = string.Empty;
 				session = null;
@@ -671,6 +665,23 @@ namespace Ixrodor.Frontend.Views.OverlayView
 					updateArticleList(true);
 				}
 			}));
+		}
+
+		/// <summary>
+		/// Starts a reply: an anchor to the comment at the caret, and the comment's thread chosen.
+		/// </summary>
+		internal void ReplyTo(ArticleKey key, int number)
+		{
+			body.SelectedText = ">>" + number + Environment.NewLine;
+			for (int i = 0 ; i < articlelist.Items.Count ; ++i)
+			{
+				if (key == ((ArticleListItem)articlelist.Items[i]).Key && articlelist.SelectedIndex != i)
+				{
+					articlelist.SelectedIndex = i;
+					session = null;
+				}
+			}
+			body.Focus();
 		}
 
 		public void UpdateArticleListAsync()

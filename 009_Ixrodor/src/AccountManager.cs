@@ -30,6 +30,18 @@ namespace Ixrodor
         /// 通行証が必要な先行配信ネットワークを利用できます。
         /// </summary>
         PriorNetworking = 1 << 2,
+        /// <summary>
+        /// 実況アプリに連動したマウス透過の自動切り替え（運営・開発支援）。
+        /// </summary>
+        Forward = Functional,
+        /// <summary>
+        /// アンカーの行を空けてコメントを読みやすくする（特典）。
+        /// </summary>
+        ReadComment = Additional,
+        /// <summary>
+        /// アンカー先のコメントを表示する（特典）。
+        /// </summary>
+        User = Additional,
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners;
 
 namespace Ixrodor
 {
@@ -106,15 +107,18 @@ namespace Ixrodor
 					e => e[0]).ToArray();
 		}
 
-		public bool Condense(RenderItem item, IEnumerable<RenderItem> items)
+		/// <summary>
+		/// Whether text is like one of the comments on the canvas.
+		/// </summary>
+		public bool Condense(string text, DynamicCanvas canvas)
 		{
 			if (this.stub) {
 				return false;
 			}
 
-			var tokens = this.Analyze(PreprocessToken(item.Text));
+			var tokens = this.Analyze(PreprocessToken(text));
 
-			foreach (var x in items) {
+			foreach (var x in canvas.ToStringList()) {
 				var len = 0;
 				var sum = 0;
 
@@ -123,7 +127,7 @@ namespace Ixrodor
 				foreach (var s in tokens) {
 					len += s.Length;
 					for (int i = 0; i < s.Length; i++) {
-						if (x.Text.Contains(s[i])) {
+						if (x.Contains(s[i])) {
 							++sum;
 						}
 					}
@@ -132,7 +136,6 @@ namespace Ixrodor
 				// Text with no nouns or verbs gives len 0 and joins the first candidate; the first
 				// match wins.
 				if (len == 0 || (100 * sum / len >= SIMILARITY_THRETHOULD)) {
-					item.Pioneer = x;
 					return true;
 				}
 			}

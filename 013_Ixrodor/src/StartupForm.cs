@@ -160,6 +160,7 @@ namespace Ixrodor
 			switch (mode) {
 			// Overlay: Views.OverlayGdi.OverlayForm, Balloon: Views.BulletinBoard.BalloonForm,
 			// Bbs: Views.BrowseView.BbsForm2, each as it is built.
+			case LiveChatMode.Overlay: return new Frontend.Views.OverlayGdi.OverlayForm(manager, new Frontend.Views.OverlayGdi.Visualets.Motherlet(manager));
 			default:
 				throw new NotSupportedException("ライブチャットのウインドウ (" + mode + ") がありません。");
 			}

@@ -91,6 +91,15 @@ namespace Ixrodor.Providers
 			return comment;
 		}
 
+		/// <summary>
+		/// The comments held whose numbers are in range, in order.
+		/// </summary>
+		public Comment[] GetComments(CommentRange range)
+		{
+			lock (comments)
+				return comments.Where(c => c.Key >= range.StartNumber && c.Key <= range.LastNumber).Select(c => c.Value).ToArray();
+		}
+
 		public void RegisterComment(Comment comment)
 		{
 			RegisterComments(new[] { comment });

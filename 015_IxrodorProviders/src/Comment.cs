@@ -129,5 +129,13 @@ namespace Ixrodor.Providers
 	{
 		public int StartNumber;
 		public int LastNumber;
+
+		/// <summary>
+		/// As an anchor writes it: "5" or "5-7".
+		/// </summary>
+		public override string ToString()
+		{
+			return StartNumber == LastNumber ? StartNumber.ToString() : StartNumber + "-" + LastNumber;
+		}
 	}
 }

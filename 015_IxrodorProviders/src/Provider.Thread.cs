@@ -237,6 +237,14 @@ namespace Ixrodor.Providers
 		public event TimeoutHandler<Article> OnTimeout;
 
 		/// <summary>
+		/// Occurs when reads of the board's thread menu time out (only with automatic moving).
+		/// </summary>
+		public event TimeoutHandler<Board> OnMenuTimeout {
+			add { if (tracer != null) tracer.OnMenuTimeout += value; }
+			remove { if (tracer != null) tracer.OnMenuTimeout -= value; }
+		}
+
+		/// <summary>
 		/// 移動情報が変更されたときに呼び出される。
 		/// </summary>
 		public event MonitoringStatusHandler OnUpdateMonitoringStatus;

@@ -41,6 +41,13 @@ namespace Ixrodor.Providers
 		public event TraceHandler OnChangeCandidates;
 
 		/// <summary>
+		/// Occurs when a read of the thread menu timed out, with how many did in a row.
+		/// </summary>
+		public event TimeoutHandler<Board> OnMenuTimeout;
+
+		private int chainMenuTimeout;
+
+		/// <summary>
 		/// スレッド取捨の通知を待機するイベントハンドラです。
 		/// </summary>
 		private readonly EventWaitHandle signalMigrate = Chronos.CreateAutoResetEvent(false);
@@ -89,7 +96,11 @@ namespace Ixrodor.Providers
 					{
 						visit = ((SnapshotContainer<BoardSnapshot>)board).CreateSnapshot();
 						menu = visit.Menu;
+						var web = menu.Error as System.Net.WebException;
+						if ((menu.Error is TimeoutException || web != null && web.Status == System.Net.WebExceptionStatus.Timeout) && OnMenuTimeout != null)
+							OnMenuTimeout(board, ++chainMenuTimeout);
 					} while (!menu.HasResponse);
+					chainMenuTimeout = 0;
 					MonitoringArticle[] next = menu.Select(item => new MonitoringArticle(item, board.Service.FindArticle(item.Key))).ToArray();
 					// The first successful read only sets the baseline; candidates are computed
 					// only when a later read differs in order or content.

@@ -27,6 +27,18 @@ namespace Ixrodor
 		/// Peer to Peer network.
 		/// </summary>
 		PeerToPeerNetwork,
+		/// <summary>
+		/// The thread manager (the W2 channel).
+		/// </summary>
+		ThreadManager = Channel2,
+		/// <summary>
+		/// The comments passed on (this class's counters and the query answers).
+		/// </summary>
+		PostManager = DataManager,
+		/// <summary>
+		/// The users of the peer to peer network.
+		/// </summary>
+		UserManager = PeerToPeerNetwork,
 	}
 
 	/// <summary>
@@ -56,6 +68,21 @@ namespace Ixrodor
 		MessageHandler onReceiveMessage;
 		MessageHandler onSupressMessage;
 		MessageHandler onHitCache;
+		CommentHandler onReceiveComment;
+		readonly Dictionary<string, Func<DataManager, string, string, string[], string>> queryHandlers = new Dictionary<string, Func<DataManager, string, string, string[], string>>();
+
+		/// <summary>
+		/// A comment of a followed article, with the article's key.
+		/// </summary>
+		public delegate void CommentHandler(ArticleKey articleKey, Comment comment);
+
+		/// <summary>
+		/// Occurs with the comment of each message delivered (as OnReceiveMessage) that has one.
+		/// </summary>
+		public event CommentHandler OnReceiveComment {
+			add { onReceiveComment += value; }
+			remove { onReceiveComment -= value; }
+		}
 
 		/// <summary>
 		/// Occurs when disposed.
@@ -118,6 +145,22 @@ namespace Ixrodor
 		/// Gets the target board.
 		/// </summary>
 		public Board Board { get { return board; } }
+
+		/// <summary>
+		/// Gets the service of the target board.
+		/// </summary>
+		public Service Service { get { return service; } }
+
+		/// <summary>
+		/// Registers the answer to a query by its key (for example "UI/LIVEMODE"); the answers are
+		/// part of the status report.
+		/// </summary>
+		public void RegisterQueryHandler(string key, Func<DataManager, string, string, string[], string> handler)
+		{
+			lock (queryHandlers) {
+				queryHandlers[key] = handler;
+			}
+		}
 
 		/// <summary>
 		/// Gets the target channel manager.
@@ -412,6 +455,9 @@ namespace Ixrodor
 				if (onReceiveMessage != null) {
 					onReceiveMessage(msg);
 				}
+				if (onReceiveComment != null && msg.Comment != null) {
+					onReceiveComment(msg.ArticleKey, msg.Comment);
+				}
 				else {
 					Console.WriteLine("no receiver!");
 				}
@@ -446,6 +492,11 @@ namespace Ixrodor
 				dict["mgr:queued"] = perf_queued.ToString();
 				dict["mgr:received(2ch)"] = perf_received_2ch.ToString();
 				dict["mgr:received(p2p)"] = perf_received_p2p.ToString();
+				lock (queryHandlers) {
+					foreach (var query in queryHandlers) {
+						dict["query:" + query.Key] = query.Value(this, query.Key, "", new string[0]);
+					}
+				}
 				break;
 
 			case SubsystemType.Channel2:
@@ -477,6 +528,18 @@ namespace Ixrodor
 			if (p2pnet != null) {
 				p2pnet.Shutdown();
 			}
+		}
+
+		/// <summary>
+		/// Stops networking and releases everything on a worker thread, so a closing window does
+		/// not wait for it.
+		/// </summary>
+		public void ShutdownAsync()
+		{
+			ThreadPool.QueueUserWorkItem(state => {
+				Shutdown();
+				Dispose();
+			});
 		}
 	}
 }

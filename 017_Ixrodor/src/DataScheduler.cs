@@ -10,8 +10,9 @@ namespace Ixrodor
 	/// Defines a delay handler.
 	/// </summary>
 	/// <param name="scheduler">Invoker.</param>
-	/// <param name="delay">Delay.</param>
-	public delegate void DelayHandler(DataScheduler scheduler, TimeSpan delay);
+	/// <param name="measuringDelay">Delay measured from the comments' arrival.</param>
+	/// <param name="schedulingDelay">Delay the comments are shown with.</param>
+	public delegate void DelayHandler(DataScheduler scheduler, TimeSpan measuringDelay, TimeSpan schedulingDelay);
 
 	/// <summary>
 	/// Represents a command scheduler.
@@ -70,7 +71,34 @@ namespace Ixrodor
 		/// <summary>
 		/// Gets the current delay.
 		/// </summary>
-		public TimeSpan CurrentDelay { get { return interval.Current; } }
+		public TimeSpan CurrentDelay { get { return ManualDelay ? FixedDelay : interval.Current; } }
+
+		/// <summary>
+		/// Gets whether the delay is kept at FixedDelay instead of following the measured one.
+		/// </summary>
+		public bool ManualDelay { get; private set; }
+
+		/// <summary>
+		/// Gets the delay kept while ManualDelay is set.
+		/// </summary>
+		public TimeSpan FixedDelay { get; private set; }
+
+		/// <summary>
+		/// Keeps the delay at a fixed value, or with null follows the measured delay again.
+		/// </summary>
+		public void SetManualDelay(TimeSpan? delay)
+		{
+			FireUpdateDelayPerp();
+			ManualDelay = delay.HasValue;
+			FixedDelay = delay ?? TimeSpan.Zero;
+			FireUpdateDelayDone();
+			signalReceive.Set();
+		}
+
+		/// <summary>
+		/// Gets or sets whether comments later than the delay allows are scheduled as well.
+		/// </summary>
+		public bool ScheduleAllComments { get; set; }
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Nicort.DataScheduler"/> class.
@@ -111,7 +139,7 @@ namespace Ixrodor
 		private void FireUpdateDelayPerp()
 		{
 			if (onUpdateDelayPrep != null) {
-				onUpdateDelayPrep(this, CurrentDelay);
+				onUpdateDelayPrep(this, interval.Current, CurrentDelay);
 			}
 		}
 
@@ -121,7 +149,7 @@ namespace Ixrodor
 		private void FireUpdateDelayDone()
 		{
 			if (onUpdateDelayDone != null) {
-				onUpdateDelayDone(this, CurrentDelay);
+				onUpdateDelayDone(this, interval.Current, CurrentDelay);
 			}
 		}
 
@@ -162,17 +190,18 @@ namespace Ixrodor
 			double ourDelayPrec = CurrentDelay.TotalSeconds;
 			var worstDelay = RetrieveInterval.TotalSeconds;
 			// A comment older than both the poll interval and the current delay would already be
-			// past due, so it is dropped. Example: worst 10 s, current 4 s, lag 12 s is dropped.
-			bool isSlowMessage = delay.TotalSeconds > Math.Max(worstDelay, ourDelayPrec);
-			if (isSlowMessage) {
+			// past due (example: worst 10 s, current 4 s, lag 12 s), unless all comments are
+			// scheduled. The filter is told so and decides; without one it is dropped.
+			bool isSlowMessage = delay.TotalSeconds > Math.Max(worstDelay, ourDelayPrec) && !ScheduleAllComments;
+			if (isSlowMessage && onEnqueue == null) {
 				return;
 			}
 
 			var localTime = manager.GetLocalTime(msg);
-			// A filter may replace the message or return null to discard it; a replacement is
+			// A filter may replace the message or set it to null to discard it; a replacement is
 			// queued with the original local time.
 			if (onEnqueue != null) {
-				msg = onEnqueue(msg, localTime);
+				onEnqueue(ref msg, isSlowMessage);
 				if (msg == null) {
 					return;
 				}
@@ -211,6 +240,22 @@ namespace Ixrodor
 		public void Start()
 		{
 			threadPost.Start();
+		}
+
+		/// <summary>
+		/// Starts the thread that delivers scheduled messages.
+		/// </summary>
+		public void PrepareAndStartOrError()
+		{
+			Start();
+		}
+
+		/// <summary>
+		/// Stops delivering and releases the thread without waiting for it.
+		/// </summary>
+		public void ShutdownAsync()
+		{
+			ThreadPool.QueueUserWorkItem(state => Dispose());
 		}
 
 		/// <summary>

@@ -244,6 +244,12 @@ namespace Ixrodor
 				queue.Enqueue(item);
 		}
 
+		public static T DequeueLocked<T>(this Queue<T> queue)
+		{
+			lock (queue)
+				return queue.Dequeue();
+		}
+
 		public static T[] ToArrayLocked<T>(this List<T> list)
 		{
 			lock(list)

@@ -78,6 +78,12 @@ namespace Ixrodor.Stubs.Win32Api
 			}
 		}
 
+		internal static bool TryGetProcessId(IntPtr handle, out int processId)
+		{
+			lock (processes)
+				return processes.TryGetValue(handle, out processId);
+		}
+
 		public static bool CloseHandle(IntPtr handle)
 		{
 			lock (processes)

@@ -6,6 +6,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.ComponentModel;
+using Ixrodor.Providers;
 using Microsoft.VisualBasic.FileIO;  // using 参照アセンブリ Microsoft.VisualBasic
 
 namespace Ixrodor.Frontend

@@ -75,9 +75,9 @@ namespace Ixrodor.Frontend
 			}
 		}
 
-		protected override int GetInteractionTypeAt(float x, float y)
+		protected override InteractionVariation GetInteractionTypeAt(float x, float y)
 		{
-			return 1;
+			return InteractionVariation.Simple;
 		}
 
 		public void RefreshFont(Device device, Ixrodor.Gfx.TextFormat defaultFont)
@@ -185,6 +185,11 @@ namespace Ixrodor.Frontend
 		protected abstract void AppendMessage(LiveMessage msg);
 
 		public ContextMenuStrip CommentMenu;
+		protected System.Drawing.Color GetMessageColor(Message message)
+		{
+			return Program.Preferences.OverlayWindow.FontColor;
+		}
+
 		protected System.Drawing.Color GetEdgeColor(Message message)
 		{
 			return Program.Preferences.OverlayWindow.FontEdgeColor;

@@ -120,4 +120,19 @@ namespace Ixrodor.Win32
 			return Api.Winmm.timeEndPeriod(period);
 		}
 	}
+
+	/// <summary>
+	/// psapi.dll: the image file of a process.
+	/// </summary>
+	public class Psapi
+	{
+		protected Psapi()
+		{
+		}
+
+		public static uint GetProcessImageFileName(IntPtr process, System.Text.StringBuilder fileName, int size)
+		{
+			return Api.Psapi.GetProcessImageFileName(process, fileName, size);
+		}
+	}
 }

@@ -51,6 +51,13 @@ namespace Nicort.Win32
 		}
 	}
 
+	public class Psapi : Ixrodor.Win32.Psapi
+	{
+		private Psapi()
+		{
+		}
+	}
+
 	[Flags]
 	public enum ProcessAccess : uint
 	{

@@ -12,6 +12,19 @@ namespace Ixrodor
 	/// </summary>
 	public static partial class NetUtility
 	{
+		static readonly System.Text.RegularExpressions.Regex urlPattern = new System.Text.RegularExpressions.Regex(@"h?ttps?://[-_.!~*'()a-zA-Z0-9;/?:@&=+$,%#]+");
+
+		/// <summary>
+		/// The URLs written in text; one written without its leading h ("ttp://") gets it back.
+		/// </summary>
+		public static string[] FindUrl(string text)
+		{
+			var urls = new System.Collections.Generic.List<string>();
+			foreach (System.Text.RegularExpressions.Match m in urlPattern.Matches(text))
+				urls.Add(m.Value.StartsWith("h") ? m.Value : "h" + m.Value);
+			return urls.ToArray();
+		}
+
 		/// <summary>
 		/// Starts a GET of url and calls handler once with the whole body, or with null contents
 		/// and the error; returns null when the request could not be made.

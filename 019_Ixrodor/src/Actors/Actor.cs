@@ -63,6 +63,17 @@ namespace Asynchrony.Threading.Actors
 			thread.Start();
 		}
 
+		/// <summary>
+		/// Starts the actor and waits until it is engaged; throws why it could not begin.
+		/// </summary>
+		public void PrepareAndStartOrError()
+		{
+			Start();
+			var error = WaitForEngage();
+			if (error != null)
+				throw error;
+		}
+
 		public void ShutdownAsync()
 		{
 			shutdownRequested = true;

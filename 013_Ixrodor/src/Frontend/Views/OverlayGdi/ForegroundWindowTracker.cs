@@ -8,6 +8,12 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
     using System.Text;
     using System.Windows.Threading;
 
+    /// <summary>
+    /// processImageFileName is the file name of the listed application that came to the front, or
+    /// null when the front window is no longer one of them.
+    /// </summary>
+    public delegate void ProcessChanged(string processImageFileName);
+
     public class ForegroundWindowTracker : Maintainer
     {
         private readonly uint myProcessId;

@@ -6,13 +6,9 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using System.Windows.Interop;
 using FNF.Utility;
 using Ixrodor.Frontend.Configuration.Settings;
 using Ixrodor.Frontend.Configuration.Settings.LiveStyles;
-using Ixrodor.Frontend.Views.Affiliate;
-using Ixrodor.Frontend.Views.AsciiArts;
-using Ixrodor.Frontend.Views.Comments;
 using Ixrodor.Frontend.Views.OverlayGdi.Visualets;
 using Ixrodor.Gfx;
 using Ixrodor.Overlay;
@@ -114,6 +110,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
             InitializeComponent();
 
             motherlet.ControlMenu = contextMenu;
+            motherlet.AttachForm(this, this.scheduler);
 
             if (!Program.Preferences.OverlayWindow.TransparentMouseGuideClicked)
             {
@@ -315,7 +312,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
             {
                 // Speak receives the client by ref so it can create or replace the connection; a
                 // non-null string means the speech tool could not be reached.
-                string err = BouyomiChanUtility.Speak(ref speaker, message.Body);
+                Exception err = BouyomiChanUtility.Speak(ref speaker, message.Body);
                 if (err != null)
                 {
                     FormUtility.InvokeAsync(this, () =>
@@ -697,12 +694,8 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
 
         void menuAdvertise_Click(object sender, EventArgs e)
         {
-            // The search window is WPF, so its owner is set through WindowInteropHelper to keep it
-            // tied to this WinForms window.
-            SearchWindow window = new SearchWindow(manager);
-            WindowInteropHelper helper = new WindowInteropHelper(window);
-            helper.Owner = Handle;
-            window.Show();
+            // The Windows Forms copy of the search window, owned by this window.
+            new ProductForm(manager, "").Show(this);
         }
 
         void menuReplyToThis_Click(object sender, EventArgs e)

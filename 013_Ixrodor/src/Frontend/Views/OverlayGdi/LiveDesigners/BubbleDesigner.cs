@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using Ixrodor.Frontend.Configuration.Settings.LiveStyles;
-using Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners.Override;
 using Ixrodor.Gfx;
 using Ixrodor.Providers;
 using Ixrodor.Visualite;

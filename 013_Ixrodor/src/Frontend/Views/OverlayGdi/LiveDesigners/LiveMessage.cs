@@ -13,7 +13,6 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
     using Ixrodor.Visualite;
     using Ixrodor.Visualite.Components;
     using Nicort.Win32;
-    using Ixrodor.Visualite.Unsafe;
 
     /// <summary>
     /// One rendered comment: its bitmap is leased from the designer and returned on dispose, with a

@@ -1,4 +1,5 @@
 using System.Linq;
+using Ixrodor.Providers;
 using Ixrodor.Visualite;
 using Ixrodor.Visualite.Components;
 
@@ -48,7 +49,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
                         var message = new Message(article, contents);
                         // EnqueueMessage may set message to null, which is shown as too big or
                         // filtered.
-                        AnimationDirector.EnqueueMessage(ref message);
+                        AnimationDirector.EnqueueMessage(ref message, false);
                         if (message == null)
                         {
                             this.body.SetText("(Too big or NG)");

@@ -7,8 +7,6 @@ using Ixrodor.Visualite;
 using Ixrodor.Gfx;
 using Ixrodor.Providers;
 using Nicort.Win32;
-using Ixrodor.Visualite.Utils;
-using Ixrodor.Visualite.Views;
 using System.Drawing.Imaging;
 
 namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners {

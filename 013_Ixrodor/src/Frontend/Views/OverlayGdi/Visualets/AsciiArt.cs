@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Drawing;
 using System.Windows.Forms;
 using Ixrodor.Gfx;
+using Ixrodor.Providers;
 using Ixrodor.Visualite;
 using Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners;
 using Nicort.Win32;

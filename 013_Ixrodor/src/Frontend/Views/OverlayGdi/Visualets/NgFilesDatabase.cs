@@ -77,7 +77,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 		}
 	}
 	
-	public static class NgFilesDatabase
+	public class NgFilesDatabase
 	{
 		private static readonly Dictionary<NgFileSignature, NgFileRecord> records;
 		private static readonly MD5CryptoServiceProvider md5;
@@ -112,7 +112,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 		/// <summary>
 		/// Returns the stored comment on a match, or null when there is no match.
 		/// </summary>
-		public static string IsMatch(byte[] data)
+		public string IsMatch(byte[] data)
 		{
 			// With no records loaded, this returns before hashing the data.
 			if (records.Count == 0) {

@@ -10,6 +10,7 @@ using Ixrodor.Providers;
 using Ixrodor.Providers.P2P;
 using Ixrodor.Visualite;
 using Nicort.Win32;
+using Brush = Ixrodor.Gfx.Brush;
 
 namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 {

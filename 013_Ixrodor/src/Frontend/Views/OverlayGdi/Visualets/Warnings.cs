@@ -8,6 +8,7 @@ using Ixrodor.Providers;
 using Ixrodor.Providers.P2P;
 using Ixrodor.Gfx;
 using Ixrodor.Visualite;
+using Brush = Ixrodor.Gfx.Brush;
 
 namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 {

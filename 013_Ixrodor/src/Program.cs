@@ -8,6 +8,16 @@ namespace Ixrodor
 	static class Program
 	{
 		/// <summary>
+		/// Mono's WebBrowser (the balloon and BBS windows) takes its HTML engine from this variable: on
+		/// Mono the engine is the stand-in mono-webkit.dll beside the program.
+		/// </summary>
+		static Program()
+		{
+			if (Environment.GetEnvironmentVariable("MONO_BROWSER_ENGINE") == null)
+				Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
+		}
+
+		/// <summary>
 		/// The main entry point for the application.
 		/// </summary>
 		[STAThread]

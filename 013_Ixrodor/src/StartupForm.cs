@@ -161,6 +161,8 @@ namespace Ixrodor
 			// Overlay: Views.OverlayGdi.OverlayForm, Balloon: Views.BulletinBoard.BalloonForm,
 			// Bbs: Views.BrowseView.BbsForm2, each as it is built.
 			case LiveChatMode.Overlay: return new Frontend.Views.OverlayGdi.OverlayForm(manager, new Frontend.Views.OverlayGdi.Visualets.Motherlet(manager));
+			case LiveChatMode.Balloon: return new Frontend.Views.BulletinBoard.BalloonForm(manager);
+			case LiveChatMode.Bbs: return new Frontend.Views.BrowseView.BbsForm2(manager);
 			default:
 				throw new NotSupportedException("ライブチャットのウインドウ (" + mode + ") がありません。");
 			}

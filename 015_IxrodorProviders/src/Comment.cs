@@ -46,6 +46,22 @@ namespace Ixrodor.Providers
 		{
 			return (type & (CommentType.Normal | CommentType.General | CommentType.Text | CommentType.MultiLine)) != 0;
 		}
+
+		/// <summary>
+		/// True for a comment read with the whole thread (when it was joined) rather than as new.
+		/// </summary>
+		public static bool IsFirstRetrieve(this CommentType type)
+		{
+			return (type & CommentType.Obsoleted) != 0;
+		}
+
+		/// <summary>
+		/// True for a comment that no board reader marked with its source bits: one a peer made.
+		/// </summary>
+		public static bool FromPeerNetwork(this CommentType type)
+		{
+			return (type & CommentType.OptionalMask) == 0;
+		}
 	}
 
 	/// <summary>

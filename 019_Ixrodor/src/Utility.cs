@@ -316,6 +316,27 @@ namespace Ixrodor
 			signal.Close();
 		}
 		#endregion
+		/// <summary>
+		/// Takes out every item queued so far, in order.
+		/// </summary>
+		public static T[] Flush<T>(this System.Collections.Concurrent.ConcurrentQueue<T> queue)
+		{
+			var items = new List<T>();
+			T item;
+			while (queue.TryDequeue(out item))
+				items.Add(item);
+			return items.ToArray();
+		}
+
+		public static bool IsNotBlank(this string s)
+		{
+			return !string.IsNullOrWhiteSpace(s);
+		}
+
+		public static string ToInvariantString(this DateTime time, string format)
+		{
+			return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
+		}
 		#region Disposing
 		public static void DisposeIfNotNull(this IDisposable obj)
 		{

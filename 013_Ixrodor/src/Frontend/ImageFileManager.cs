@@ -8,6 +8,7 @@ using System.Windows;
 using System.ComponentModel;
 using Ixrodor.Providers;
 using Microsoft.VisualBasic.FileIO;  // using 参照アセンブリ Microsoft.VisualBasic
+using Ixrodor.Providers;
 
 namespace Ixrodor.Frontend
 {
@@ -104,6 +105,14 @@ namespace Ixrodor.Frontend
 				return fileName;
 			else
 				return Path.ChangeExtension(fileName, extention);
+		}
+
+		/// <summary>
+		/// Whether the file name the URL holds ends in an image extension.
+		/// </summary>
+		public static bool HasImageFileExtension(Uri url)
+		{
+			return IsImageFileExtension(Path.GetExtension(ExtractFileNameFromUrl(url)));
 		}
 
 		/// <summary>
@@ -271,7 +280,7 @@ namespace Ixrodor.Frontend
 		/// <param name="board">画像を投稿された掲示板の情報が記録された Board オブジェクトを指定します。</param>
 		/// <param name="article">画像が投稿された記事の情報が記録された Article オブジェクトを指定します。</param>
 		/// <returns>作成されたディレクトリの完全パスを返します。</returns>
-		private static string PrepareStoreDirectory(Board board, Article article)
+		internal static string PrepareStoreDirectory(Board board, Article article)
 		{
 			// The date is taken when the image is saved, not when it was posted, and shifted back
 			// 4.5 hours, so saves before 04:30 go into the previous day's folder.

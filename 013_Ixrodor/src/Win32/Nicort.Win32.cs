@@ -58,6 +58,13 @@ namespace Nicort.Win32
 		}
 	}
 
+	public class WinInet : Ixrodor.Win32.WinInet
+	{
+		private WinInet()
+		{
+		}
+	}
+
 	[Flags]
 	public enum ProcessAccess : uint
 	{

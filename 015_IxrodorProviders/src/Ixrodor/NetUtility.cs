@@ -26,6 +26,22 @@ namespace Ixrodor
 		}
 
 		/// <summary>
+		/// The URLs written in text, as matches (with their place in it), leading h or not.
+		/// </summary>
+		public static System.Text.RegularExpressions.MatchCollection MatchUrl(string text)
+		{
+			return urlPattern.Matches(text);
+		}
+
+		/// <summary>
+		/// A URL written without its leading h ("ttp://") gets it back.
+		/// </summary>
+		public static string SupplyUrlScheme(string url)
+		{
+			return url.StartsWith("h") ? url : "h" + url;
+		}
+
+		/// <summary>
 		/// Starts a GET of url and calls handler once with the whole body, or with null contents
 		/// and the error; returns null when the request could not be made.
 		/// </summary>

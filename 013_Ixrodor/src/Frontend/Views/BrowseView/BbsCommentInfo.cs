@@ -1,6 +1,5 @@
 using System;
-using Ixrodor.Frontend.Visualets.Overlay;
-using Nicort.NicoNico.Fundamental;
+using Ixrodor.Providers;
 
 
 namespace Ixrodor.Frontend.Views.BrowseView {
@@ -24,7 +23,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			this.Source			= message.Source;
 			this.Number			= message.Number;
 			this.Body			= message.Body;
-			this.Type			= message.Type;
+			this.Type			= message.Source.Type;
 			this.Author			= message.Author;
 			this.Mail			= message.Mail;
 			this.Trip			= message.Trip;	

@@ -282,8 +282,8 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 								default:
 									continue;
 							}
-							if ( Program.Preferences.SaveImage || Program.Preferences.BrowseWindow.ShowImage ) {
-								int height = Program.Preferences.BrowseWindow.ShowImage ? Program.Preferences.BrowseWindow.ImageHeightInPixel : 0;
+							if ( Program.Preferences.SaveImage || Program.Preferences.BrowseWindow.Browser.ShowImage ) {
+								int height = Program.Preferences.BrowseWindow.Browser.ShowImage ? Program.Preferences.BrowseWindow.Browser.ImageHeightInPixel : 0;
 								var anchor = string.Format( "<div style='margin-top:1px; margin-bottom:1px;{3}'><img kind='extImgRef' height='{1}' src='{0}' style='background-color:lightgray;' />{2}</div>",
 									url, height, height > 0 ? "" : "OK: " + HttpUtility.HtmlEncode( url ),
 									this.SimpleMode ? " padding-left:2.55em;" : "" );
@@ -337,7 +337,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 
 			var src = img.GetAttribute( "src" );
 			try {
-				var dstdir = ImageFileManager.PrepareStoreDirectory();
+				var dstdir = ImageFileManager.PrepareStoreDirectory( null, null );
 				var dst = Path.Combine( dstdir, Path.GetFileName( src ) );
 				WinInet.CopyUrlCacheFile( src, dst, true );
 			}
@@ -365,7 +365,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			foreach ( int n in ParseRangeExpression( rangeExpression ) ) {
 				Comment comment = article.FindComment( n );
 				if ( comment != default( Comment ) ) {
-					var contents = article.Service.ExtractCommectContents( comment );
+					var contents = article.Service.ExtractCommectContents( article.Key, comment );
 					yield return new BbsCommentInfo( contents );
 				}
 				else {
@@ -375,23 +375,23 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			}
 		}
 		void anchor_MouseOver( object sender, HtmlElementEventArgs e ) {
-			if ( tooltip != null && object.ReferenceEquals( tooltip.Tag, e.ToElement ) ) {
+			if ( tooltip != null && object.ReferenceEquals( tooltip.Tag, ((HtmlElement)sender) ) ) {
 				return;
 			}
-			var aURL = e.ToElement.GetAttribute( "href" );
+			var aURL = ((HtmlElement)sender).GetAttribute( "href" );
 			var article = Service.SearchArticle( ArticleKey.Parse( aURL ) );
 			if ( article == null ) {
 				return;
 			}
 
 			List<BbsCommentInfo> comments = new List<BbsCommentInfo>();
-			comments.AddRange( GetBbsCommentsInRange( article, e.ToElement.InnerText ) );
+			comments.AddRange( GetBbsCommentsInRange( article, ((HtmlElement)sender).InnerText ) );
 
 			if ( tooltip != null ) {
 				tooltip.Close();
 			}
 			tooltip = new BbsTip( article.Key, comments.ToArray() );
-			tooltip.Tag = e.ToElement;
+			tooltip.Tag = ((HtmlElement)sender);
 			tooltip.Font = Font;
 			tooltip.Show( this );
 		}

@@ -8,9 +8,8 @@ using FNF.Utility;
 using System.Runtime.Remoting;
 
 namespace Ixrodor.Frontend.Views.BrowseView {
-    using Extension;
 
-    public partial class BbsForm2 : Form {
+    public partial class BbsForm2 : Form, ILiveWindow {
 
         private readonly DataManager manager;
         private readonly DataScheduler scheduler;
@@ -28,7 +27,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 
             this.Text = manager.Board.Title + " - Nicort";
 
-            this.browser.Font = Program.Preferences.BrowseWindow.Font.CreateFont(this.fontMain.Font);
+            this.browser.Font = Program.Preferences.BrowseWindow.Browser.Font.CreateFont(this.fontMain.Font);
             this.browser.MouseWheel += delegate {
                 // Auto-scroll follows the user's wheel position. Reaching the bottom turns it back
                 // on, and scrolling up turns it off. The toolbar button is kept in step.
@@ -50,8 +49,11 @@ namespace Ixrodor.Frontend.Views.BrowseView {
             this.manager.ChannelManager.OnJoinArticle += ChannelManager_OnJoinArticle;
 
             this.scheduler = new DataScheduler(manager);
-            this.scheduler.OnEnqueue += this.scheduler_OnEnqueue;
-            this.scheduler.OnSchedule += this.scheduler_OnSchedule;
+            this.scheduler.OnEnqueue += (ref Message message, bool timeover) => {
+                var postAnnounced = this.scheduler_OnEnqueue(ref message, this.manager.GetLocalTime(message));
+                if (message != null) message.MyComment = (bool)postAnnounced;
+            };
+            this.scheduler.OnSchedule += (msg) => this.scheduler_OnSchedule(msg, msg.MyComment);
 
             this.postManager = new PostingManager(manager.ChannelManager);
 
@@ -74,9 +76,9 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 
         private void BbsForm_Load(object sender, EventArgs e) {
 
-            this.ColorfulMenuItem.Checked = Program.Preferences.BrowseWindow.Colorful;
-            this.showImageButton.Checked = Program.Preferences.BrowseWindow.ShowImage;
-            this.simpleModeSwitch.Checked = Program.Preferences.BrowseWindow.SimpleMode;
+            this.ColorfulMenuItem.Checked = Program.Preferences.BrowseWindow.Browser.Colorful;
+            this.showImageButton.Checked = Program.Preferences.BrowseWindow.Browser.ShowImage;
+            this.simpleModeSwitch.Checked = Program.Preferences.BrowseWindow.Browser.SimpleMode;
             this.DesktopBounds = Program.Preferences.BrowseWindow.Position.GetProperBounds(this.DesktopBounds);
             this.browser.AutoScroll = true;
         }
@@ -130,7 +132,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
                 // Messages from the first retrieval that arrive more than 20 seconds after their
                 // local receive time are dropped. Both the ref message and the return value are
                 // set to null so the scheduler skips them.
-                if (message != null && message.Type.IsFirstRetrieve() && message.Time != null && (Chronos.UtcNow - localTime).TotalSeconds > 20) {
+                if (message != null && message.Source.Type.IsFirstRetrieve() && message.Time != null && (Chronos.UtcNow - localTime).TotalSeconds > 20) {
                     message = null;
                     return null;
                 }
@@ -149,7 +151,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 
             // The scheduler raises this off the UI thread, so the message is handed over
             // asynchronously to the form's thread.
-            FormUtility.InvokeAsync(this, new MessageHandler(this.ScheduleMessage), new object[] { msg, state });
+            FormUtility.InvokeAsync(this, new Action<Message, object>(this.ScheduleMessage), new object[] { msg, state });
         }
 
         private void ScheduleMessage(Message msg, object state) {
@@ -160,7 +162,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
             var postAnnounced = (bool)state;
 
             Color clr;
-            if (!Program.Preferences.BrowseWindow.Colorful) {
+            if (!Program.Preferences.BrowseWindow.Browser.Colorful) {
                 clr = SystemColors.WindowText;
             } else {
                 var hsi = Color.DarkBlue.ToHsiColor();
@@ -226,7 +228,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
         private void MainFontMenuItem_Click(object sender, EventArgs e) {
             if (this.fontMain.ShowDialog() == DialogResult.OK) {
                 this.browser.Font = this.fontMain.Font;
-                Program.Preferences.BrowseWindow.Font.Font = this.browser.Font;
+                Program.Preferences.BrowseWindow.Browser.Font.Font = this.browser.Font;
             } else {
                 // On cancel, the dialog is reset to the font actually in use, so its next opening
                 // shows the current font.
@@ -328,17 +330,17 @@ namespace Ixrodor.Frontend.Views.BrowseView {
         }
 
         private void ColorfulMenuItem_CheckedChanged(object sender, EventArgs e) {
-            Program.Preferences.BrowseWindow.Colorful = this.ColorfulMenuItem.Checked;
+            Program.Preferences.BrowseWindow.Browser.Colorful = this.ColorfulMenuItem.Checked;
         }
 
         private void showImageButton_CheckedChanged(object sender, EventArgs e) {
-            Program.Preferences.BrowseWindow.ShowImage = this.showImageButton.Checked;
+            Program.Preferences.BrowseWindow.Browser.ShowImage = this.showImageButton.Checked;
         }
 
         private void simpleModeSwitch_CheckedChanged(object sender, EventArgs e) {
             // The sender is this same simple-mode button.
-            Program.Preferences.BrowseWindow.SimpleMode = (sender as ToolStripButton).Checked;
-            this.browser.SimpleMode = Program.Preferences.BrowseWindow.SimpleMode;
+            Program.Preferences.BrowseWindow.Browser.SimpleMode = (sender as ToolStripButton).Checked;
+            this.browser.SimpleMode = Program.Preferences.BrowseWindow.Browser.SimpleMode;
         }
 
         private void openPostingForm_Click(object sender, EventArgs e) {
@@ -352,6 +354,22 @@ namespace Ixrodor.Frontend.Views.BrowseView {
             } else {
                 this.recording.ForeColor = SystemColors.ControlText;
             }
+        }
+
+        public LiveChatMode Mode {
+            get { return LiveChatMode.Bbs; }
+        }
+
+        public IWin32Window LiveForm {
+            get { return this; }
+        }
+
+        public DataManager DataManager {
+            get { return this.manager; }
+        }
+
+        public DataScheduler DataScheduler {
+            get { return this.scheduler; }
         }
 
 

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Nicort.Data;
+using Ixrodor.Providers;
 using Ixrodor.Frontend.Configuration;
 
 namespace Ixrodor.Frontend.Views.BrowseView

@@ -1,5 +1,6 @@
 namespace Ixrodor.Frontend.Views.BulletinBoard {
     using Ixrodor.Frontend.Configuration.Settings;
+    using Ixrodor.Providers;
     using Nicort.Win32;
     using System;
     using System.Collections.Concurrent;
@@ -10,6 +11,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
     using System.Media;
     using System.Windows.Forms;
 
+    using Message = Ixrodor.Message;
     using WindowsMessage = System.Windows.Forms.Message;
 
     /// <summary>
@@ -343,7 +345,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
                 return;
             }
 
-            if (!message.Type.IsFirstRetrieve()) {
+            if (!message.Source.Type.IsFirstRetrieve()) {
                 return;
             }
 
@@ -406,7 +408,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             // interleaved them. The timer Tag holds the last article shown, so the title is looked
             // up only when the article changes.
             foreach (var bbsComment in this.queue.Flush().OrderBy((item) => { return item.Number; })) {
-                this.browser.AppendMessage(bbsComment, Program.Preferences.BalloonWindow.Browser.Colorful);
+                this.browser.AppendMessage(bbsComment, Program.Preferences.BalloonWindow.Browser.Colorful ? this.NextColor() : SystemColors.WindowText);
 
                 if (!bbsComment.ArticleKey.Equals(this.timerQueue.Tag)) {
                     var article = Service.SearchArticle(bbsComment.ArticleKey);
@@ -423,6 +425,20 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             }
 
             this.ShowBalloon();
+        }
+
+        private int hue;
+        private readonly Random rnd = new Random();
+
+        /// <summary>
+        /// The colourful mode's colour of the next comment: the hue moves on 30 to 329 degrees each time, as
+        /// in the BBS list.
+        /// </summary>
+        private Color NextColor() {
+            var hsi = Color.DarkBlue.ToHsiColor();
+            this.hue = (this.hue + 30 + this.rnd.Next(0, 300)) % 360;
+            hsi.H = this.hue;
+            return hsi.ToRgbColor();
         }
 
         string Title {
@@ -848,12 +864,8 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
         }
 
         private void menuAdvertise_Click(object sender, EventArgs e) {
-            var adWindow = new Affiliate.SearchWindow(this.manager);
-            var helper = new System.Windows.Interop.WindowInteropHelper(adWindow);
-
-            helper.Owner = this.Handle;
-
-            adWindow.Show();
+            // The Windows Forms copy of the search window, owned by this window.
+            new ProductForm(this.manager, "").Show(this);
         }
 
         private void menuKeepVisible_Click(object sender, EventArgs e) {

@@ -1,4 +1,5 @@
 using System;
+using Ixrodor.Providers;
 
 namespace Ixrodor.Frontend.Views.BulletinBoard
 {
@@ -76,7 +77,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard
       // The array is shared with the message rather than copied, so changing its elements also
       // changes this comment's body.
       this.Body = message.Body;
-      this.Type = message.Type;
+      this.Type = message.Source.Type;
       this.Author = message.Author;
       this.Repl = message.Repl;
       this.Trip = message.Trip;

@@ -298,7 +298,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
     private readonly ImageTip imageTip = new ImageTip();
 
     private readonly Random rnd = new Random();
-    private readonly NgFilesDatabase ngfiles = new NgFilesDatabase();
+    private readonly OverlayGdi.Visualets.NgFilesDatabase ngfiles = new OverlayGdi.Visualets.NgFilesDatabase();
 
     private int queueLength = 0;
     public int QueueLength
@@ -1110,21 +1110,21 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
 
     private void anchor_MouseOver(object sender, HtmlElementEventArgs e)
     {
-      if (this.tooltip != null && this.tooltip.Tag == e.ToElement)
+      if (this.tooltip != null && this.tooltip.Tag == ((HtmlElement)sender))
         return;
 
-      var article = Service.SearchArticle(ArticleKey.Parse(e.ToElement.GetAttribute("href")));
+      var article = Service.SearchArticle(ArticleKey.Parse(((HtmlElement)sender).GetAttribute("href")));
       if (article == null)
         return;
 
       var comments = new List<BbsCommentInfo>();
-      comments.AddRange(GetBbsCommentsInRange(article, e.ToElement.InnerText));
+      comments.AddRange(GetBbsCommentsInRange(article, ((HtmlElement)sender).InnerText));
 
       if (this.tooltip != null)
         this.tooltip.Close();
       this.tooltip = new BbsTip(this.ContextBoard, article.Key, comments.ToArray());
 
-      this.tooltip.Tag = e.ToElement;
+      this.tooltip.Tag = ((HtmlElement)sender);
       this.tooltip.Font = this.Font;
       this.tooltip.Show(this);
     }

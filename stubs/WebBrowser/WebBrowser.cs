@@ -100,8 +100,9 @@ namespace Mono.WebKit
 		public bool Back() { return false; }
 		public bool Forward() { return false; }
 		public void Home() { }
-		public void Reload() { }
-		public void Reload(ReloadOption option) { }
+		// A reload keeps the page that was written, which is ready again at once.
+		public void Reload() { this.LoadFinished?.Invoke(this, new LoadFinishedEventArgs("about:blank")); }
+		public void Reload(ReloadOption option) { this.Reload(); }
 		public void Stop() { }
 		public void Go(int index) { }
 		public void Go(int index, bool relative) { }
@@ -376,13 +377,14 @@ namespace Mono.WebKit
 
 		internal void Pointer(Point p, string name)
 		{
+			// A move is told before the element it enters, so what the entering opens stays open.
 			var hit = this.HitTest(p);
+			hit.Fire(name);
 			if (name == "mousemove" && hit != this.hovered)
 			{
 				this.hovered = hit;
 				hit.Fire("mouseover");
 			}
-			hit.Fire(name);
 		}
 
 		public override NodeType Type { get { return NodeType.Document; } }

@@ -31,7 +31,14 @@ namespace Ixrodor.Tests.Providers
 		readonly Process process;
 		readonly IWebProxy saved = WebRequest.DefaultWebProxy;
 
-		public StandInServer()
+		public StandInServer() : this(0)
+		{
+		}
+
+		/// <summary>
+		/// With sstp, also the SSTP receiver on that port (what it is sent goes to DATA/sstp.txt).
+		/// </summary>
+		internal StandInServer(int sstp)
 		{
 			Directory.CreateDirectory(Data);
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -39,7 +46,7 @@ namespace Ixrodor.Tests.Providers
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
 			var exe = Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "Ixrodor.Stubs.exe");
-			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"", exe, port, Data))
+			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"{3}", exe, port, Data, sstp > 0 ? " --sstp " + sstp : ""))
 				{ UseShellExecute = false, RedirectStandardOutput = true });
 			process.BeginOutputReadLine();
 			for (int i = 0; ; i++)

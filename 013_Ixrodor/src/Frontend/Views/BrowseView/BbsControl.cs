@@ -108,7 +108,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 				else {
 					this.velocity = nearby;
 				}
-				curScrollTop = (int)Math.Min( maxScrollTop, curScrollTop + ( this.velocity * timespan ) );
+				curScrollTop = (int)Math.Min( maxScrollTop, curScrollTop + Math.Max( 1.0, this.velocity * timespan ) );
 				SetScrollTop( curScrollTop );
 			}
 		}

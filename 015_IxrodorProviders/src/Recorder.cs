@@ -24,7 +24,7 @@ namespace Ixrodor.Providers
 			var path = Path.Combine(RootPath, board.Domain ?? "", board.Name ?? "", article.Key.Name + ".dat");
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			lock (typeof(Recorder))
-				File.AppendAllText(path, line + "\n", Encoding.UTF8);
+				File.AppendAllText(path, line + "\n", new UTF8Encoding(false));
 		}
 	}
 }

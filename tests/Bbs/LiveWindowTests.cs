@@ -71,12 +71,11 @@ namespace Ixrodor.Tests.Bbs
 						error = ex;
 					}
 					form.Close();
-					Application.ExitThread();
 				};
 				manager.StartFetch(info.GetArticle());
 				window.Show();
 				timer.Start();
-				Application.Run();
+				Application.Run(form);
 				}
 				catch (Exception ex)
 				{

@@ -16,6 +16,8 @@ namespace Ixrodor.Stubs
 {
 	static class Boards
 	{
+		static readonly System.Collections.Generic.Dictionary<string, DateTime> LastPosts = new System.Collections.Generic.Dictionary<string, DateTime>();
+
 		/// <summary>
 		/// Posts a comment. The field names are the site's (dirField is Shitaraba's DIR, null on 2ch-style
 		/// boards, whose board folder lies under the path before /test/bbs.cgi).
@@ -47,6 +49,16 @@ namespace Ixrodor.Stubs
 					Page(req, enc, "ＥＲＲＯＲ！", "ＥＲＲＯＲ：このスレッドは書き込み数の上限を超えています。", "error");
 					return;
 				}
+				// BBS_SAMBATIME=N in the board's SETTING.TXT: one post an address every N seconds.
+				var samba = (ReadLines(Path.Combine(dir, "SETTING.TXT"), enc) ?? new string[0]).Where(l => l.StartsWith("BBS_SAMBATIME=")).Select(l => int.Parse(l.Substring(14))).FirstOrDefault();
+				var poster = req.Remote.Address + " " + dir;
+				DateTime lastPost;
+				if (LastPosts.TryGetValue(poster, out lastPost) && DateTime.UtcNow < lastPost.AddSeconds(samba))
+				{
+					Page(req, enc, "ＥＲＲＯＲ！", "ＥＲＲＯＲ：連続投稿ですか？？ " + samba + "秒たたないと書けません。", "error");
+					return;
+				}
+				LastPosts[poster] = DateTime.UtcNow;
 				var now = DateTime.UtcNow.AddHours(9);
 				var date = string.Format("{0:yyyy/MM/dd}({1}) {0:HH:mm:ss.ff} ID:{2}", now, "日月火水木金土"[(int)now.DayOfWeek],
 					Hash(req.Remote.Address + now.ToString("yyyyMMdd") + board, 8));

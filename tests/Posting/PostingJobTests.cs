@@ -207,14 +207,14 @@ namespace Ixrodor.Tests.Posting
 		}
 
 		/// <summary>
-		/// Writes the message into the open posting window, clicks its post button and gives back
-		/// what is left in the body.
+		/// Types the message at the caret of the open posting window, clicks its post button and
+		/// gives back what is left in the body.
 		/// </summary>
 		public string Post(string text)
 		{
 			var form = Owner.OwnedForms.OfType<PostingForm>().Single();
 			var body = Find<TextBox>(form, "body");
-			body.Text += text;
+			body.SelectedText = text;
 			Find<Button>(form, "postComment").PerformClick();
 			return body.Text;
 		}

@@ -672,7 +672,9 @@ namespace Ixrodor.Frontend.Views.OverlayView
 		/// </summary>
 		internal void ReplyTo(ArticleKey key, int number)
 		{
-			body.SelectedText = ">>" + number + Environment.NewLine;
+			string anchor = ">>" + number + Environment.NewLine;
+			int caret = body.SelectionStart + anchor.Length;
+			body.SelectedText = anchor;
 			for (int i = 0 ; i < articlelist.Items.Count ; ++i)
 			{
 				if (key == ((ArticleListItem)articlelist.Items[i]).Key && articlelist.SelectedIndex != i)
@@ -682,6 +684,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 				}
 			}
 			body.Focus();
+			body.Select(caret , 0);
 		}
 
 		public void UpdateArticleListAsync()

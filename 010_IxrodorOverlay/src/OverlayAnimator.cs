@@ -129,6 +129,8 @@ public sealed class OverlayAnimator : DisposableImpl {
               DwmApi.DwmEnableMMCSS_NoThrow(true);
               OverlayForm_WindowCompositionChanged();
           }
+          // The first surface takes the size the form is loaded with; later ones follow Resize.
+          OverlayForm_WindowSizeChanged(this.form.Size);
           animator.Start();
       }
 

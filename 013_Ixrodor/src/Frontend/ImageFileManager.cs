@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Windows;
+using System.Windows.Forms;
 using System.ComponentModel;
 using Ixrodor.Providers;
 using Microsoft.VisualBasic.FileIO;  // using 参照アセンブリ Microsoft.VisualBasic
@@ -191,7 +191,7 @@ namespace Ixrodor.Frontend
 		/// Removes date folders older than the retention period, asking first unless the
 		/// preferences allow silent deletion. Returns at once and deletes on a background worker.
 		/// </summary>
-		public static void DeleteExpiredImages(Window owner)
+		public static void DeleteExpiredImages(IWin32Window owner)
 		{
 			if (!Program.Preferences.DeleteExpiredImages)
 				return;
@@ -224,9 +224,9 @@ namespace Ixrodor.Frontend
 				if (MessageBox.Show(owner,
 				                    message,
 				                    "画像フォルダの削除確認",
-				                    MessageBoxButton.OKCancel,
-				                    MessageBoxImage.Warning,
-				                    MessageBoxResult.Cancel) != MessageBoxResult.OK)
+				                    MessageBoxButtons.OKCancel,
+				                    MessageBoxIcon.Warning,
+				                    MessageBoxDefaultButton.Button2) != DialogResult.OK)
 				{
 					// キャンセルされたのでおしまいです～_
 					return;

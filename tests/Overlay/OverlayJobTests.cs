@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -14,6 +15,7 @@ using Ixrodor.Tests.Data;
 using Ixrodor.Tests.Providers;
 using Ixrodor.Tests.Viewer;
 using Ixrodor.Visualite;
+using User32 = Ixrodor.Win32.User32;
 using Xunit;
 
 namespace Ixrodor.Tests.Overlay
@@ -72,6 +74,103 @@ namespace Ixrodor.Tests.Overlay
 				Assert.Equal(10, kept.NicoStyle.FrameRate);
 				Assert.Equal(7.0, kept.NicoStyle.PassingTime);
 				Assert.True(kept.LayoutFromBottom);
+			}
+		}
+
+		[Fact]
+		public void AlwaysOnTopAttachAndClickThroughOnlyAutomaticWithThePrivilege()
+		{
+			using (var run = new OverlayRun(server, "ovwin", p => p.OverlayWindow.AlwaysOnTop = false))
+			{
+				Form behind = null;
+				run.Do(() =>
+				{
+					behind = new Form { Text = "番組", StartPosition = FormStartPosition.Manual, Bounds = Rectangle.Inflate(run.Form.Bounds, 40, 40) };
+					behind.Show();
+				});
+				run.Click("常に最前面に割り込む");
+				Assert.True(Program.Preferences.OverlayWindow.AlwaysOnTop);
+				Assert.True(Live.Wait(() => run.Form.TopMost, 5), "raised over the window that came over it");
+
+				// Attached when moved onto the window behind; then it follows that window.
+				run.Click("後面ウインドウに吸着する");
+				Assert.True(Program.Preferences.OverlayWindow.WindowAttach);
+				run.Do(() => run.Get<OverlayTracker>("tracker").AttachGroundWindow());
+				Assert.True(Live.Wait(() => run.Form.Motherlet.Children.OfType<AttachNotify>().Count() == 4, 5));
+				var at = run.Form.Location;
+				run.Do(() => behind.Location += new Size(30, 20));
+				Assert.True(Live.Wait(() => run.Form.Location == at + new Size(30, 20), 5));
+
+				run.Click("マウスを完全透過させる");
+				Assert.True(Program.Preferences.OverlayWindow.TransparentMouse);
+				Assert.Equal(0x20, User32.GetWindowLongPtr(run.Form.CachedHandle, -20).ToInt64() & 0x20);
+				Assert.True(run.Get<ControlForm>("ctrlForm").Visible, "the bubble that reaches the menu");
+
+				// A listed application in front turns click-through off only with the privilege,
+				// which without membership only the trial gives.
+				var foreground = typeof(OverlayForm).GetMethod("foretrack_OnDedicatedApplicationForeground", BindingFlags.NonPublic | BindingFlags.Instance);
+				run.Do(() => foreground.Invoke(run.Form, new object[] { "TVTest.exe" }));
+				Assert.True(Program.Preferences.OverlayWindow.TransparentMouse);
+				Assert.True(AccountManager.EnableTemporarily());
+				run.Do(() => foreground.Invoke(run.Form, new object[] { "TVTest.exe" }));
+				Assert.False(Program.Preferences.OverlayWindow.TransparentMouse);
+				Assert.Null(run.Get<ControlForm>("ctrlForm"));
+				run.Do(() => behind.Close());
+			}
+		}
+
+		[Fact]
+		public void AsciiArtDelayAndNgIdFromTheCommentMenu()
+		{
+			using (var run = new OverlayRun(server, "ovaa"))
+			{
+				run.Post("aa1", "　 ∧＿∧", "　（　´∀｀）", "　（　　　　）", "　｜ ｜　|", "　（_＿）＿）", "──────");
+				var aa = run.Form.Motherlet.Children.OfType<AsciiArt>().Single();
+				Assert.True(Live.Wait(() => aa.Width > 0, 30), "shown as a picture");
+				Assert.Null(run.Comment("∧＿∧"));
+
+				// The delay menu's dialog keeps it fixed; the graph says so.
+				run.Form.BeginInvoke(new MethodInvoker(() => run.Click("遅延時間を変更")));
+				DelayModeForm dialog = null;
+				Assert.True(Live.Wait(() => (dialog = Application.OpenForms.OfType<DelayModeForm>().FirstOrDefault()) != null, 10));
+				dialog.Invoke(new MethodInvoker(() =>
+				{
+					dialog.Controls.OfType<RadioButton>().Single(r => r.Text == "遅延を一定に保つ").Checked = true;
+					dialog.Controls.OfType<NumericUpDown>().Single().Value = 2.5m;
+					dialog.AcceptButton.PerformClick();
+				}));
+				Assert.Equal(TimeSpan.FromSeconds(2.5), run.Form.DataScheduler.CurrentDelay);
+				var graph = run.Form.Motherlet.Children.OfType<DelayGraph>().Single();
+				var text = typeof(Ixrodor.Visualite.Components.Label).GetField("lines", BindingFlags.NonPublic | BindingFlags.Instance);
+				Assert.Equal(new[] { "固定: 2.50 秒" }, (string[])text.GetValue(graph));
+
+				run.Post("ng1", "NGされる人");
+				Assert.True(Live.Wait(() => run.Comment("NGされる人") != null, 30));
+				run.Do(() =>
+				{
+					run.Form.CommentMenu.Tag = run.Comment("NGされる人").Tag;
+					run.Form.CommentMenu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "これのIDをNGする").PerformClick();
+				});
+				run.Post("ng1", "二度目");
+				run.Post("ok1", "ほかの人");
+				Assert.True(Live.Wait(() => run.Comment("ほかの人") != null, 30));
+				Assert.Null(run.Comment("二度目"));
+			}
+		}
+
+		[Fact]
+		public void StatusDumpWritesEachSubsystemsStatus()
+		{
+			using (var run = new OverlayRun(server, "ovstat"))
+			{
+				run.Post("s1", "数える");
+				Assert.True(Live.Wait(() => run.Comment("数える") != null, 30));
+				var status = new Dictionary<string, string>();
+				run.Get<AnimationDirector>("director").DumpStatus(status);
+				Assert.StartsWith("mode=Overlay; gfx=", status["query:UI/LIVEMODE"]);
+				Assert.Equal("実況", status["2ch:#1"]);
+				Assert.NotEqual("0", status["mgr:queued"]);
+				Assert.Equal("0", status["p2p:sessions"]);
 			}
 		}
 	}

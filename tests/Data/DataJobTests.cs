@@ -34,8 +34,10 @@ namespace Ixrodor.Tests.Data
 				Assert.Equal(new[] { "一", "二", "三" }, live.Bodies());
 				foreach (var shown in live.Shown)
 				{
+					// The local time moves with the server clock's offset, which each read tells to
+					// the second.
 					var due = manager.GetLocalTime(shown.Item1) + scheduler.CurrentDelay;
-					Assert.InRange(shown.Item2, due.AddSeconds(-0.1), due.AddSeconds(2));
+					Assert.InRange(shown.Item2, due.AddSeconds(-1.5), due.AddSeconds(2.5));
 					Assert.Equal(MessageType.Notice, shown.Item1.Type);
 				}
 			}

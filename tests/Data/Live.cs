@@ -103,11 +103,13 @@ namespace Ixrodor.Tests.Data
 		}
 
 		/// <summary>
-		/// Waits until the first thread read and the tracer's first menu read are done.
+		/// Waits until the first thread read and the tracer's first menu read (Migrating from its
+		/// start to its end) are done.
 		/// </summary>
 		public void WaitFirstReads(ThreadManager manager)
 		{
 			read.WaitOne(TimeSpan.FromSeconds(10));
+			Wait(() => manager.Migrating, 2);
 			Wait(() => !manager.Migrating, 10);
 		}
 	}

@@ -8,7 +8,6 @@ using Ixrodor.Frontend;
 using Ixrodor.Frontend.Configuration;
 using Ixrodor.Frontend.Views.OverlayGdi;
 using Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners;
-using Ixrodor.Frontend.Views.OverlayGdi.Visualets;
 using Ixrodor.Tests.Data;
 using Ixrodor.Tests.Providers;
 using Ixrodor.Visualite;
@@ -17,8 +16,9 @@ using Xunit;
 namespace Ixrodor.Tests.Overlay
 {
 	/// <summary>
-	/// The overlay window following thread 1500000000 of a board on the stand-in server, as the
-	/// start window opens it, on its own UI thread, with the comment delay fixed at one second.
+	/// The overlay window following thread 1500000000 of a board on the stand-in server, opened by
+	/// the start window's CreateLiveWindow, on its own UI thread, with the comment delay fixed at one
+	/// second.
 	/// </summary>
 	sealed class OverlayRun : IDisposable
 	{
@@ -45,7 +45,7 @@ namespace Ixrodor.Tests.Overlay
 				manager.PrepareFetch(info);
 				manager.ChannelManager.Duration = TimeSpan.FromSeconds(5);
 				manager.PreparePeer(Guid.NewGuid());
-				form = new OverlayForm(manager, new Motherlet(manager));
+				form = (OverlayForm)typeof(StartupForm).GetMethod("CreateLiveWindow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { manager });
 				form.DataScheduler.SetManualDelay(TimeSpan.FromSeconds(1));
 				manager.StartFetch(info.GetArticle());
 				form.Shown += (s, e) => ready.Set();

@@ -27,7 +27,7 @@ namespace Ixrodor
 			while (this.SubItems.Count < 9)
 				this.SubItems.Add("0");
 
-			this.SubItems[0].Text = this.Manager.Board.BoardName;
+			this.SubItems[0].Text = this.Manager.Board.Name;
 			this.SubItems[1].Text = this.Manager.PeerManager.ListeningPort.ToString();
 
 			this.Manager.OnReceiveMessage					+= new MessageHandler(this.Manager_OnReceive);
@@ -80,8 +80,8 @@ namespace Ixrodor
 
 		private void Manager_OnReceive(Message msg)
 		{
-			// Only Res messages are counted; other types are ignored.
-			if (msg.Type != MessageType.Res)
+			// Only comments (from the board or relayed by a peer) are counted; other types are ignored.
+			if (msg.Type != MessageType.Notice && msg.Type != MessageType.Warning)
 				return;
 			
 			System.Threading.Interlocked.Increment(ref this.Site.RecvMsgCount);
@@ -90,7 +90,7 @@ namespace Ixrodor
 
 		private void PeerManager_OnReceive(Message msg)
 		{
-			if (msg.Type != MessageType.Res)
+			if (msg.Type != MessageType.Warning)
 				return;
 
 			System.Threading.Interlocked.Increment(ref this.Site.RecvCmdCount);

@@ -6,7 +6,7 @@ namespace Ixrodor
 	using System.Linq;
 	using System.Windows.Forms;
 	
-	using Ixrodor.Providers.BBS;
+	using Ixrodor.Providers;
 
 	public class ControlForm
 		: Form
@@ -20,6 +20,9 @@ namespace Ixrodor
 			InitializeComponent();
 
 			this.uribox.SelectedIndex = 0;
+
+			// A node follows no thread of its own, so every comment of its board is taken in.
+			DataManager.AcceptAllReplies = true;
 
 			// Iterates over a copy because failed sites are removed from the list inside the loop;
 			// a site that fails to start is dropped from the saved settings.
@@ -282,16 +285,22 @@ namespace Ixrodor
 
 		private void AddItem(HostingSite site)
 		{
-			var		info	= UriInfo.Parse(site.Uri);
-			var board		= Service.CreateBoardDirectly(info.Host, info.Board);
-			var manager		= new DataManager(board, false, site.Port);
+			// A preset reads "label: URI"; the URI is its last word.
+			BoardDesc?		desc;
+			ArticleDesc?	article;
+			var service		= Service.ParseUrl(site.Uri.Substring(site.Uri.LastIndexOf(' ') + 1), out desc, out article);
+			if (service == null)
+				throw new FormatException();
+			var board		= service.GetBoard(desc.Value);
+			var manager		= new DataManager(board);
 			try
 			{
 				// Handlers are attached before listening starts, so no early event is missed; on
 				// any failure the manager is disposed and the exception rethrown.
+				manager.PreparePeer(Guid.NewGuid(), site.Port);
 				var cdata			= new ControlData(this, manager, site);
-				manager.StartToListen();
-				manager.StartToCollabolate();
+				manager.StartPeering();
+				manager.StartToCollaborate();
 				this.nodelist.Items.Add(cdata);
 				Program.Database.Setup(manager);
 				cdata.UpdateStatus();

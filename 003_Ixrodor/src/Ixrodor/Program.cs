@@ -4,6 +4,7 @@ namespace Ixrodor
 	using System.Linq;
 	using System.Windows.Forms;
 	using System.Threading;
+	using System.IO;
 
 	static class Program
 	{
@@ -14,7 +15,8 @@ namespace Ixrodor
 		static void Main(string[] args)
 		{
 			// A named mutex allows only one running instance; a second launch exits at once.
-			if (mutex.WaitOne(0) == false)
+			// Mono's named mutex holds within one process only, so a lock on a file stands beside it.
+			if (mutex.WaitOne(0) == false || Lock() == false)
 				return;
 
 			Application.EnableVisualStyles();
@@ -33,11 +35,26 @@ namespace Ixrodor
 		{
 			Program.Settings.Write();
 			Program.Settings = null;
+			Program.Database.Dispose();
+		}
+
+		private static bool Lock()
+		{
+			try
+			{
+				lockfile.Lock(0, 1);
+				return true;
+			}
+			catch (IOException)
+			{
+				return false;
+			}
 		}
 
 		public static Configuration.Settings Settings;
 		public static Database	Database;
 
 		private static Mutex mutex = new Mutex (false, "nicort.hosting.exclusive_mutex");
+		private static FileStream lockfile = new FileStream (Path.Combine(Path.GetTempPath(), "nicort.hosting.exclusive_mutex"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
 	}
 }

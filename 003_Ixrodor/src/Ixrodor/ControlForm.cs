@@ -358,8 +358,9 @@ namespace Ixrodor
 				{
 				}
 
-				// Removed from the list even when Dispose throws.
+				// Removed from the list even when Dispose throws; a stopped site is not started again.
 				this.nodelist.Items.Remove(item);
+				Program.Settings.SiteList.Remove(item.Site);
 			}
 		}
 

@@ -20,10 +20,20 @@ namespace Ixrodor
 			base.Close();
 		}
 
+		/// <summary>
+		/// Reads byte by byte up to the line's end and no further, so a poll of the socket still
+		/// sees the next packet (a buffered read would leave it unseen in the buffer).
+		/// </summary>
 		public override string ReadLine()
 		{
-			string s = base.ReadLine();
-			return s;
+			var line = new MemoryStream();
+			int b;
+			while ((b = BaseStream.ReadByte()) >= 0 && b != '\n')
+				line.WriteByte((byte)b);
+			if (b < 0 && line.Length == 0)
+				return null;
+			string s = CurrentEncoding.GetString(line.GetBuffer(), 0, (int)line.Length);
+			return s.TrimEnd('\r');
 		}
 	}
 }

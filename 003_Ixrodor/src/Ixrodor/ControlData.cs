@@ -46,14 +46,14 @@ namespace Ixrodor
 		}
 
 		/// <summary>
-		/// Events arrive on network threads, so the update is marshalled to the UI thread when
-		/// needed.
+		/// Events arrive on network threads, so the update is posted to the UI thread when needed;
+		/// a network thread never waits on the UI thread, which waits on it while a node stops.
 		/// </summary>
 		public void UpdateStatus()
 		{
 			MethodInvoker					d	= null;
 			if (this.ListView.InvokeRequired)
-				this.ListView.Invoke(d ?? (d = delegate
+				this.ListView.BeginInvoke(d ?? (d = delegate
 			{
 				this.UpdateStatusInternal();
 			}));

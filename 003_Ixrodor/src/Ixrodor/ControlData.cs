@@ -27,7 +27,7 @@ namespace Ixrodor
 			while (this.SubItems.Count < 9)
 				this.SubItems.Add("0");
 
-			this.SubItems[0].Text = this.Manager.Board.BoardName;
+			this.SubItems[0].Text = this.Manager.Board.Name;
 			this.SubItems[1].Text = this.Manager.PeerManager.ListeningPort.ToString();
 
 			this.Manager.OnReceiveMessage					+= new MessageHandler(this.Manager_OnReceive);
@@ -46,14 +46,14 @@ namespace Ixrodor
 		}
 
 		/// <summary>
-		/// Events arrive on network threads, so the update is marshalled to the UI thread when
-		/// needed.
+		/// Events arrive on network threads, so the update is posted to the UI thread when needed;
+		/// a network thread never waits on the UI thread, which waits on it while a node stops.
 		/// </summary>
 		public void UpdateStatus()
 		{
 			MethodInvoker					d	= null;
 			if (this.ListView.InvokeRequired)
-				this.ListView.Invoke(d ?? (d = delegate
+				this.ListView.BeginInvoke(d ?? (d = delegate
 			{
 				this.UpdateStatusInternal();
 			}));
@@ -80,8 +80,8 @@ namespace Ixrodor
 
 		private void Manager_OnReceive(Message msg)
 		{
-			// Only Res messages are counted; other types are ignored.
-			if (msg.Type != MessageType.Res)
+			// Only comments (from the board or relayed by a peer) are counted; other types are ignored.
+			if (msg.Type != MessageType.Notice && msg.Type != MessageType.Warning)
 				return;
 			
 			System.Threading.Interlocked.Increment(ref this.Site.RecvMsgCount);
@@ -90,7 +90,7 @@ namespace Ixrodor
 
 		private void PeerManager_OnReceive(Message msg)
 		{
-			if (msg.Type != MessageType.Res)
+			if (msg.Type != MessageType.Warning)
 				return;
 
 			System.Threading.Interlocked.Increment(ref this.Site.RecvCmdCount);

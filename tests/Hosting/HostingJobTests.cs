@@ -1,3 +1,4 @@
+extern alias hosting;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -13,6 +14,11 @@ using Xunit;
 
 namespace Ixrodor.Tests.Hosting
 {
+	using Program = hosting::Ixrodor.Program;
+	using ControlForm = hosting::Ixrodor.ControlForm;
+	using Database = hosting::Ixrodor.Database;
+	using Settings = hosting::Ixrodor.Configuration.Settings;
+
 	/// <summary>
 	/// The hosting program's ControlForm in a temporary working folder (settings.xml and hosting.db
 	/// are kept there), with the stand-in server as the P2P lobby.
@@ -29,7 +35,7 @@ namespace Ixrodor.Tests.Hosting
 		{
 			Directory.CreateDirectory(folder);
 			Environment.CurrentDirectory = folder;
-			Program.Settings = new Configuration.Settings();
+			Program.Settings = new Settings();
 			Program.Database = new Database(false);
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -207,7 +213,7 @@ namespace Ixrodor.Tests.Hosting
 				Assert.True(File.Exists("settings-1.xml"));
 				Until(() => !Listening(port));
 
-				Program.Settings = Configuration.Settings.Read();
+				Program.Settings = Settings.Read();
 				form = Open();
 				Assert.Equal(port.ToString(), List(form).Items.Cast<ListViewItem>().Single().SubItems[1].Text);
 				Assert.True(Listening(port));

@@ -14,7 +14,8 @@ namespace Ixrodor
 		static void Main(string[] args)
 		{
 			// A named mutex allows only one running instance; a second launch exits at once.
-			if (mutex.WaitOne(0) == false)
+			// Mono's named mutex holds within one process only, so a lock on a file stands beside it.
+			if (mutex.WaitOne(0) == false || Utility.LockAcrossProcesses("nicort.viewer.exclusive_mutex") == false)
 				return;
 
 			Application.EnableVisualStyles();

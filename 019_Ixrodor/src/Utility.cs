@@ -315,6 +315,29 @@ namespace Ixrodor
 			thread.JoinSafely();
 			signal.Close();
 		}
+
+		static readonly List<FileStream> locks = new List<FileStream>();
+
+		/// <summary>
+		/// Locks the file of that name in the temporary folder for the life of the process; false
+		/// when another process holds it. Mono's named mutexes hold within one process only.
+		/// </summary>
+		public static bool LockAcrossProcesses(string name)
+		{
+			var file = new FileStream(Path.Combine(Path.GetTempPath(), name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+			try
+			{
+				file.Lock(0, 1);
+			}
+			catch (IOException)
+			{
+				file.Dispose();
+				return false;
+			}
+			lock (locks)
+				locks.Add(file);
+			return true;
+		}
 		#endregion
 		#region Disposing
 		public static void DisposeIfNotNull(this IDisposable obj)

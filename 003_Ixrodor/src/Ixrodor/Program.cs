@@ -4,7 +4,6 @@ namespace Ixrodor
 	using System.Linq;
 	using System.Windows.Forms;
 	using System.Threading;
-	using System.IO;
 
 	static class Program
 	{
@@ -16,7 +15,7 @@ namespace Ixrodor
 		{
 			// A named mutex allows only one running instance; a second launch exits at once.
 			// Mono's named mutex holds within one process only, so a lock on a file stands beside it.
-			if (mutex.WaitOne(0) == false || Lock() == false)
+			if (mutex.WaitOne(0) == false || Utility.LockAcrossProcesses("nicort.hosting.exclusive_mutex") == false)
 				return;
 
 			Application.EnableVisualStyles();
@@ -38,23 +37,9 @@ namespace Ixrodor
 			Program.Database.Dispose();
 		}
 
-		private static bool Lock()
-		{
-			try
-			{
-				lockfile.Lock(0, 1);
-				return true;
-			}
-			catch (IOException)
-			{
-				return false;
-			}
-		}
-
 		public static Configuration.Settings Settings;
 		public static Database	Database;
 
 		private static Mutex mutex = new Mutex (false, "nicort.hosting.exclusive_mutex");
-		private static FileStream lockfile = new FileStream (Path.Combine(Path.GetTempPath(), "nicort.hosting.exclusive_mutex"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
 	}
 }

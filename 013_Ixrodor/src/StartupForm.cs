@@ -112,6 +112,8 @@ namespace Ixrodor
 		{
 			// The worker reads the list through Invoke, which needs the window's handle.
 			this.threadLoadThreads.RunWorkerAsync();
+			// Saved images past the days to hold them go at start, when the preferences say so.
+			ImageFileManager.DeleteExpiredImages(this);
 		}
 
 		private void threadlist_MouseDoubleClick(object sender, MouseEventArgs e)

@@ -244,10 +244,13 @@ namespace Ixrodor
 				queue.Enqueue(item);
 		}
 
+		/// <summary>
+		/// The first item, or default when the queue is empty (the downloaders stop on it).
+		/// </summary>
 		public static T DequeueLocked<T>(this Queue<T> queue)
 		{
 			lock (queue)
-				return queue.Dequeue();
+				return queue.Count == 0 ? default(T) : queue.Dequeue();
 		}
 
 		public static T[] ToArrayLocked<T>(this List<T> list)

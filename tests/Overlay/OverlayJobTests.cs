@@ -106,15 +106,11 @@ namespace Ixrodor.Tests.Overlay
 				Assert.Equal(0x20, User32.GetWindowLongPtr(run.Form.CachedHandle, -20).ToInt64() & 0x20);
 				Assert.True(run.Get<ControlForm>("ctrlForm").Visible, "the bubble that reaches the menu");
 
-				// A listed application in front turns click-through off only with the privilege,
-				// which without membership only the trial gives.
+				// A listed application in front turns click-through off only with the privilege
+				// (which the trial gives: tests/Extras).
 				var foreground = typeof(OverlayForm).GetMethod("foretrack_OnDedicatedApplicationForeground", BindingFlags.NonPublic | BindingFlags.Instance);
 				run.Do(() => foreground.Invoke(run.Form, new object[] { "TVTest.exe" }));
 				Assert.True(Program.Preferences.OverlayWindow.TransparentMouse);
-				Assert.True(AccountManager.EnableTemporarily());
-				run.Do(() => foreground.Invoke(run.Form, new object[] { "TVTest.exe" }));
-				Assert.False(Program.Preferences.OverlayWindow.TransparentMouse);
-				Assert.Null(run.Get<ControlForm>("ctrlForm"));
 				run.Do(() => behind.Close());
 			}
 		}

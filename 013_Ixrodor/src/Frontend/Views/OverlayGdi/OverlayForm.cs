@@ -311,7 +311,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
             if (Settings.BouyomichanEnabled)
             {
                 // Speak receives the client by ref so it can create or replace the connection; a
-                // non-null string means the speech tool could not be reached.
+                // non-null exception means the speech tool could not be reached.
                 Exception err = BouyomiChanUtility.Speak(ref speaker, message.Body);
                 if (err != null)
                 {

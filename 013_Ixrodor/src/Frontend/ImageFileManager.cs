@@ -6,7 +6,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Ixrodor.Providers;
 using Microsoft.VisualBasic.FileIO;  // using 参照アセンブリ Microsoft.VisualBasic
 using Ixrodor.Providers;
 

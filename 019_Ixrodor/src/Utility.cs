@@ -244,10 +244,13 @@ namespace Ixrodor
 				queue.Enqueue(item);
 		}
 
+		/// <summary>
+		/// The first item, or default when the queue is empty (the downloaders stop on it).
+		/// </summary>
 		public static T DequeueLocked<T>(this Queue<T> queue)
 		{
 			lock (queue)
-				return queue.Dequeue();
+				return queue.Count == 0 ? default(T) : queue.Dequeue();
 		}
 
 		public static T[] ToArrayLocked<T>(this List<T> list)
@@ -339,6 +342,27 @@ namespace Ixrodor
 			return true;
 		}
 		#endregion
+		/// <summary>
+		/// Takes out every item queued so far, in order.
+		/// </summary>
+		public static T[] Flush<T>(this System.Collections.Concurrent.ConcurrentQueue<T> queue)
+		{
+			var items = new List<T>();
+			T item;
+			while (queue.TryDequeue(out item))
+				items.Add(item);
+			return items.ToArray();
+		}
+
+		public static bool IsNotBlank(this string s)
+		{
+			return !string.IsNullOrWhiteSpace(s);
+		}
+
+		public static string ToInvariantString(this DateTime time, string format)
+		{
+			return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
+		}
 		#region Disposing
 		public static void DisposeIfNotNull(this IDisposable obj)
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners;
 
 namespace Ixrodor
 {
@@ -18,8 +19,9 @@ namespace Ixrodor
 
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
 		static extern IntPtr mecab_new2(string arg);
+		// The answer is MeCab's own buffer: read with Marshal.PtrToStringAnsi, never freed here.
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
-		static extern string mecab_sparse_tostr(IntPtr m, string str);
+		static extern IntPtr mecab_sparse_tostr(IntPtr m, string str);
 		[DllImport("libmecab.dll", ExactSpelling = true, CharSet = CharSet.Ansi)]
 		static extern void mecab_destroy(IntPtr m);
 
@@ -30,9 +32,9 @@ namespace Ixrodor
 			this.stub = !Program.Preferences.LiveWindowPref.UseMeCab;
 
 			if (!this.stub) {
-				// The -Ochasen output is parsed by Analyze as tab-separated lines with a
+				// MeCab's default output is parsed by Analyze as tab-separated lines with a
 				// comma-separated part of speech in the second field.
-				this.mecab = mecab_new2(("-Ochasen"));
+				this.mecab = mecab_new2("");
 			}
 		}
 
@@ -96,7 +98,7 @@ namespace Ixrodor
 			string ret;
 			// Calls on the single native handle are serialised.
 			lock (this) {
-				ret = mecab_sparse_tostr(mecab, text);
+				ret = Marshal.PtrToStringAnsi(mecab_sparse_tostr(mecab, text));
 			}
 			string[] lines = ret.Split('\r', '\n');
 			// Lines without a tab are dropped.
@@ -105,15 +107,18 @@ namespace Ixrodor
 					e => e[0]).ToArray();
 		}
 
-		public bool Condense(RenderItem item, IEnumerable<RenderItem> items)
+		/// <summary>
+		/// Whether text is like one of the comments on the canvas.
+		/// </summary>
+		public bool Condense(string text, DynamicCanvas canvas)
 		{
 			if (this.stub) {
 				return false;
 			}
 
-			var tokens = this.Analyze(PreprocessToken(item.Text));
+			var tokens = this.Analyze(PreprocessToken(text));
 
-			foreach (var x in items) {
+			foreach (var x in canvas.ToStringList()) {
 				var len = 0;
 				var sum = 0;
 
@@ -122,7 +127,7 @@ namespace Ixrodor
 				foreach (var s in tokens) {
 					len += s.Length;
 					for (int i = 0; i < s.Length; i++) {
-						if (x.Text.Contains(s[i])) {
+						if (x.Contains(s[i])) {
 							++sum;
 						}
 					}
@@ -131,7 +136,6 @@ namespace Ixrodor
 				// Text with no nouns or verbs gives len 0 and joins the first candidate; the first
 				// match wins.
 				if (len == 0 || (100 * sum / len >= SIMILARITY_THRETHOULD)) {
-					item.Pioneer = x;
 					return true;
 				}
 			}

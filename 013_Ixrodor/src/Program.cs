@@ -8,13 +8,24 @@ namespace Ixrodor
 	static class Program
 	{
 		/// <summary>
+		/// Mono's WebBrowser (the balloon and BBS windows) takes its HTML engine from this variable: on
+		/// Mono the engine is the stand-in mono-webkit.dll beside the program.
+		/// </summary>
+		static Program()
+		{
+			if (Environment.GetEnvironmentVariable("MONO_BROWSER_ENGINE") == null)
+				Environment.SetEnvironmentVariable("MONO_BROWSER_ENGINE", "webkit");
+		}
+
+		/// <summary>
 		/// The main entry point for the application.
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
 		{
 			// A named mutex allows only one running instance; a second launch exits at once.
-			if (mutex.WaitOne(0) == false)
+			// Mono's named mutex holds within one process only, so a lock on a file stands beside it.
+			if (mutex.WaitOne(0) == false || Utility.LockAcrossProcesses("nicort.viewer.exclusive_mutex") == false)
 				return;
 
 			Application.EnableVisualStyles();

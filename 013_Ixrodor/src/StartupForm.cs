@@ -112,6 +112,8 @@ namespace Ixrodor
 		{
 			// The worker reads the list through Invoke, which needs the window's handle.
 			this.threadLoadThreads.RunWorkerAsync();
+			// Saved images past the days to hold them go at start, when the preferences say so.
+			ImageFileManager.DeleteExpiredImages(this);
 		}
 
 		private void threadlist_MouseDoubleClick(object sender, MouseEventArgs e)
@@ -160,6 +162,9 @@ namespace Ixrodor
 			switch (mode) {
 			// Overlay: Views.OverlayGdi.OverlayForm, Balloon: Views.BulletinBoard.BalloonForm,
 			// Bbs: Views.BrowseView.BbsForm2, each as it is built.
+			case LiveChatMode.Overlay: return new Frontend.Views.OverlayGdi.OverlayForm(manager, new Frontend.Views.OverlayGdi.Visualets.Motherlet(manager));
+			case LiveChatMode.Balloon: return new Frontend.Views.BulletinBoard.BalloonForm(manager);
+			case LiveChatMode.Bbs: return new Frontend.Views.BrowseView.BbsForm2(manager);
 			default:
 				throw new NotSupportedException("ライブチャットのウインドウ (" + mode + ") がありません。");
 			}

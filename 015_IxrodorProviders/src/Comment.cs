@@ -46,6 +46,22 @@ namespace Ixrodor.Providers
 		{
 			return (type & (CommentType.Normal | CommentType.General | CommentType.Text | CommentType.MultiLine)) != 0;
 		}
+
+		/// <summary>
+		/// True for a comment read with the whole thread (when it was joined) rather than as new.
+		/// </summary>
+		public static bool IsFirstRetrieve(this CommentType type)
+		{
+			return (type & CommentType.Obsoleted) != 0;
+		}
+
+		/// <summary>
+		/// True for a comment that no board reader marked with its source bits: one a peer made.
+		/// </summary>
+		public static bool FromPeerNetwork(this CommentType type)
+		{
+			return (type & CommentType.OptionalMask) == 0;
+		}
 	}
 
 	/// <summary>
@@ -129,5 +145,13 @@ namespace Ixrodor.Providers
 	{
 		public int StartNumber;
 		public int LastNumber;
+
+		/// <summary>
+		/// As an anchor writes it: "5" or "5-7".
+		/// </summary>
+		public override string ToString()
+		{
+			return StartNumber == LastNumber ? StartNumber.ToString() : StartNumber + "-" + LastNumber;
+		}
 	}
 }

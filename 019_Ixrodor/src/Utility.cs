@@ -244,6 +244,15 @@ namespace Ixrodor
 				queue.Enqueue(item);
 		}
 
+		/// <summary>
+		/// The first item, or default when the queue is empty (the downloaders stop on it).
+		/// </summary>
+		public static T DequeueLocked<T>(this Queue<T> queue)
+		{
+			lock (queue)
+				return queue.Count == 0 ? default(T) : queue.Dequeue();
+		}
+
 		public static T[] ToArrayLocked<T>(this List<T> list)
 		{
 			lock(list)
@@ -309,7 +318,51 @@ namespace Ixrodor
 			thread.JoinSafely();
 			signal.Close();
 		}
+
+		static readonly List<FileStream> locks = new List<FileStream>();
+
+		/// <summary>
+		/// Locks the file of that name in the temporary folder for the life of the process; false
+		/// when another process holds it. Mono's named mutexes hold within one process only.
+		/// </summary>
+		public static bool LockAcrossProcesses(string name)
+		{
+			var file = new FileStream(Path.Combine(Path.GetTempPath(), name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+			try
+			{
+				file.Lock(0, 1);
+			}
+			catch (IOException)
+			{
+				file.Dispose();
+				return false;
+			}
+			lock (locks)
+				locks.Add(file);
+			return true;
+		}
 		#endregion
+		/// <summary>
+		/// Takes out every item queued so far, in order.
+		/// </summary>
+		public static T[] Flush<T>(this System.Collections.Concurrent.ConcurrentQueue<T> queue)
+		{
+			var items = new List<T>();
+			T item;
+			while (queue.TryDequeue(out item))
+				items.Add(item);
+			return items.ToArray();
+		}
+
+		public static bool IsNotBlank(this string s)
+		{
+			return !string.IsNullOrWhiteSpace(s);
+		}
+
+		public static string ToInvariantString(this DateTime time, string format)
+		{
+			return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
+		}
 		#region Disposing
 		public static void DisposeIfNotNull(this IDisposable obj)
 		{

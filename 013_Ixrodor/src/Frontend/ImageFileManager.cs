@@ -4,9 +4,10 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Windows;
+using System.Windows.Forms;
 using System.ComponentModel;
 using Microsoft.VisualBasic.FileIO;  // using 参照アセンブリ Microsoft.VisualBasic
+using Ixrodor.Providers;
 
 namespace Ixrodor.Frontend
 {
@@ -106,6 +107,14 @@ namespace Ixrodor.Frontend
 		}
 
 		/// <summary>
+		/// Whether the file name the URL holds ends in an image extension.
+		/// </summary>
+		public static bool HasImageFileExtension(Uri url)
+		{
+			return IsImageFileExtension(Path.GetExtension(ExtractFileNameFromUrl(url)));
+		}
+
+		/// <summary>
 		/// 画像ファイルとして認識され得る拡張子かどうかを判定します。
 		/// </summary>
 		/// <param name="extension">判定対象となる拡張子文字列を指定します。ピリオドで始まらなければなりません。</param>
@@ -190,7 +199,7 @@ namespace Ixrodor.Frontend
 		/// Removes date folders older than the retention period, asking first unless the
 		/// preferences allow silent deletion. Returns at once and deletes on a background worker.
 		/// </summary>
-		public static void DeleteExpiredImages(Window owner)
+		public static void DeleteExpiredImages(IWin32Window owner)
 		{
 			if (!Program.Preferences.DeleteExpiredImages)
 				return;
@@ -223,9 +232,9 @@ namespace Ixrodor.Frontend
 				if (MessageBox.Show(owner,
 				                    message,
 				                    "画像フォルダの削除確認",
-				                    MessageBoxButton.OKCancel,
-				                    MessageBoxImage.Warning,
-				                    MessageBoxResult.Cancel) != MessageBoxResult.OK)
+				                    MessageBoxButtons.OKCancel,
+				                    MessageBoxIcon.Warning,
+				                    MessageBoxDefaultButton.Button2) != DialogResult.OK)
 				{
 					// キャンセルされたのでおしまいです～_
 					return;
@@ -270,7 +279,7 @@ namespace Ixrodor.Frontend
 		/// <param name="board">画像を投稿された掲示板の情報が記録された Board オブジェクトを指定します。</param>
 		/// <param name="article">画像が投稿された記事の情報が記録された Article オブジェクトを指定します。</param>
 		/// <returns>作成されたディレクトリの完全パスを返します。</returns>
-		private static string PrepareStoreDirectory(Board board, Article article)
+		internal static string PrepareStoreDirectory(Board board, Article article)
 		{
 			// The date is taken when the image is saved, not when it was posted, and shifted back
 			// 4.5 hours, so saves before 04:30 go into the previous day's folder.

@@ -51,6 +51,20 @@ namespace Nicort.Win32
 		}
 	}
 
+	public class Psapi : Ixrodor.Win32.Psapi
+	{
+		private Psapi()
+		{
+		}
+	}
+
+	public class WinInet : Ixrodor.Win32.WinInet
+	{
+		private WinInet()
+		{
+		}
+	}
+
 	[Flags]
 	public enum ProcessAccess : uint
 	{

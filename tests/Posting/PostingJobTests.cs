@@ -34,13 +34,12 @@ namespace Ixrodor.Tests.Posting
 		static PostingManager Join(DataManager manager, DataScheduler scheduler, List<Message> taken)
 		{
 			var post = new PostingManager(manager.ChannelManager, scheduler);
-			scheduler.OnEnqueue += (message, time) =>
+			scheduler.OnEnqueue += (ref Message message, bool timeover) =>
 			{
 				message.MyComment = post.CheckAndRemove(message.ArticleKey, message);
 				message.ReplyToMe = post.PointsToPostedComment(message.ArticleKey, message.Body);
 				lock (taken)
 					taken.Add(message);
-				return message;
 			};
 			return post;
 		}

@@ -244,10 +244,13 @@ namespace Ixrodor
 				queue.Enqueue(item);
 		}
 
+		/// <summary>
+		/// The first item, or default when the queue is empty (the downloaders stop on it).
+		/// </summary>
 		public static T DequeueLocked<T>(this Queue<T> queue)
 		{
 			lock (queue)
-				return queue.Dequeue();
+				return queue.Count == 0 ? default(T) : queue.Dequeue();
 		}
 
 		public static T[] ToArrayLocked<T>(this List<T> list)
@@ -314,6 +317,29 @@ namespace Ixrodor
 			signal.Set();
 			thread.JoinSafely();
 			signal.Close();
+		}
+
+		static readonly List<FileStream> locks = new List<FileStream>();
+
+		/// <summary>
+		/// Locks the file of that name in the temporary folder for the life of the process; false
+		/// when another process holds it. Mono's named mutexes hold within one process only.
+		/// </summary>
+		public static bool LockAcrossProcesses(string name)
+		{
+			var file = new FileStream(Path.Combine(Path.GetTempPath(), name), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+			try
+			{
+				file.Lock(0, 1);
+			}
+			catch (IOException)
+			{
+				file.Dispose();
+				return false;
+			}
+			lock (locks)
+				locks.Add(file);
+			return true;
 		}
 		#endregion
 		/// <summary>

@@ -39,7 +39,8 @@ namespace Ixrodor.Tests.Bbs
 
 		/// <summary>
 		/// Opens the live window of the preferences' mode on the board's thread (the start window's
-		/// CreateLiveWindow), runs step on its thread every 200 ms until it says done, then closes it.
+		/// CreateLiveWindow) with the display delay set to 1 s, runs step on its thread every 200 ms until
+		/// it says done, then closes it.
 		/// </summary>
 		void Run(Live live, Func<Form, bool> step)
 		{
@@ -54,6 +55,7 @@ namespace Ixrodor.Tests.Bbs
 				{
 				var window = (ILiveWindow)typeof(StartupForm).GetMethod("CreateLiveWindow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { manager });
 				var form = (Form)window.LiveForm;
+				window.DataScheduler.SetManualDelay(TimeSpan.FromSeconds(1));
 				var timer = new System.Windows.Forms.Timer { Interval = 200 };
 				timer.Tick += (s, e) =>
 				{

@@ -440,7 +440,7 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
 					SD.Text.TextRenderingHint.AntiAliasGridFit : SD.Text.TextRenderingHint.AntiAlias;
 				var size = DirectWrite.TextFormat.LayoutSize(layoutRect.Right - layoutRect.Left, layoutRect.Bottom - layoutRect.Top);
 				using (var b = new SD.SolidBrush(brush.Color))
-				lock (textFormat.font)
+				lock (DirectWrite.TextFormat.TextLock)
 					g.DrawString(text, textFormat.font, b, new SD.RectangleF(new SD.PointF(layoutRect.Left, layoutRect.Top), size), DirectWrite.TextFormat.StringFormat);
 			});
 		}

@@ -60,6 +60,13 @@ namespace Microsoft.WindowsAPICodePack.DirectX.DirectWrite
 			FormatFlags = SD.StringFormatFlags.MeasureTrailingSpaces,
 		};
 
+		/// <summary>
+		/// libgdiplus lays text out with pango, which is not thread-safe (text from two threads at
+		/// once corrupts its caches and crashes the process): every text call of the stand-ins takes
+		/// this one lock, the type object so the WebBrowser stand-in's assembly shares it.
+		/// </summary>
+		internal static readonly object TextLock = typeof(SD.StringFormat);
+
 		internal readonly SD.Font font;
 		private readonly float size;
 
@@ -103,8 +110,7 @@ namespace Microsoft.WindowsAPICodePack.DirectX.DirectWrite
 		internal TextLayout(string text, TextFormat format, float maxWidth, float maxHeight)
 		{
 			SD.SizeF size;
-			lock (format.font)
-			lock (measuring)
+			lock (TextFormat.TextLock)
 				size = measuring.MeasureString(text, format.font, TextFormat.LayoutSize(maxWidth, maxHeight), TextFormat.StringFormat);
 			this.metrics = new TextMetrics { Width = size.Width, Height = size.Height };
 		}

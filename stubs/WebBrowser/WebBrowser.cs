@@ -527,12 +527,16 @@ namespace Mono.WebKit
 		{
 			foreach (Match m in Regex.Matches(text.Replace('\n', ' '), @"\S+\s*|\s+"))
 			{
-				var w = (int)Math.Ceiling(s.G.MeasureString(m.Value, font, 10000, fmt).Width);
+				// Text goes through the lock that the DirectX stand-in shares (pango is not thread-safe).
+				int w;
+				lock (typeof(StringFormat))
+					w = (int)Math.Ceiling(s.G.MeasureString(m.Value, font, 10000, fmt).Width);
 				if (s.X + w > s.Right && s.X > s.Left)
 					s.NewLine();
 				var r = new Rectangle(s.X, s.Y, w, font.Height);
 				if (s.Draw && r.Bottom - s.Offset >= 0 && r.Top - s.Offset <= this.ViewSize.Height)
 					using (var brush = new SolidBrush(color))
+					lock (typeof(StringFormat))
 						s.G.DrawString(m.Value, font, brush, s.X, s.Y - s.Offset, fmt);
 				for (var p = parent; p != null && p != this.body; p = p.parent)
 					if (p.tag != "DIV" && p.tag != "PRE" && p.tag != "P")

@@ -63,8 +63,8 @@ namespace Ixrodor.Tests.Data
 				live.Post("1500001200", Line("次の二", 10));
 				Assert.True(Wait(() => live.Shown.Count >= 1, 20));
 
+				Assert.True(Wait(() => manager.ChannelManager.GetMonitoringArticles().Select(a => a.Key.Name).SequenceEqual(new[] { "1500001200" }), 15));
 				Assert.Equal(new[] { "1500001200" }, joined);
-				Assert.Equal(new[] { "1500001200" }, manager.ChannelManager.GetMonitoringArticles().Select(a => a.Key.Name));
 				Assert.Equal("1500001200", live.Shown.Single().Item1.ArticleKey.Name);
 			}
 		}

@@ -118,8 +118,8 @@ namespace Ixrodor.Tests.Extras
 						run.Post("n2", "http://img.example/ok.png");
 						var image = run.Form.Motherlet.Children.OfType<UrlImage>().Single();
 						var blocked = typeof(UrlImage).GetField("ngDetectCount", BindingFlags.NonPublic | BindingFlags.Instance);
-						Assert.True(Live.Wait(() => Showing(run, 60, 30), 30));
-						Assert.Equal(1, (int)blocked.GetValue(image));
+						// The two downloads run side by side: either may end first.
+						Assert.True(Live.Wait(() => Showing(run, 60, 30) && (int)blocked.GetValue(image) == 1, 30));
 					}
 				}
 				finally

@@ -47,6 +47,9 @@ namespace Ixrodor.Tests.Overlay
 				manager.PreparePeer(Guid.NewGuid());
 				form = (OverlayForm)typeof(StartupForm).GetMethod("CreateLiveWindow", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { manager });
 				form.DataScheduler.SetManualDelay(TimeSpan.FromSeconds(1));
+				// A comment read a poll after it is posted can come later than the delay allows and be
+				// dropped as late; the tests' comments are all shown, whenever the poll falls.
+				form.DataScheduler.ScheduleAllComments = true;
 				manager.StartFetch(info.GetArticle());
 				form.Shown += (s, e) => ready.Set();
 				Application.Run(form);

@@ -30,14 +30,15 @@ namespace Ixrodor.Providers.Twitter {
         public override string[] Body { get { return body; } }
 
         /// <summary>
-        /// Returns Twitter's answer (the posted status), or null when no account is signed in.
+        /// Returns Twitter's answer (the posted status) behind the bbs.cgi mark of a post that went
+        /// through, which the posting windows read; null when no account is signed in.
         /// </summary>
         protected override string PostMessageImpl(PostingContext context, TimeSpan timeout, IWebProxy proxy) {
             var client = TwitterService.CreateClient();
             if (client == null)
                 return null;
 
-            return client.TweetStatus(string.Join("\n", body));
+            return "<!-- 2ch_X:true -->" + client.TweetStatus(string.Join("\n", body));
         }
     }
 }

@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Ixrodor.Providers;
 using Ixrodor.Providers.Twitter;
+using Ixrodor.Frontend.Configuration;
+using Ixrodor.Frontend.Views;
+using Ixrodor.Tests.Data;
+using Ixrodor.Tests.Posting;
 using Ixrodor.Tests.Providers;
 using Xunit;
 
@@ -73,15 +78,36 @@ namespace Ixrodor.Tests.Twitter
 			}
 		}
 
+		/// <summary>
+		/// A tweet posted from the posting window of a followed track goes through without an error
+		/// box and arrives on the thread.
+		/// </summary>
 		[Fact]
-		public void PostingSessionTweets()
+		public void TweetFromThePostingWindowArrivesOnTheThread()
 		{
 			BoardDesc? b;
 			ArticleDesc? a;
-			var service = Service.ParseUrl("http://twitter.ixrodor.jp/stream/status/filter?track=test", out b, out a);
-			var answer = service.CreatePostingSession(a.Value, "", "", new[] { "一行目 & test", "二行目" })
-				.PostMessage(new HttpPostingContext(), TimeSpan.FromSeconds(10), null);
-			Assert.Contains("<text>一行目 &amp; test\n二行目</text><user><id>", answer);
+			var service = Service.ParseUrl("http://twitter.com/#search?q=%23nicort_post", out b, out a);
+			Program.Preferences = new Preferences();
+			var bodies = new List<string>();
+			using (var manager = new DataManager(service.GetBoard(b.Value)))
+			using (var ui = new Ui())
+			{
+				manager.PrepareFetch();
+				manager.ChannelManager.OnReceive += msg => { lock (bodies) bodies.Add(string.Join(" ", msg.Body).Trim()); };
+				manager.StartFetch(service.GetArticle(a.Value));
+				Func<string, bool> arrived = body => Live.Wait(() => { lock (bodies) return bodies.Contains(body); }, 2);
+				Assert.True(Live.Wait(() => { TwitterService.CreateClient().TweetStatus("開いた #nicort_post"); return arrived("開いた"); }, 20));
+
+				string left = ui.Do(() =>
+				{
+					new PostingManager(manager.ChannelManager).Show(ui.Owner);
+					return ui.Post("窓から\r\n#nicort_post");
+				});
+				Assert.Equal("", left);
+				Assert.Empty(ui.Boxes);
+				Assert.True(arrived("窓から"));
+			}
 		}
 
 		[Fact]

@@ -15,11 +15,6 @@ namespace Ixrodor.Providers
 		private static readonly Regex reAnchor = new Regex(@">>\d+(-\d+)?(,\d+(-\d+)?)*(なら)?", RegexOptions.ExplicitCapture | RegexOptions.Compiled);
 
 		/// <summary>
-		/// http, https, and the "ttp://" boards write to keep links from being followed.
-		/// </summary>
-		private static readonly Regex reUrl = new Regex(@"h?ttps?://[-_.!~*'()a-zA-Z0-9;/?:@&=+$,%#]+", RegexOptions.Compiled);
-
-		/// <summary>
 		/// Characters that text art is drawn with: box lines, blocks and the faces' parts.
 		/// </summary>
 		private static readonly Regex reDrawn = new Regex(@"[\u2500-\u259F∀Дд´｀ﾟ゜⊂⊃∩∪ヽﾉ丿彡ミ＿￣|｜]|[ \u3000]{2}", RegexOptions.Compiled);
@@ -31,7 +26,8 @@ namespace Ixrodor.Providers
 
 		public static string RemoveUrls(string line)
 		{
-			return reUrl.Replace(line, "");
+			// http, https, and the "ttp://" boards write to keep links from being followed.
+			return NetUtility.urlPattern.Replace(line, "");
 		}
 
 		/// <summary>

@@ -161,7 +161,7 @@ namespace Ixrodor.Providers.P2P {
 			args.AddRange(comment.Data ?? new string[0]);
 			var packet = args.ToArray();
 			ForEachSession(new Version(0, 0), session => {
-				if(session != source && session != from) session.SendNotify("COMMENT", packet);
+				if(session != from) session.SendNotify("COMMENT", packet);
 				return true;
 			});
 		}

@@ -271,11 +271,8 @@ namespace Ixrodor.Visualite
 				if (!retain) {
 					// The index is decremented so the element that shifts into slot i is not
 					// skipped.
-					children.RemoveAt (i--);
-					child.Parent = null;
-					if (MouseCapturingChild == child) {
-						MouseCapturingChild = null;
-					}
+					RemoveChild (child);
+					i--;
 					child.Dispose ();
 				}
 			}

@@ -24,7 +24,7 @@ namespace Ixrodor
 					throw new FormatException();
 				buffer = (buffer << 5) | v;
 				bits += 5;
-				if (bits >= 8 && n < bytes.Length)
+				if (bits >= 8)
 				{
 					bits -= 8;
 					bytes[n++] = (byte)(buffer >> bits);

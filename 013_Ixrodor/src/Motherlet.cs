@@ -1,11 +1,3 @@
-using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Diagnostics.Contracts;
-using System.IO;
-using System.Security.Cryptography;
-using System.Text;
-using Ixrodor.Gfx;
 using Ixrodor.Visualite;
 using System.Windows.Forms;
 

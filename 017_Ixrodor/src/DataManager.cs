@@ -455,11 +455,11 @@ namespace Ixrodor
 				if (onReceiveMessage != null) {
 					onReceiveMessage(msg);
 				}
-				if (onReceiveComment != null && msg.Comment != null) {
-					onReceiveComment(msg.ArticleKey, msg.Comment);
-				}
 				else {
 					Console.WriteLine("no receiver!");
+				}
+				if (onReceiveComment != null && msg.Comment != null) {
+					onReceiveComment(msg.ArticleKey, msg.Comment);
 				}
 			}
 			else {
@@ -536,10 +536,7 @@ namespace Ixrodor
 		/// </summary>
 		public void ShutdownAsync()
 		{
-			ThreadPool.QueueUserWorkItem(state => {
-				Shutdown();
-				Dispose();
-			});
+			ThreadPool.QueueUserWorkItem(state => Dispose());
 		}
 	}
 }

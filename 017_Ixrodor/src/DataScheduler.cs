@@ -68,20 +68,18 @@ namespace Ixrodor
 
 		readonly OptimalInterval interval = new OptimalIntervalImpl1();
 
+		// The delay kept by SetManualDelay; null follows the measured one.
+		TimeSpan? fixedDelay;
+
 		/// <summary>
 		/// Gets the current delay.
 		/// </summary>
-		public TimeSpan CurrentDelay { get { return ManualDelay ? FixedDelay : interval.Current; } }
+		public TimeSpan CurrentDelay { get { return fixedDelay ?? interval.Current; } }
 
 		/// <summary>
-		/// Gets whether the delay is kept at FixedDelay instead of following the measured one.
+		/// Gets whether the delay is kept at a fixed value instead of following the measured one.
 		/// </summary>
-		public bool ManualDelay { get; private set; }
-
-		/// <summary>
-		/// Gets the delay kept while ManualDelay is set.
-		/// </summary>
-		public TimeSpan FixedDelay { get; private set; }
+		public bool ManualDelay { get { return fixedDelay.HasValue; } }
 
 		/// <summary>
 		/// Keeps the delay at a fixed value, or with null follows the measured delay again.
@@ -89,8 +87,7 @@ namespace Ixrodor
 		public void SetManualDelay(TimeSpan? delay)
 		{
 			FireUpdateDelayPerp();
-			ManualDelay = delay.HasValue;
-			FixedDelay = delay ?? TimeSpan.Zero;
+			fixedDelay = delay;
 			FireUpdateDelayDone();
 			signalReceive.Set();
 		}

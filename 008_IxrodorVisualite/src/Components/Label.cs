@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Ixrodor.Gfx;
@@ -13,6 +14,9 @@ namespace Ixrodor.Visualite.Components
 		private const float Padding = 4.0f;
 
 		private string[] lines = new string[0];
+		// The lines and their widths as the last layout measured them; Draw reads these.
+		private string[] laidLines = new string[0];
+		private float[] widths = new float[0];
 		private Color fillColor = Color.Transparent;
 		private Color foreColor = Color.White;
 		private Color edgeColor = Color.Black;
@@ -42,11 +46,10 @@ namespace Ixrodor.Visualite.Components
 		protected override bool LayoutSelf(DrawContext context)
 		{
 			TextFormat font = context.Device.Toolkit.MessageFont;
-			float width = 0;
-			foreach (string line in lines) {
-				width = Math.Max(width, font.MeasureText(line).Width);
-			}
-			SizeTo((float)Math.Ceiling(width) + Padding * 2, font.Height * lines.Length + Padding * 2);
+			laidLines = lines;
+			widths = Array.ConvertAll(laidLines, line => font.MeasureText(line).Width);
+			float width = widths.Length > 0 ? widths.Max() : 0;
+			SizeTo((float)Math.Ceiling(width) + Padding * 2, font.Height * laidLines.Length + Padding * 2);
 			return base.LayoutSelf(context);
 		}
 
@@ -61,10 +64,10 @@ namespace Ixrodor.Visualite.Components
 			var fore = surface.CreateSharedBrush(Faded(foreColor));
 			var edge = surface.CreateSharedBrush(Faded(edgeColor));
 			float y = Padding;
-			foreach (string line in lines) {
-				float free = Width - Padding * 2 - font.MeasureText(line).Width;
+			for (int i = 0; i < laidLines.Length; i++) {
+				float free = Width - Padding * 2 - widths[i];
 				float x = Padding + (TextAlign == HorizontalAlignment.Center ? free / 2 : TextAlign == HorizontalAlignment.Right ? free : 0);
-				g.DrawEdgedText(line, font, fore, edge, x, y);
+				g.DrawEdgedText(laidLines[i], font, fore, edge, x, y);
 				y += font.Height;
 			}
 		}

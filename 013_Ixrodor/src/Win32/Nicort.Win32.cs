@@ -30,20 +30,6 @@ namespace Nicort.Win32
 		}
 	}
 
-	public class Gdi32 : Ixrodor.Win32.Gdi32
-	{
-		private Gdi32()
-		{
-		}
-	}
-
-	public class Winmm : Ixrodor.Win32.Winmm
-	{
-		private Winmm()
-		{
-		}
-	}
-
 	public class DwmApi : Ixrodor.Win32.DwmApi
 	{
 		private DwmApi()
@@ -75,12 +61,10 @@ namespace Nicort.Win32
 	public enum WindowLongFlags
 	{
 		GWL_EXSTYLE = -20,
-		GWL_STYLE = -16,
 	}
 
 	public enum WindowStyles : uint
 	{
 		WS_EX_TRANSPARENT = 0x00000020,
-		WS_EX_LAYERED = 0x00080000,
 	}
 }

@@ -206,8 +206,6 @@ namespace Ixrodor.Win32
 
 	public enum UpdateLayeredWindowFlags
 	{
-		UseColorKey = 0x1,
 		UseAlpha = 0x2,
-		UseOpaque = 0x4,
 	}
 }

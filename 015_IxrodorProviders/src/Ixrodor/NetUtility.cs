@@ -12,7 +12,7 @@ namespace Ixrodor
 	/// </summary>
 	public static partial class NetUtility
 	{
-		static readonly System.Text.RegularExpressions.Regex urlPattern = new System.Text.RegularExpressions.Regex(@"h?ttps?://[-_.!~*'()a-zA-Z0-9;/?:@&=+$,%#]+");
+		internal static readonly System.Text.RegularExpressions.Regex urlPattern = new System.Text.RegularExpressions.Regex(@"h?ttps?://[-_.!~*'()a-zA-Z0-9;/?:@&=+$,%#]+");
 
 		/// <summary>
 		/// The URLs written in text; one written without its leading h ("ttp://") gets it back.
@@ -21,7 +21,7 @@ namespace Ixrodor
 		{
 			var urls = new System.Collections.Generic.List<string>();
 			foreach (System.Text.RegularExpressions.Match m in urlPattern.Matches(text))
-				urls.Add(m.Value.StartsWith("h") ? m.Value : "h" + m.Value);
+				urls.Add(SupplyUrlScheme(m.Value));
 			return urls.ToArray();
 		}
 

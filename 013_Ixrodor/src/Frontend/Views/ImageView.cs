@@ -18,8 +18,6 @@ namespace Ixrodor.Frontend.Views
 
         private DateTime shownAt;
 
-        private double viewSeconds;
-
         public ImageView(Form owner)
         {
             this.owner = owner;
@@ -66,7 +64,6 @@ namespace Ixrodor.Frontend.Views
                 this.ClientSize = new Size((int)(size.Width * ratio), (int)(size.Height * ratio));
                 this.Location = new Point(this.owner.Right - this.Width, this.owner.Bottom);
                 this.shownAt = DateTime.Now;
-                this.viewSeconds = CalculateImageViewTime(0);
                 this.Opacity = 1.0;
                 this.Show(this.owner);
                 this.timer.Start();
@@ -75,7 +72,7 @@ namespace Ixrodor.Frontend.Views
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            var progress = 1.0 - (DateTime.Now - this.shownAt).TotalSeconds / this.viewSeconds;
+            var progress = 1.0 - (DateTime.Now - this.shownAt).TotalSeconds / CalculateImageViewTime(0);
             if (progress <= 0)
             {
                 this.timer.Stop();

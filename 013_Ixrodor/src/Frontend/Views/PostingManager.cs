@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -112,10 +111,9 @@ namespace Ixrodor.Frontend.Views
 		/// </summary>
 		public bool CheckAndRemove(ArticleKey key, Message message)
 		{
-			string[] body = message.Body.Select(line => line.Trim()).ToArray();
 			lock (announced)
 			{
-				int i = announced.FindIndex(item => item.Key == key && item.Value.SequenceEqual(body));
+				int i = announced.FindIndex(item => item.Key == key && item.Value.SequenceEqual(message.Body.Select(line => line.Trim())));
 				if (i < 0)
 				{
 					return false;

@@ -408,7 +408,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             // interleaved them. The timer Tag holds the last article shown, so the title is looked
             // up only when the article changes.
             foreach (var bbsComment in this.queue.Flush().OrderBy((item) => { return item.Number; })) {
-                this.browser.AppendMessage(bbsComment, Program.Preferences.BalloonWindow.Browser.Colorful ? this.NextColor() : SystemColors.WindowText);
+                this.browser.AppendMessage(bbsComment, Program.Preferences.BalloonWindow.Browser.Colorful);
 
                 if (!bbsComment.ArticleKey.Equals(this.timerQueue.Tag)) {
                     var article = Service.SearchArticle(bbsComment.ArticleKey);
@@ -425,20 +425,6 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             }
 
             this.ShowBalloon();
-        }
-
-        private int hue;
-        private readonly Random rnd = new Random();
-
-        /// <summary>
-        /// The colourful mode's colour of the next comment: the hue moves on 30 to 329 degrees each time, as
-        /// in the BBS list.
-        /// </summary>
-        private Color NextColor() {
-            var hsi = Color.DarkBlue.ToHsiColor();
-            this.hue = (this.hue + 30 + this.rnd.Next(0, 300)) % 360;
-            hsi.H = this.hue;
-            return hsi.ToRgbColor();
         }
 
         string Title {

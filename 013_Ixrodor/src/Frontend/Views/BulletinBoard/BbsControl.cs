@@ -449,6 +449,21 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
 
     private static HtmlElementEventHandler pitc = new HtmlElementEventHandler(PerformImageTagClick);
 
+    /// <summary>
+    /// In the colourful mode each comment takes the next hue, 30 to 329 degrees on from the last.
+    /// </summary>
+    public HtmlElement AppendMessage(BbsCommentInfo msg, bool colorful)
+    {
+      if (!colorful)
+      {
+        return AppendMessage(msg, SystemColors.WindowText);
+      }
+      var hsi = Color.DarkBlue.ToHsiColor();
+      this.hue = (this.hue + 30 + this.rnd.Next(0, 300)) % 360;
+      hsi.H = this.hue;
+      return AppendMessage(msg, hsi.ToRgbColor());
+    }
+
     public HtmlElement AppendMessage(BbsCommentInfo msg, Color foreground)
     {
       var article = Service.SearchArticle(msg.ArticleKey);

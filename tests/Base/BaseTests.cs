@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.WildcardExpression;
-using System.Threading;
+using Ixrodor.Tests.Data;
 using Xunit;
 
 namespace Ixrodor.Tests.Base
@@ -67,8 +67,7 @@ namespace Ixrodor.Tests.Base
 			{
 				cache.Add("old");
 				Assert.True(cache.Search("old"));
-				for (int i = 0; i < 50 && cache.Count > 0; i++)
-					Thread.Sleep(50);
+				Live.Wait(() => cache.Count == 0, 2.5);
 				Assert.False(cache.Search("old"));
 			}
 		}

@@ -8,11 +8,11 @@ using System.Windows.Forms;
 using Ixrodor.Frontend;
 using Ixrodor.Frontend.Configuration;
 using Ixrodor.Frontend.Configuration.Settings;
-using Ixrodor.Providers;
 using Ixrodor.Tests.Data;
 using Ixrodor.Tests.Providers;
 using Ixrodor.Tests.Viewer;
 using Xunit;
+using static Ixrodor.Tests.Overlay.OverlayRun;
 
 namespace Ixrodor.Tests.Bbs
 {
@@ -91,11 +91,6 @@ namespace Ixrodor.Tests.Bbs
 			if (error != null)
 				throw new Exception("in the window", error);
 			Assert.True(ended);
-		}
-
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		static HtmlElement Find(WebBrowser browser, Func<HtmlElement, bool> match)

@@ -17,6 +17,7 @@ using Ixrodor.Tests.Overlay;
 using Ixrodor.Tests.Providers;
 using Ixrodor.Tests.Viewer;
 using Xunit;
+using static Ixrodor.Tests.Overlay.OverlayRun;
 
 namespace Ixrodor.Tests.Extras
 {
@@ -204,11 +205,6 @@ namespace Ixrodor.Tests.Extras
 		static string Item(string asin, string index, string title)
 		{
 			return string.Format("<Item SearchIndex=\"{1}\"><ASIN>{0}</ASIN><DetailPageURL>http://www.amazon.co.jp/dp/{0}</DetailPageURL><ItemAttributes><ProductGroup>{1}</ProductGroup><Title>{2}</Title></ItemAttributes></Item>", asin, index, title);
-		}
-
-		static T Field<T>(object owner, string name)
-		{
-			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		[Fact]

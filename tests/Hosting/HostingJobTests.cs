@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Ixrodor.Providers;
 using Ixrodor.Providers.P2P;
 using Ixrodor.Tests.Providers;
+using Ixrodor.Tests.Viewer;
 using Xunit;
 
 namespace Ixrodor.Tests.Hosting
@@ -27,27 +28,20 @@ namespace Ixrodor.Tests.Hosting
 	public class HostingJobTests : IDisposable
 	{
 		const string Nhk = "NHK: http://live23.2ch.net/livenhk/";
-		readonly string saved = Environment.CurrentDirectory;
-		readonly string folder = Path.Combine(Path.GetTempPath(), "ixrodor-hosting-" + Guid.NewGuid().ToString("N"));
+		readonly WorkingFolder folder = new WorkingFolder();
 		readonly int port;
 
 		public HostingJobTests(StandInServer server)
 		{
-			Directory.CreateDirectory(folder);
-			Environment.CurrentDirectory = folder;
 			Program.Settings = new Settings();
 			Program.Database = new Database(false);
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			port = StandInServer.FreePort();
 		}
 
 		public void Dispose()
 		{
 			DataManager.AcceptAllReplies = false;
-			Environment.CurrentDirectory = saved;
-			Directory.Delete(folder, true);
+			folder.Dispose();
 		}
 
 		/// <summary>
@@ -133,7 +127,7 @@ namespace Ixrodor.Tests.Hosting
 				Assert.Equal(port, Program.Settings.SiteList.Single().Port);
 
 				var exe = Path.Combine(Path.GetDirectoryName(typeof(ControlForm).Assembly.Location), "Ixrodor.Hosting.exe");
-				var info = new ProcessStartInfo("mono", "\"" + exe + "\" --log") { UseShellExecute = false, WorkingDirectory = folder };
+				var info = new ProcessStartInfo("mono", "\"" + exe + "\" --log") { UseShellExecute = false, WorkingDirectory = folder.Path };
 				using (var first = Process.Start(info))
 					try
 					{

@@ -14,7 +14,6 @@ using Ixrodor.Overlay;
 using Ixrodor.Tests.Data;
 using Ixrodor.Tests.Providers;
 using Ixrodor.Tests.Viewer;
-using Ixrodor.Visualite;
 using User32 = Ixrodor.Win32.User32;
 using Xunit;
 

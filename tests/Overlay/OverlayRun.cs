@@ -71,7 +71,15 @@ namespace Ixrodor.Tests.Overlay
 
 		public T Get<T>(string field)
 		{
-			return (T)typeof(OverlayForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+			return Field<T>(Form, field);
+		}
+
+		/// <summary>
+		/// A private field of a window or control.
+		/// </summary>
+		internal static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 		}
 
 		public void Do(Action action)

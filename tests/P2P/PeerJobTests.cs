@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Ixrodor.Providers;
 using Ixrodor.Providers.P2P;
 using Ixrodor.Tests.Providers;
+using Ixrodor.Tests.Data;
 using Xunit;
 
 namespace Ixrodor.Tests.P2P
@@ -26,15 +25,6 @@ namespace Ixrodor.Tests.P2P
 			this.server = server;
 		}
 
-		static int FreePort()
-		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			return port;
-		}
-
 		static T Take<T>(BlockingCollection<T> items)
 		{
 			T item;
@@ -51,7 +41,7 @@ namespace Ixrodor.Tests.P2P
 			BoardDesc? b;
 			ArticleDesc? a;
 			var service = Service.ParseUrl("http://live23.2ch.net/test/read.cgi/livenhk/1300001000/", out b, out a);
-			int port = FreePort();
+			int port = StandInServer.FreePort();
 			using (var host = new DataManager(service.GetBoard(b.Value)))
 			using (var peer = new PeerManager(Guid.NewGuid(), b.Value.Key, -1))
 			{
@@ -86,7 +76,7 @@ namespace Ixrodor.Tests.P2P
 		public void PeerFoundThroughTheLobbySendsItsComments()
 		{
 			var board = new BoardKey("2ch.net", "lobbytest");
-			int port = FreePort();
+			int port = StandInServer.FreePort();
 			using (var a = new PeerManager(Guid.NewGuid(), board, port))
 			using (var b = new PeerManager(Guid.NewGuid(), board, -1))
 			{
@@ -95,11 +85,7 @@ namespace Ixrodor.Tests.P2P
 				a.OnEstablishedSession += established.Add;
 				b.OnReceiveMessage += received.Add;
 				a.StartToListen();
-				for (int i = 0; !(NetUtility.QueryOfficialServer("p2p.php", false, "command=introduce", "category=" + a.Category) ?? "").Contains("," + port + ","); i++)
-				{
-					Assert.True(i < 100, "not registered with the lobby");
-					Thread.Sleep(100);
-				}
+				Assert.True(Live.Wait(() => (NetUtility.QueryOfficialServer("p2p.php", false, "command=introduce", "category=" + a.Category) ?? "").Contains("," + port + ","), 10), "not registered with the lobby");
 				b.StartToCollaborate();
 				Take(established);
 
@@ -139,7 +125,7 @@ namespace Ixrodor.Tests.P2P
 		public void BrokenHandshakesAndDisconnectsAreReported()
 		{
 			var board = new BoardKey("2ch.net", "eventtest");
-			int port = FreePort();
+			int port = StandInServer.FreePort();
 			using (var a = new PeerManager(Guid.NewGuid(), board, port))
 			{
 				var events = new BlockingCollection<string>();

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Ixrodor.Providers;
+using Ixrodor.Tests.Data;
 using Xunit;
 
 namespace Ixrodor.Tests.Providers
@@ -17,10 +17,8 @@ namespace Ixrodor.Tests.Providers
 			Assert.Equal("デモスレ", article.Title);
 			using (var reader = article.CreateReader())
 			{
-				Comment[] comments;
-				var until = DateTime.UtcNow.AddSeconds(5);
-				while ((comments = reader.GetNewComments()).Length == 0 && DateTime.UtcNow < until)
-					Thread.Sleep(200);
+				Comment[] comments = null;
+				Live.Wait(() => (comments = reader.GetNewComments()).Length > 0, 5);
 				Assert.Equal(1, comments[0].Number);
 				Assert.True(comments[0].Type.IsWritten());
 				Assert.Same(comments[0], article.FindComment(1));

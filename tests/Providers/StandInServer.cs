@@ -41,10 +41,7 @@ namespace Ixrodor.Tests.Providers
 		internal StandInServer(int sstp)
 		{
 			Directory.CreateDirectory(Data);
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = FreePort();
 			var exe = Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "Ixrodor.Stubs.exe");
 			process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\"{3}", exe, port, Data, sstp > 0 ? " --sstp " + sstp : ""))
 				{ UseShellExecute = false, RedirectStandardOutput = true });
@@ -62,6 +59,18 @@ namespace Ixrodor.Tests.Providers
 					Thread.Sleep(100);
 				}
 			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+		}
+
+		/// <summary>
+		/// A port nothing listens on now.
+		/// </summary>
+		internal static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		/// <summary>

@@ -109,7 +109,10 @@ namespace Ixrodor.Tests.Twitter
 				Assert.True(arrived("窓から"));
 			}
 		}
+	}
 
+	public class OAuthTests
+	{
 		[Fact]
 		public void SignatureFollowsOAuthCore()
 		{

@@ -423,11 +423,8 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
 					attributes.SetColorMatrix(new SDI.ColorMatrix { Matrix33 = opacity });
 					attributes.SetWrapMode(SD2.WrapMode.TileFlipXY);
 					var points = new[] { dst.Location, new SD.PointF(dst.Right, dst.Top), new SD.PointF(dst.Left, dst.Bottom) };
-					if (bitmap.bitmap == this.bitmap)
+					lock (bitmap.bitmap)
 						g.DrawImage(bitmap.bitmap, points, src, SD.GraphicsUnit.Pixel, attributes);
-					else
-						lock (bitmap.bitmap)
-							g.DrawImage(bitmap.bitmap, points, src, SD.GraphicsUnit.Pixel, attributes);
 				}
 			});
 		}

@@ -2,7 +2,6 @@
 // DirectWrite: text formats and layout metrics), for Mono on Linux where DirectWrite does not exist.
 // A text format is a System.Drawing font sized in pixels (DIPs at 96 dpi); text is measured and drawn
 // by System.Drawing with the same string format.
-using System;
 using SD = System.Drawing;
 
 namespace Microsoft.WindowsAPICodePack.DirectX.DirectWrite

@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Security.Cryptography;
 using System.Collections.Specialized;
 using System.Text;
@@ -50,7 +49,8 @@ namespace Ixrodor.Stubs
 					return;
 				}
 				// BBS_SAMBATIME=N in the board's SETTING.TXT: one post an address every N seconds.
-				var samba = (ReadLines(Path.Combine(dir, "SETTING.TXT"), enc) ?? new string[0]).Where(l => l.StartsWith("BBS_SAMBATIME=")).Select(l => int.Parse(l.Substring(14))).FirstOrDefault();
+				var setting = ReadLines(Path.Combine(dir, "SETTING.TXT"), enc) ?? new string[0];
+				var samba = setting.Where(l => l.StartsWith("BBS_SAMBATIME=")).Select(l => int.Parse(l.Substring(14))).FirstOrDefault();
 				var poster = req.Remote.Address + " " + dir;
 				DateTime lastPost;
 				if (LastPosts.TryGetValue(poster, out lastPost) && DateTime.UtcNow < lastPost.AddSeconds(samba))
@@ -65,7 +65,7 @@ namespace Ixrodor.Stubs
 				var mail = HttpUtility.HtmlEncode(form[mailField] ?? "");
 				var body = " " + string.Join(" <br> ", message.Split('\n').Select(l => HttpUtility.HtmlEncode(l))) + " ";
 				var title = lines.Length == 0 ? HttpUtility.HtmlEncode(form["subject"] ?? "") : "";
-				var line = string.Join("<>", Name(form[nameField], dir, enc), mail, date, body, title) + "\n";
+				var line = string.Join("<>", Name(form[nameField], setting), mail, date, body, title) + "\n";
 				using (var fs = new FileStream(dat, FileMode.Append))
 				{
 					var bytes = enc.GetBytes(line);
@@ -77,14 +77,13 @@ namespace Ixrodor.Stubs
 		}
 
 		/// <summary>The name field: the board's BBS_NONAME_NAME (SETTING.TXT) when empty, "name#key" as a trip.</summary>
-		static string Name(string from, string dir, Encoding enc)
+		static string Name(string from, string[] setting)
 		{
 			from = (from ?? "").Replace("◆", "◇");
 			var i = from.IndexOf('#');
 			var name = HttpUtility.HtmlEncode(i < 0 ? from : from.Substring(0, i));
 			if (name.Length == 0)
 			{
-				var setting = ReadLines(Path.Combine(dir, "SETTING.TXT"), enc) ?? new string[0];
 				name = setting.Where(l => l.StartsWith("BBS_NONAME_NAME=")).Select(l => l.Substring(16).TrimEnd('\r')).FirstOrDefault() ?? "名無しさん";
 			}
 			return i < 0 ? name : name + " </b>◆" + Hash(from.Substring(i + 1), 10) + " <b>";

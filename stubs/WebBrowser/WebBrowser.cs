@@ -7,7 +7,6 @@
 // body's padding, font and scroll position. Mouse moves, clicks and double-clicks over the text reach the
 // element under the pointer as DOM events. No scripts, images, borders or other CSS.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -298,14 +297,10 @@ namespace Mono.WebKit
 				var p = this.parent;
 				if (p == null)
 					return;
-				var i = p.children.IndexOf(this);
+				var next = this.Next;
 				p.RemoveChild(this);
 				foreach (var n in Html.Parse(this.owner, value))
-				{
-					p.Add(n);
-					p.children.Remove(n);
-					p.children.Insert(i++, n);
-				}
+					p.InsertBefore(n, next);
 			}
 		}
 		void ClearChildren() { foreach (var c in this.children) c.parent = null; this.children.Clear(); this.owner?.Changed(); }

@@ -10,7 +10,7 @@ namespace Ixrodor.Stubs.Win32Api
 {
 	public static class Kernel32
 	{
-		public const int THREAD_PRIORITY_HIGHEST = 2, THREAD_PRIORITY_TIME_CRITICAL = 15;
+		public const int THREAD_PRIORITY_HIGHEST = 2;
 
 		/// <summary>
 		/// The pseudo handle of the calling thread.

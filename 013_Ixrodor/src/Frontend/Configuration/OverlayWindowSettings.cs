@@ -1,5 +1,3 @@
-using Nicort.Data;
-
 namespace Ixrodor.Frontend.Configuration
 {
 	public partial class OverlayWindowSettings

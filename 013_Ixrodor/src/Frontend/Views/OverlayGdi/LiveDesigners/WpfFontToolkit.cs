@@ -2,7 +2,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using Ixrodor.Frontend.Configuration;
 using System.Windows;
-using Ixrodor.Visualite.Utils;
 using SDC = System.Drawing;
 using System.Windows.Interop;
 using System.Windows.Shapes;

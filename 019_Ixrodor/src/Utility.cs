@@ -359,6 +359,11 @@ namespace Ixrodor
 			return !string.IsNullOrWhiteSpace(s);
 		}
 
+		public static bool IsBlank(this string s)
+		{
+			return string.IsNullOrWhiteSpace(s);
+		}
+
 		public static string ToInvariantString(this DateTime time, string format)
 		{
 			return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture);

@@ -55,7 +55,7 @@ namespace Ixrodor.Tests.Extras
 
 		static bool Showing(OverlayRun run, int width, int height)
 		{
-			var image = run.Form.Motherlet.Children.OfType<UrlImage>().Single();
+			var image = run.Child<UrlImage>();
 			return image.Width == width && image.Height == height;
 		}
 
@@ -117,7 +117,7 @@ namespace Ixrodor.Tests.Extras
 					{
 						run.Post("n1", "http://img.example/ng.png");
 						run.Post("n2", "http://img.example/ok.png");
-						var image = run.Form.Motherlet.Children.OfType<UrlImage>().Single();
+						var image = run.Child<UrlImage>();
 						var blocked = typeof(UrlImage).GetField("ngDetectCount", BindingFlags.NonPublic | BindingFlags.Instance);
 						// The two downloads run side by side: either may end first.
 						Assert.True(Live.Wait(() => Showing(run, 60, 30) && (int)blocked.GetValue(image) == 1, 30));

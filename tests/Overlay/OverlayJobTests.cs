@@ -120,7 +120,7 @@ namespace Ixrodor.Tests.Overlay
 			using (var run = new OverlayRun(server, "ovaa"))
 			{
 				run.Post("aa1", "　 ∧＿∧", "　（　´∀｀）", "　（　　　　）", "　｜ ｜　|", "　（_＿）＿）", "──────");
-				var aa = run.Form.Motherlet.Children.OfType<AsciiArt>().Single();
+				var aa = run.Child<AsciiArt>();
 				Assert.True(Live.Wait(() => aa.Width > 0, 30), "shown as a picture");
 				Assert.Null(run.Comment("∧＿∧"));
 
@@ -135,7 +135,7 @@ namespace Ixrodor.Tests.Overlay
 					dialog.AcceptButton.PerformClick();
 				}));
 				Assert.Equal(TimeSpan.FromSeconds(2.5), run.Form.DataScheduler.CurrentDelay);
-				var graph = run.Form.Motherlet.Children.OfType<DelayGraph>().Single();
+				var graph = run.Child<DelayGraph>();
 				var text = typeof(Ixrodor.Visualite.Components.Label).GetField("lines", BindingFlags.NonPublic | BindingFlags.Instance);
 				Assert.Equal(new[] { "固定: 2.50 秒" }, (string[])text.GetValue(graph));
 

@@ -88,6 +88,16 @@ namespace Ixrodor.Tests.Overlay
 		}
 
 		/// <summary>
+		/// The overlay's one visualet of that type, read on the window's thread, which adds and removes them.
+		/// </summary>
+		public T Child<T>()
+		{
+			var child = default(T);
+			Do(() => child = Form.Motherlet.Children.OfType<T>().Single());
+			return child;
+		}
+
+		/// <summary>
 		/// Clicks the main menu's item of that text (searched through the submenus).
 		/// </summary>
 		public void Click(string text)

@@ -95,7 +95,7 @@ namespace Ixrodor.Tests.Overlay
 				run.Click("後面ウインドウに吸着する");
 				Assert.True(Program.Preferences.OverlayWindow.WindowAttach);
 				run.Do(() => run.Get<OverlayTracker>("tracker").AttachGroundWindow());
-				Assert.True(Live.Wait(() => run.Form.Motherlet.Children.OfType<AttachNotify>().Count() == 4, 5));
+				Assert.True(Live.Wait(() => OverlayRun.ChildrenOf<AttachNotify>(run.Form.Motherlet).Length == 4, 5));
 				var at = run.Form.Location;
 				run.Do(() => behind.Location += new Size(30, 20));
 				Assert.True(Live.Wait(() => run.Form.Location == at + new Size(30, 20), 5));

@@ -88,13 +88,26 @@ namespace Ixrodor.Tests.Overlay
 		}
 
 		/// <summary>
-		/// The overlay's one visualet of that type, read on the window's thread, which adds and removes them.
+		/// The overlay's one visualet of that type.
 		/// </summary>
 		public T Child<T>()
 		{
-			var child = default(T);
-			Do(() => child = Form.Motherlet.Children.OfType<T>().Single());
-			return child;
+			return ChildrenOf<T>(Form.Motherlet).Single();
+		}
+
+		/// <summary>
+		/// The children of that type (read while the animator's thread may change them: retried).
+		/// </summary>
+		public static T[] ChildrenOf<T>(Visualet parent)
+		{
+			for (;;)
+				try
+				{
+					return parent.Children.OfType<T>().ToArray();
+				}
+				catch (InvalidOperationException)
+				{
+				}
 		}
 
 		/// <summary>
@@ -120,27 +133,19 @@ namespace Ixrodor.Tests.Overlay
 		/// </summary>
 		public LiveDesigner Designer
 		{
-			get { return Form.Motherlet.Children.OfType<LiveDesigner>().LastOrDefault(); }
+			get { return ChildrenOf<LiveDesigner>(Form.Motherlet).LastOrDefault(); }
 		}
 
 		/// <summary>
-		/// The comment on the window whose first line starts with body, or null (read while the
-		/// animator may change them: retried).
+		/// The comment on the window whose first line starts with body, or null.
 		/// </summary>
 		public LiveMessage Comment(string body)
 		{
-			for (;;)
-				try
-				{
-					var designer = Designer;
-					if (designer == null)
-						return null;
-					var window = (Visualet)typeof(FlowDesigner).GetField("virtwnd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(designer);
-					return window.Children.OfType<LiveMessage>().FirstOrDefault(m => m.Tag != null && m.Tag.Body[0].StartsWith(body));
-				}
-				catch (InvalidOperationException)
-				{
-				}
+			var designer = Designer;
+			if (designer == null)
+				return null;
+			var window = (Visualet)typeof(FlowDesigner).GetField("virtwnd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(designer);
+			return ChildrenOf<LiveMessage>(window).FirstOrDefault(m => m.Tag != null && m.Tag.Body[0].StartsWith(body));
 		}
 
 		public void Dispose()

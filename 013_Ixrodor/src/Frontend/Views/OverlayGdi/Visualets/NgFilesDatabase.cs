@@ -118,7 +118,11 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 			if (records.Count == 0) {
 				return null;
 			}
-			byte[] hash = md5.ComputeHash(data);
+			// The downloads call this side by side; one MD5 instance hashes one input at a time.
+			byte[] hash;
+			lock (md5) {
+				hash = md5.ComputeHash(data);
+			}
 			var signature = new NgFileSignature(hash);
 			NgFileRecord record;
 			if (records.TryGetValue(signature, out record)) {

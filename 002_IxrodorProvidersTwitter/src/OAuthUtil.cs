@@ -20,7 +20,8 @@ namespace Ixrodor.Providers.Twitter {
         public static string UrlEncode(string value) {
             var result = new StringBuilder();
 
-            foreach (var symbol in value) {
+            for (var i = 0; i < value.Length; i++) {
+                var symbol = value[i];
                 if (symbol == '-' || symbol == '.' || symbol == '_' || symbol == '~')
                     result.Append(symbol);
                 else if ('a' <= symbol && symbol <= 'z' || 'A' <= symbol && symbol <= 'Z' || '0' <= symbol && symbol <= '9')
@@ -30,6 +31,8 @@ namespace Ixrodor.Providers.Twitter {
                     result.Append('%');
                     result.Append(((int)symbol).ToString("X2"));
                 }
+                else if (char.IsHighSurrogate(symbol) && i + 1 < value.Length && char.IsLowSurrogate(value[i + 1]))
+                    result.Append(Uri.EscapeDataString(value.Substring(i++, 2)));
                 else
                     result.Append(Uri.EscapeDataString(symbol.ToString()));
             }

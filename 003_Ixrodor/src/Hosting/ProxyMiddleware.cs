@@ -130,14 +130,14 @@ namespace Hosting
                         }
                     }
 
-                    if (context.Response.ContentType.Contains("image"))
+                    if (context.Response.ContentType != null && context.Response.ContentType.Contains("image"))
                     {
                         var contentImage = await responseMessage.Content.ReadAsByteArrayAsync();
                         await context.Response.WriteAsync(contentImage);
                         return;
                     }
 
-                    if (context.Response.ContentType.Contains("octet"))
+                    if (context.Response.ContentType != null && context.Response.ContentType.Contains("octet"))
                     {
                         context.Response.ContentType = "application/json";
                         context.Response.Headers.Remove("Transfer-Encoding");

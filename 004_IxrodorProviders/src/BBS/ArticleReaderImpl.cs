@@ -90,8 +90,14 @@ namespace Ixrodor.Providers.BBS
             }
             catch (WebException ex)
             {
-                // Response is replaced with the error response so that finally closes it.
-                response = (HttpWebResponse)ex.Response;
+                // When an error response is present, the original is closed and replaced by it
+                // so that finally closes it.
+                var errorResponse = ex.Response as HttpWebResponse;
+                if (errorResponse != null)
+                {
+                    response.Close();
+                    response = errorResponse;
+                }
                 var status = ex.Status;
                 if (status == WebExceptionStatus.Timeout)
                 {
@@ -100,7 +106,14 @@ namespace Ixrodor.Providers.BBS
                 }
                 else
                 {
-                    System.Console.WriteLine("[HTTP] {0}: {1} {2}", status, (int)response.StatusCode, response.StatusDescription);
+                    if (errorResponse != null)
+                    {
+                        System.Console.WriteLine("[HTTP] {0}: {1} {2}", status, (int)errorResponse.StatusCode, errorResponse.StatusDescription);
+                    }
+                    else
+                    {
+                        System.Console.WriteLine("[HTTP] {0}", status);
+                    }
                     throw;
                 }
             }

@@ -97,15 +97,15 @@ namespace Ixrodor.Providers.BBS
                 href = hrefs[i].Groups["href"].Value.Trim('"');
                 catname = categories[i].Groups["catname"].Value.Trim();
 
-                // This scans from the last heading back to the first and overwrites on every
-                // earlier match, so the heading kept is the first one in the document that
-                // precedes the link, not the nearest one.
+                // This scans from the last heading back to the first and stops at the first
+                // match, so the heading kept is the nearest one that precedes the link.
                 for (int j = groups.Count - 1; j >= 0; j--)
                 {
                     var groupMatch = groups[j];
                     if (groupMatch.Index < categories[i].Index)
                     {
                         grpname = groupMatch.Groups["grpname"].Value;
+                        break;
                     }
                 }
 

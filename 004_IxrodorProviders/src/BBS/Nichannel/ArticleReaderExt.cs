@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -43,7 +44,7 @@ namespace Ixrodor.Providers.BBS.Nichannel
                 string dateTimeText = match.Groups["date"].Value + " " + match.Groups["time"].Value;
                 // FF makes the hundredths optional, which matches the optional group in
                 // reDateTime.
-                var postDt = DateTime.ParseExact(dateTimeText, "yyyy/MM/dd HH:mm:ss.FF", null); // time = "HH:mm:ss.FF"
+                var postDt = DateTime.ParseExact(dateTimeText, "yyyy/MM/dd HH:mm:ss.FF", CultureInfo.InvariantCulture); // time = "HH:mm:ss.FF"
                 string authorName = fields[0];
                 string authorTrip = null;
 

@@ -93,11 +93,11 @@ namespace Ixrodor.Providers.BBS
                         }
                     }
 
-                    // This throws if an input tag has no name or no value attribute.
-                    formdata[attrs["name"].Trim('"')] =
-                        HttpUtility.UrlDecode(
-                        attrs["value"].Trim('"'),
-                        Encoding.GetEncoding("shift_jis"));
+                    // Input tags without a name or value attribute are skipped.
+                    if (attrs.ContainsKey("name") && attrs.ContainsKey("value"))
+                        formdata[attrs["name"].Trim('"')] =
+                            HttpUtility.HtmlDecode(
+                            attrs["value"].Trim('"'));
                 }
             }
         }

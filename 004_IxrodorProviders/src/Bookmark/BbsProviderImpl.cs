@@ -14,6 +14,11 @@ namespace Ixrodor.Providers.Bookmark
 			// Bookmarked URLs are matched against every service; entries no service recognises, or
 			// that name only a thread, are dropped.
 			var list = BoardList.Read();
+			if (list.boardList == null)
+			{
+				handler(new BoardInfo[0], null);
+				return;
+			}
 			handler(
 				list.boardList
 					.Select(item =>

@@ -35,11 +35,11 @@ namespace Ixrodor.Providers
 			{
 				CommentArchive ret = new CommentArchive();
 				ret.ResponseTime = Chronos.UtcNow;
-				// A null response is reported as an empty archive with no error, so the handler
-				// never sees the fetch failure itself.
+				// A null response is reported as an empty archive together with the fetch error,
+				// so the handler sees the failure itself.
 				if (response == null)
 				{
-					handler(ret, null, state);
+					handler(ret, error, state);
 					return;
 				}
 

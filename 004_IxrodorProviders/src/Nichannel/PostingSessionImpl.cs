@@ -172,7 +172,7 @@ namespace Ixrodor.Providers.Nichannel
                 var attributes = new System.Collections.Generic.Dictionary<String, String>();
                 String attr = mt.Groups["attr"].Value.Trim();
                 // Attribute pairs are split on spaces, so a quoted value that contains a space
-                // gets cut. A tag without name or value throws KeyNotFoundException.
+                // gets cut. A tag without name or value is skipped.
                 foreach (String pair in attr.Split(' ')) {
                     int i = pair.IndexOf('=');
                     if (i < 0)
@@ -184,8 +184,11 @@ namespace Ixrodor.Providers.Nichannel
                     attributes[field.ToLower()] = value;
                 }
 
-                var name = attributes["name"].Trim('"');
-                var value2 = HttpUtility.HtmlDecode(attributes["value"].Trim('"'));
+                String name, rawValue;
+                if (!attributes.TryGetValue("name", out name) || !attributes.TryGetValue("value", out rawValue))
+                    continue;
+                name = name.Trim('"');
+                var value2 = HttpUtility.HtmlDecode(rawValue.Trim('"'));
 
                 formdata[name] = value2;
             }

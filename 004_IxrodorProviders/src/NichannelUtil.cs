@@ -292,10 +292,10 @@ namespace Ixrodor.Providers
                 CommentRange range;
 
                 range.StartNumber = n0;
-                if (m.Groups["n1"].Success) {
+                if (m.Groups["n1"].Success && m.Groups["n1"].Index > m.Groups["n0"].Index) {
                     var n1 = int.Parse(m.Groups["n1"].Value);
                     range.LastNumber = n1;
-                } else if (m.Groups["ch"].Success) {
+                } else if (m.Groups["ch"].Success && m.Groups["ch"].Index > m.Groups["n0"].Index) {
                     range.LastNumber = int.MaxValue;
                 } else {
                     range.LastNumber = n0;

@@ -34,7 +34,7 @@ namespace Ixrodor.Providers.P2P {
 		}
 
 		public int CompareTo(NodeInfo other) {
-			return 1 - UpdatedTime.CompareTo(other.UpdatedTime);
+			return other.UpdatedTime.CompareTo(UpdatedTime);
 		}
 		public static NodeInfo Parse(string text, Version protocolVersion) {
 			var pos = text.LastIndexOf('%');

@@ -76,11 +76,12 @@ namespace Ixrodor.Providers.P2P {
 			Thread.CurrentThread.Name = "P2P:DoListen:" + this.ListeningPort;
 			Thread.CurrentThread.IsBackground = true;
 			while (!this.Disposed) {
+				TcpClient tc = null;
 				try {
 					// The thread is unregistered while blocked in accept and registered again once
 					// a client arrives.
 					Chronos.UnregisterSelfThread();
-					TcpClient tc = listener.AcceptTcpClient();
+					tc = listener.AcceptTcpClient();
 					Chronos.RegisterSelfThread();
 					// Timeouts bound the handshake so a silent peer cannot stall the single accept
 					// loop.
@@ -175,9 +176,11 @@ namespace Ixrodor.Providers.P2P {
 					// A socket error after disposal is the expected way accept ends when the
 					// listener stops, so it is not logged.
 					if (!this.Disposed) Console.Error.WriteLine(exc.ToString());
+					if (tc != null) tc.Close();
 				}
 				catch (IOException ioexc) {
 					Console.Error.WriteLine(ioexc.Message);
+					if (tc != null) tc.Close();
 				}
 			}
 		}

@@ -294,6 +294,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack
 			this.dcs.target.EndDraw();
 			this.device.Flush();
 			// Clearing dcs makes a second ReleaseDC without a GetDC throw NullReferenceException.
+			this.dcs.Dispose();
 			this.dcs = null;
 		}
 	}
@@ -832,9 +833,11 @@ namespace Ixrodor.Gfx.DirectX.CodePack
 		{
 			// maxWidth and maxHeight bound wrapping; the returned size is the laid-out text, which
 			// may be smaller.
-			var ly = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight);
-			var tm = ly.Metrics;
-			return new System.Drawing.SizeF(tm.Width, tm.Height);
+			using (var ly = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight))
+			{
+				var tm = ly.Metrics;
+				return new System.Drawing.SizeF(tm.Width, tm.Height);
+			}
 		}
 	}
 	#endregion TextFormat.

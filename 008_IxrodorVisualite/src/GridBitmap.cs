@@ -92,17 +92,17 @@ namespace Ixrodor.Visualite
 			}
 			
 			// The shared buffer ignores the requested size. The image is therefore drawn in strips
-			// no larger than the buffer, each rounded up to whole cells.
+			// no larger than the buffer, each rounded down to whole cells.
 			Bitmap surface = Cache.GetBufferBitmap(Width, Height);
 			lock (surface) {
-				int sxc = CalcCount(surface.Width, this.CellWidth);
-				int syc = CalcCount(surface.Height, this.CellHeight);
+				int sxc = Math.Max(1, surface.Width / this.CellWidth);
+				int syc = Math.Max(1, surface.Height / this.CellHeight);
 				
-				// If the buffer is not a multiple of the cell size, the step exceeds the buffer.
-				// For example, a 100 px wide buffer with 32 px cells steps by 128. Cells past the
-				// buffer edge are then copied from outside it.
-				int sxw = AlignSize(surface.Width, this.CellWidth);
-				int syh = AlignSize(surface.Height, this.CellHeight);
+				// If the buffer is not a multiple of the cell size, the step is smaller than the buffer.
+				// For example, a 100 px wide buffer with 32 px cells steps by 96. Cells past the
+				// buffer edge are left to the next strip.
+				int sxw = sxc * this.CellWidth;
+				int syh = syc * this.CellHeight;
 				
 				for (int j = this.Height, jcnt = 0; j > 0; j -= syh, jcnt++) {
 					int sh = Math.Min(j, syh);
@@ -140,8 +140,8 @@ namespace Ixrodor.Visualite
 			
 			// Limits the copy to cells that exist in the grid and fit in one strip, so the last
 			// row and column are not overrun.
-			int cw = (int) Math.Min(cxc - ix0, GridBitmap.CalcCount(surface.Width, CellWidth));
-			int ch = (int) Math.Min(cyc - iy0, GridBitmap.CalcCount(surface.Height, CellHeight));
+			int cw = (int) Math.Min(cxc - ix0, Math.Max(1, surface.Width / CellWidth));
+			int ch = (int) Math.Min(cyc - iy0, Math.Max(1, surface.Height / CellHeight));
 			
 			Size size = new Size(CellWidth, CellHeight);
 			Rectangle src = new Rectangle(Point.Empty, size);
@@ -173,8 +173,8 @@ namespace Ixrodor.Visualite
 			
 			// The source coordinates and unit are not used. Only the ratio of the destination size
 			// to the source size scales the drawing.
+			g.TranslateTransform(dst.X, dst.Y);
 			g.ScaleTransform((float)dst.Width / srcW, (float)dst.Height / srcH);
-			g.TranslateTransform(-dst.X, -dst.Y);
 			
 			DrawImage(g, self, ia);
 			
@@ -200,7 +200,7 @@ namespace Ixrodor.Visualite
 		{
 			GraphicsState backup = g.Save();
 			
-			g.TranslateTransform(-dstX, -dstY);
+			g.TranslateTransform(dstX, dstY);
 			
 			DrawImage(g, self, ia);
 			

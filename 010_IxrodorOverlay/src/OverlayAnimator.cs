@@ -252,14 +252,14 @@ public sealed class OverlayAnimator : DisposableImpl {
                       p1Sample  = (long)(info.qpcCompose + info.qpcRefreshPeriod);
                   }
                   else
-                  if(immediately)
+                  if(immediately || framerate == 0)
                   {
                       p1Sample  = t0 + counter.CurrentPerformance;
                   }
                   else
                   {
-                      // A FrameRate of zero reaches this division unless vsync or immediate mode
-                      // is active.
+                      // A FrameRate of zero is paced like immediate mode and never reaches this
+                      // division.
                       p1Sample  = t0 + Kernel32.PerformanceFrequency / framerate;
                   }
 

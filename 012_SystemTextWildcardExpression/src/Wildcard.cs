@@ -23,6 +23,11 @@ namespace System.Text.WildcardExpression
                     return ".*";
 
             }
+            // A bracketed set of one or more characters is kept as a regex character class.
+            if (m.Value.Length > 2 && m.Value[0] == '[')
+            {
+                return m.Value;
+            }
             // Any other token is escaped so that regex metacharacters stay literal. For example,
             // "a*.txt" becomes "a.*\.txt".
             return Regex.Escape(m.Value);
@@ -45,12 +50,12 @@ namespace System.Text.WildcardExpression
         }
 
         /// <summary>
-        /// This uses regex escaping rather than wildcard escaping, so its output can contain
-        /// backslashes that this class's translation then escapes again.
+        /// Each wildcard metacharacter is wrapped in a one-character set, so the output matches
+        /// the input text literally when used as a wildcard pattern.
         /// </summary>
         public static string Escape(string str)
         {
-            return Regex.Escape(str);
+            return Regex.Replace(str, "[*?\\[]", "[$0]");
         }
 
         public static bool IsMatch(string input, string pattern)

@@ -386,6 +386,7 @@ namespace Ixrodor.Frontend {
                 label.Tag = null;
                 if(label.Left >= this.MarqueePanel.ClientRectangle.Right) {
                     this.MarqueePanel.Controls.Remove(label);
+                    label.Dispose();
                 }
             }
             this.cleaningupmarquee = true;
@@ -404,6 +405,7 @@ namespace Ixrodor.Frontend {
                 // rightmost edge of those left.
                 if(label.Right <= 0) {
                     this.MarqueePanel.Controls.Remove(label);
+                    label.Dispose();
                 } else {
                     if(label.Tag == null) {
                         random = true;

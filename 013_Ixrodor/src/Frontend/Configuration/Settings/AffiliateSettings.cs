@@ -97,7 +97,7 @@ namespace Ixrodor.Frontend.Configuration.Settings {
         /// at 01:00 the next day gives +2 hours, not +26.
         /// </summary>
         public static TimeSpan GetTimeDifferential(DateTime t1, DateTime t2) {
-            TimeSpan diff = t2 - t1;
+            TimeSpan diff = TimeSpan.FromTicks((t2 - t1).Ticks % TimeSpan.TicksPerDay);
             if (diff.TotalHours < -12) { diff = diff + TimeSpan.FromHours(24); }
             if (diff.TotalHours > 12) { diff = diff - TimeSpan.FromHours(24); }
             return diff;

@@ -322,8 +322,8 @@ namespace Ixrodor.Frontend
 				{
 					foreach (var task in queue)
 					{
-						// Marks every task whose owner differs from the given one.
-						if (task.Owner != owner)
+						// Marks every task whose owner is the given one.
+						if (task.Owner == owner)
 						{
 							task.CancelPending = true;
 						}

@@ -37,6 +37,8 @@ namespace Ixrodor.Frontend.HomeWindow
 			e.Handled = true;
 
 			var viewitem = (BoardViewItem)boardlist.SelectedItem;
+			if (viewitem == null)
+				return;
 			var mode = (LiveChatMode)System.Enum.Parse(typeof(LiveChatMode), e.Parameter.ToString());
 
 			var url = "http://nicovideo.jp/jk/{0}";

@@ -61,7 +61,16 @@ namespace Ixrodor.Frontend
 					// thread.
 					var answer = Utility.QueryOfficialServer("version.txt");
 					if (answer != null) {
-						var newestver = new Version(answer);
+						Version newestver;
+						try {
+							newestver = new Version(answer);
+						} catch (ArgumentException) {
+							return;
+						} catch (FormatException) {
+							return;
+						} catch (OverflowException) {
+							return;
+						}
 						var currentver = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
 
 						// Newer on the server shows the update notice; older on the server marks
@@ -188,14 +197,28 @@ namespace Ixrodor.Frontend
 			var dm = new DataManager(board, manualmode, ShowAllReplies.IsChecked.GetValueOrDefault());
 			// Only in manual mode does a dropped article close the live window, since nothing will
 			// follow it to the next thread.
-			if (manualmode) dm.ChannelManager.OnDropArticle+=new Providers.ArticleHandler(ChannelManager_OnDropArticle);
+			System.Windows.Forms.Form form;
 			if (!bbsmode) {
-				OverlayForm = new OverlayForm(this, dm, article);
+				form = new OverlayForm(this, dm, article);
 			} else {
-				OverlayForm = new BbsForm(this, dm, article);
+				form = new BbsForm(this, dm, article);
 			}
+			OverlayForm = form;
+			if (manualmode) dm.ChannelManager.OnDropArticle+=new Providers.ArticleHandler(delegate(Providers.Article dropped) { CloseDroppedForm(form); });
 			OverlayForm.Show();
 			this.WindowState = WindowState.Minimized;
+		}
+
+		private static void CloseDroppedForm(System.Windows.Forms.Form form)
+		{
+			if (form.IsDisposed || !form.IsHandleCreated) return;
+			try {
+				form.Invoke((System.Windows.Forms.MethodInvoker)delegate {
+					if (!form.IsDisposed) form.Close();
+				});
+			} catch (ObjectDisposedException) {
+			} catch (InvalidOperationException) {
+			}
 		}
 
 		void ChannelManager_OnDropArticle(Providers.Article article)

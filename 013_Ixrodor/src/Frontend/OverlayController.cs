@@ -36,6 +36,7 @@ namespace Ixrodor.Frontend
 
         private LiveDesigner curdesigner;
         private LiveDesigner newdesigner;
+        private int newfontsize;
         private Motherlet motherlet;
 
         public static OverlayWindow Settings { get { return Program.Preferences.OverlayWindow; } }
@@ -155,12 +156,13 @@ namespace Ixrodor.Frontend
                 this.posting = this.manager.ChannelManager.CreatePostingContext(
                     "", "sage", text);
             }
+            var posting = this.posting;
 
             // The post runs on a pool thread so the UI does not block on the network. The reply is
             // sorted by matching phrases in the response body.
             System.Threading.ThreadPool.QueueUserWorkItem(b =>
             {
-                String response = this.posting.PostMessage();
+                String response = posting.PostMessage();
                 if (response.Contains("書きこみが終わりました"))
                 {
                     this.Receive(MessageType.Interim, "<<書き込みました>>");
@@ -228,7 +230,9 @@ namespace Ixrodor.Frontend
 
         private void OverlayForm_FontSizeChanged(int value)
         {
-            BuildFont(this.curdesigner, value);
+            // The animator rebuilds the font on its next frame, so it never draws with a disposed
+            // font.
+            Interlocked.Exchange(ref this.newfontsize, value);
             Settings.Font.Size = value;
         }
 
@@ -252,30 +256,21 @@ namespace Ixrodor.Frontend
                 return;
             }
 
-            // refsurface doubles as the lock that keeps a surface swap from overlapping a paint or
-            // a blit on the animator thread, which take the same lock in RenderSurface and
-            // UpdateOverlay.
-            Monitor.Enter(this.refsurface);
+            // The UI thread does not take the refsurface lock, since the animator may hold it
+            // while it invokes onto the UI thread. The swap goes only through newsurface.
             Bitmap surface, prev;
-            try
+            this.wndsize = size;
+            surface = new Bitmap(this.refsurface, size);
+            using (var g = Graphics.FromImage(surface))
             {
-                this.wndsize = size;
-                surface = new Bitmap(this.refsurface, size);
-                using (var g = Graphics.FromImage(surface))
-                {
-                    g.Clear(Color.Gray);
-                }
-                // The animator picks up the new surface on its next frame and clears the field
-                // back to null. A surface it never collected is disposed here, so only the latest
-                // size stays pending.
-                prev = Interlocked.Exchange(ref this.newsurface, surface);
+                g.Clear(Color.Gray);
+            }
+            // The animator picks up the new surface on its next frame and clears the field
+            // back to null. A surface it never collected is disposed here, so only the latest
+            // size stays pending.
+            prev = Interlocked.Exchange(ref this.newsurface, surface);
 
-                Utility.DisposeIfNotNull(prev);
-            }
-            finally
-            {
-                Monitor.Exit(this.refsurface);
-            }
+            Utility.DisposeIfNotNull(prev);
 
         }
 
@@ -377,6 +372,12 @@ namespace Ixrodor.Frontend
                             prev.Dispose();
                         }
                         this.motherlet.AddChild(0, designer);
+                    }
+
+                    var fontsize = Interlocked.Exchange(ref this.newfontsize, 0);
+                    if (fontsize != 0)
+                    {
+                        this.BuildFont(this.curdesigner, fontsize);
                     }
 
                     this.OverlayForm.CurrentLiveStyleSettings = this.curdesigner.Settings;

@@ -26,7 +26,7 @@ namespace Ixrodor.Frontend.Views.BrowseView
 			timestamp.Font	 = HeaderPanel.Font;
 		}
 
-		string[] lines;
+		string[] lines = new string[0];
 		private static readonly string[] LineSplitter = new string[]{Environment.NewLine};
 		
 		private static IEnumerable<string> FormatLines(IEnumerable<string> lines) {
@@ -108,7 +108,7 @@ namespace Ixrodor.Frontend.Views.BrowseView
 			if (this.lines == null || this.lines.Length == 0) {
 				// With no lines the height shrinks by the text area's height less its padding,
 				// leaving about the header alone.
-				this.Height			= (this.TextArea.Padding.Vertical - this.TextArea.Height);
+				this.Height			+= (this.TextArea.Padding.Vertical - this.TextArea.Height);
 				this.preferredSize.Width	= 0;
 				this.preferredSize.Height	= this.Height;
 				return;

@@ -295,6 +295,10 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 					}
 				}
 			}
+			if ( sb != null ) {
+				line = sb.ToString();
+				sb = null;
+			}
 			offset = 0;
 			foreach ( Match m in NichannelUtil.MatchAnchors( line ) ) {
 				if ( sb == null ) {

@@ -355,7 +355,10 @@ namespace Ixrodor.Frontend.Views.BrowseView
             foreach (var m in MarqueePanel.Controls.OfType<Control>().ToArray()) {
                 m.ForeColor = Color.DarkGray;
                 m.Tag = null;
-                if (m.Left >= MarqueePanel.ClientRectangle.Right) MarqueePanel.Controls.Remove(m);
+                if (m.Left >= MarqueePanel.ClientRectangle.Right) {
+                    MarqueePanel.Controls.Remove(m);
+                    m.Dispose();
+                }
             }
             this.cleaningupmarquee = true;
             this.MarqueeTimer.Interval = 20;
@@ -368,6 +371,7 @@ namespace Ixrodor.Frontend.Views.BrowseView
             foreach (var m in MarqueePanel.Controls.OfType<Control>().ToArray()) {
                 if (m.Right <= 0) {
                     MarqueePanel.Controls.Remove(m);
+                    m.Dispose();
                 }
                 else {
                     if (m.Tag == null) containsNew = true;

@@ -97,7 +97,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard
 			{
 				// With no lines, the text area's height is cancelled out and only its vertical
 				// padding remains.
-				this.Height = TextArea.Padding.Vertical - TextArea.Height;
+				this.Height += TextArea.Padding.Vertical - TextArea.Height;
 				preferredSize.Width = 0;
 				preferredSize.Height = this.Height;
 				return;

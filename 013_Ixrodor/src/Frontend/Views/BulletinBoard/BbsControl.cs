@@ -711,6 +711,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
       StringBuilder sb = null;
 
       int offs = 0;
+      var urlEdits = new List<int[]>();
 
       if (line.IndexOf("://") >= 0)
       {
@@ -742,6 +743,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
                   sb.Remove(m.Index + offs, m.Length);
                   sb.Insert(m.Index + offs, sb0);
                   offs += sb0.Length - m.Length;
+                  urlEdits.Add(new[] { m.Index, m.Length, sb0.Length - m.Length });
 
                   if (line.Trim().Length == m.Length)
                   {
@@ -753,6 +755,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
                 {
                   sb.Insert(m.Index + offs, sb0);
                   offs += sb0.Length;
+                  urlEdits.Add(new[] { m.Index, m.Length, sb0.Length });
                   continue;
                 }
               }
@@ -772,6 +775,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
                 sb.Remove(m.Index + offs, m.Length);
                 sb.Insert(m.Index + offs, sb0);
                 offs += sb0.Length - m.Length;
+                urlEdits.Add(new[] { m.Index, m.Length, sb0.Length - m.Length });
 
                 continue;
               }
@@ -786,6 +790,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
             sb.Remove(m.Index + offs, m.Length);
             sb.Insert(m.Index + offs, anchor0);
             offs += anchor0.Length - m.Length;
+            urlEdits.Add(new[] { m.Index, m.Length, anchor0.Length - m.Length });
           }
         }
       }
@@ -794,10 +799,12 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
       foreach (Match m in NichannelUtil.MatchAnchors(line))
       {
         if (sb == null) sb = new StringBuilder(line);
+        if (urlEdits.Any(u => u[0] < m.Index + m.Length && m.Index < u[0] + u[1])) continue;
+        var shift = offs + urlEdits.Where(u => u[0] < m.Index).Sum(u => u[2]);
 
         var anchor = string.Format("<a class='point' kind='intMsgRef' href='{1}'>{0}</a>", m.Value, key);
-        sb.Remove(m.Index + offs, m.Length);
-        sb.Insert(m.Index + offs, anchor);
+        sb.Remove(m.Index + shift, m.Length);
+        sb.Insert(m.Index + shift, anchor);
         offs += anchor.Length - m.Length;
       }
 

@@ -45,7 +45,8 @@ namespace Ixrodor.Frontend.Views
             try
             {
               var rec = NgFileRecord.ParseLine(line);
-              records.Add(rec.Signature, rec);
+              if (!records.ContainsKey(rec.Signature))
+                records.Add(rec.Signature, rec);
             }
             catch (FormatException) { ; }
           }

@@ -105,12 +105,12 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
             if (diff > 0)
             {
                 diff += 7;
-                diff /= 8;
+                diff = (float)Math.Truncate(diff / 8);
             }
             else
             {
                 diff -= 23;
-                diff /= 24;
+                diff = (float)Math.Truncate(diff / 24);
             }
 
             virtwnd.SizeTo(Width, virtwnd.Height + diff);

@@ -119,7 +119,12 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
         {
             base.OnMouseCaptureLost();
             // The comment labels from a click last only until mouse capture is lost.
+            // The comment preview is kept out of the purge, so it is not disposed.
+            if (this.body != null)
+                this.RemoveChild(this.body);
             this.PurgeAllChildren();
+            if (this.body != null)
+                this.AddChild(-100, this.body);
         }
     }
 }

@@ -97,7 +97,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 					// ends loading, but the records added before it are kept.
 					while (!string.IsNullOrEmpty(buffer = reader.ReadLine())) {
 						var record = NgFileRecord.ParseLine(buffer);
-						records.Add(record.Signature, record);
+						records[record.Signature] = record;
 					}
 				}
 			} catch (IOException) {

@@ -157,7 +157,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
             var article = Service.SearchArticle(arg.ArticleKey);
 
             if (Program.Preferences.OverlayWindow.ShowImage == false)
-                return false;
+                return Program.Preferences.SaveImage;
 
             // When a stored copy exists it is used instead of downloading, but only while display
             // is on.

@@ -436,9 +436,9 @@ namespace Ixrodor.Frontend.Views.OverlayView
 				selelctArticleIfFree(articles[0].Key);
 			}
 
-			if (articlelist.SelectedIndex < 0)
+			if (articlelist.SelectedIndex < 0 && articlelist.Items.Count > 0)
 			{
-				// With an empty list this sets index 0 on no items.
+				// Falls back to the first item when the list is not empty.
 				articlelist.SelectedIndex = 0;
 			}
 

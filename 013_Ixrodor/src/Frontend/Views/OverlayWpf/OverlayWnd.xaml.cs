@@ -55,7 +55,8 @@ namespace Ixrodor.Frontend.Views.OverlayWpf
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             var handle = new WindowInteropHelper(this).Handle;
-            var native = System.Windows.Forms.NativeWindow.FromHandle(handle);
+            var native = new System.Windows.Forms.NativeWindow();
+            native.AssignHandle(handle);
             var status = new DwmStatusForm();
             status.Show(native);
         }

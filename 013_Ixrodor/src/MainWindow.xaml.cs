@@ -46,8 +46,8 @@ namespace Ixrodor
 				delegate
 				{
 					var v = Utility.QueryOfficialServer("version.txt");
-					if (v != null) {
-						var s = new System.Version(v);
+					System.Version s;
+					if (v != null && System.Version.TryParse(v, out s)) {
 						var c = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
 						// An older running build shows the "new version" notice; a newer one
 						// relabels it as preliminary; equal versions leave it hidden.
@@ -156,20 +156,40 @@ namespace Ixrodor
 		void StartLiveChat(Board board, ArticleInfo article, bool manualmode)
 		{
 			var manager = new DataManager(board, manualmode, ShowAllReplies.IsChecked.GetValueOrDefault());
+			System.Windows.Forms.Form form = null;
 			// Only in manual mode does a dropped article close the overlay, since there is nothing
 			// to follow next.
 			if (manualmode)
-				manager.ChannelManager.OnDropArticle += ChannelManager_OnDropArticle;
+				manager.ChannelManager.OnDropArticle += dropped => CloseOverlay(form);
 
 			if (!BbsStyleWindow.IsChecked.GetValueOrDefault()) {
-				this.OverlayForm = new OverlayForm(this, manager, article);
+				this.OverlayForm = form = new OverlayForm(this, manager, article);
 			}
 			else {
-				this.OverlayForm = new BbsForm(this, manager, article);
+				this.OverlayForm = form = new BbsForm(this, manager, article);
 			}
 			this.OverlayForm.Show();
 
 			WindowState = WindowState.Minimized;
+		}
+
+		void CloseOverlay(System.Windows.Forms.Form form)
+		{
+			if (form == null || form.IsDisposed) {
+				return;
+			}
+			// Invoke runs Close on the form's own thread, whichever thread raised the event.
+			try {
+				form.Invoke(
+					new System.Windows.Forms.MethodInvoker(
+						() => {
+							if (!form.IsDisposed) {
+								form.Close();
+							}
+						}));
+			} catch (ObjectDisposedException) {
+			} catch (InvalidOperationException) {
+			}
 		}
 
 		void ChannelManager_OnDropArticle(Article article)

@@ -148,11 +148,14 @@ namespace Ixrodor.Providers.BBS
 						long p1 = long.Parse(m.Groups["p1"].Value);
 						long length = long.Parse(m.Groups["length"].Value);
 
-						Interlocked.Exchange(ref this.lastsize, p1 + 1);
 						// If the returned range does not start at our offset, the file changed on
 						// the server and the offsets no longer line up.
 						if(lastsize != long.Parse(m.Groups["p0"].Value))
+						{
+							this.Reset();
 							throw new WebException("スレッドが改変されました。(416)");
+						}
+						Interlocked.Exchange(ref this.lastsize, p1 + 1);
 					}
 					else
 						Interlocked.Add(ref this.lastsize, result.ContentLength);
@@ -186,13 +189,16 @@ namespace Ixrodor.Providers.BBS
 			if (over1000)
 				return new Comment[0];
 
-			WebResponse rspns = this.GetResponse(true);
-			if (rspns == null)
-				return new Comment[0];
-
+			long startsize = Interlocked.Read(ref this.lastsize);
+			int startcount = this.readcount;
+			WebResponse rspns = null;
 			List<Comment> result = new List<Comment>();
 			try
 			{
+				rspns = this.GetResponse(true);
+				if (rspns == null)
+					return new Comment[0];
+
 				using (Stream s = rspns.GetResponseStream())
 				{
 					try
@@ -222,6 +228,9 @@ namespace Ixrodor.Providers.BBS
 						{
 							case WebExceptionStatus.Timeout:
 								Console.WriteLine("Timed out: [{0}] {1}", this.Key.Number, this.Title);
+								Interlocked.Exchange(ref this.lastsize, startsize);
+								Interlocked.Exchange(ref this.readcount, startcount);
+								result.Clear();
 								break;
 							default: throw;
 						}
@@ -239,7 +248,8 @@ namespace Ixrodor.Providers.BBS
 			}
 			finally
 			{
-				rspns.Close();
+				if (rspns != null)
+					rspns.Close();
 			}
 
 			return result.ToArray();

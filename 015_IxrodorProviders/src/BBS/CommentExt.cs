@@ -42,7 +42,7 @@ namespace Ixrodor.Providers.BBS
 
 			// Fractional seconds are optional in the format, so times with or without ".xx" both
 			// parse.
-			DateTime timestamp = DateTime.ParseExact(m.Groups["date"].Value + " " + m.Groups["time"].Value, "yyyy/MM/dd HH:mm:ss.FF", null);
+			DateTime timestamp = m.Success ? DateTime.ParseExact(m.Groups["date"].Value + " " + m.Groups["time"].Value, "yyyy/MM/dd HH:mm:ss.FF", System.Globalization.CultureInfo.InvariantCulture) : DateTime.MinValue;
 
 			string displayname = fields[0];
 			string trip = null;

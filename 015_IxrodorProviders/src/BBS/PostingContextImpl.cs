@@ -90,9 +90,9 @@ namespace Ixrodor.Providers.BBS
 							dic[key.ToLower()] = value;
 						}
 					}
-					// Each input tag must carry both a name and a value attribute, or the
-					// dictionary lookup throws.
-					this.formdata[dic["name"].Trim('"')] = HttpUtility.UrlDecode(dic["value"].Trim('"'), Encoding.GetEncoding("shift_jis"));
+					// Input tags lacking a name or a value attribute are skipped.
+					if (dic.ContainsKey("name") && dic.ContainsKey("value"))
+						this.formdata[dic["name"].Trim('"')] = HttpUtility.HtmlDecode(dic["value"].Trim('"'));
 				}
 			}
 		}

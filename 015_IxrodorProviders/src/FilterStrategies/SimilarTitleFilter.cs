@@ -49,6 +49,7 @@ namespace Ixrodor.Providers.FilterStrategies
                     case '＃':
                     case '＄': case '％':
                     case '\u3000': case '〒': case '〓':
+                        sb[i] = ' ';
                         continue;
                 }
 

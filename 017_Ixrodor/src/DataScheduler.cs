@@ -113,6 +113,7 @@ namespace Ixrodor
 		/// </summary>
 		protected override void DisposeImpl()
 		{
+			manager.OnReceiveMessage -= manager_OnReceive;
 			// Set the signal before joining so the post thread leaves any wait and sees Disposed;
 			// the handle is closed only after the thread has ended.
 			signalReceive.Set();

@@ -218,12 +218,15 @@ namespace Ixrodor
                             {
                                 Match m = reDateTime.Match(part[2]);
                                 // The fraction pattern is optional, so times with or without
-                                // hundredths both parse; a line that does not match throws
-                                // FormatException.
-                                DateTime datetime = DateTime.ParseExact(
+                                // hundredths both parse; a line that does not match keeps its
+                                // number with a default date.
+                                DateTime datetime;
+                                DateTime.TryParseExact(
                                     m.Groups["date"].Value + " " + m.Groups["time"].Value,
                                     "yyyy/MM/dd HH:mm:ss.FF",
-                                    null);
+                                    System.Globalization.CultureInfo.InvariantCulture,
+                                    System.Globalization.DateTimeStyles.None,
+                                    out datetime);
 
                                 comments.Add(new Comment(
                                     this,
@@ -256,9 +259,9 @@ namespace Ixrodor
             sb.AppendFormat("&key={0}", HttpUtility.HtmlEncode(!Key.EndsWith(".dat") ? Key : Key.Substring(0, Key.Length - 4)));
             sb.AppendFormat("&time={0}", "1212078035");
             sb.AppendFormat("&submit={0}", HttpUtility.HtmlEncode("書き込む"));
-            sb.AppendFormat("&FROM={0}", HttpUtility.HtmlEncode(author));
-            sb.AppendFormat("&mail={0}", HttpUtility.HtmlEncode(mail));
-            sb.AppendFormat("&MESSAGE={0}", HttpUtility.HtmlEncode(body));
+            sb.AppendFormat("&FROM={0}", HttpUtility.UrlEncode(author, Encoding.GetEncoding("shift_jis")));
+            sb.AppendFormat("&mail={0}", HttpUtility.UrlEncode(mail, Encoding.GetEncoding("shift_jis")));
+            sb.AppendFormat("&MESSAGE={0}", HttpUtility.UrlEncode(body, Encoding.GetEncoding("shift_jis")));
             sb.AppendFormat("&subject={0}", "");
             sb.AppendFormat("&hana={0}", "mogera");
 

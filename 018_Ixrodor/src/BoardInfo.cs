@@ -33,7 +33,7 @@ namespace Ixrodor
      public struct UriInfo
     {
         private static readonly Regex re =
-            new Regex(@"//(?<host>[^/]+)(/.+)*/(?<board>[^/\.0-9]+)(/(?<thread>[0-9]+))?");
+            new Regex(@"//(?<host>[^/]+)(/.+)*/(?<board>[^/\.]*[^/\.0-9-][^/\.]*)(/(?<thread>[0-9]+))?");
 
         public readonly string Host;
         public readonly string Board;

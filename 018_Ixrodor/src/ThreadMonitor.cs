@@ -64,7 +64,7 @@ namespace Ixrodor
         {
             // Also true once the thread is full, even while the polling thread is still winding
             // down.
-            get { return thread.ThreadState == ThreadState.Stopped || article.IsOver1000; }
+            get { return (thread.ThreadState & ThreadState.Stopped) != 0 || article.IsOver1000; }
         }
 
         public TimeSpan Duration

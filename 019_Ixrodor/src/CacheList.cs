@@ -89,6 +89,8 @@ namespace Ixrodor
 					lock (this)
 					{
 						e = list.Last;
+						if (e == null)
+							break;
 						if (e.Value.Time + duration < DateTime.Now)
 						{
 							dict.Remove(e.Value.Value);

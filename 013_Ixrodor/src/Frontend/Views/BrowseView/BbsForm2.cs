@@ -256,6 +256,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
                     // stale. Labels not yet scrolled into view are removed at once.
                     if (control.Left >= this.MarqueePanel.ClientRectangle.Right) {
                         this.MarqueePanel.Controls.Remove(control);
+                        control.Dispose();
                     }
                 }
                 this.cleaningupmarquee = true;
@@ -273,6 +274,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
             foreach (var control in this.MarqueePanel.Controls.OfType<Control>().ToArray()) {
                 if (control.Right <= 0) {
                     this.MarqueePanel.Controls.Remove(control);
+                    control.Dispose();
                 } else {
                     // A label with a null Tag is a stale one left over from an earlier join. Fast
                     // scrolling continues until none remain.

@@ -125,7 +125,7 @@ namespace Ixrodor.Providers
             if (ts[2] == '/') ts = "20" + ts;
             try {
                 time = DateTime.ParseExact(ts, AcceptableDateTimeFormats,
-                    null, DateTimeStyles.None);
+                    CultureInfo.InvariantCulture, DateTimeStyles.None);
                 // Board times are in Japan time (UTC+9); for example 09:00 local is stored as
                 // 00:00 UTC.
                 time = DateTime.SpecifyKind(time.Value.AddHours(-9), DateTimeKind.Utc);

@@ -611,10 +611,10 @@ namespace Ixrodor.Providers
 		}
 
 		/// <summary>
-		/// The board segment cannot contain dots or digits, and the thread number is optional. When
+		/// The board segment cannot contain dots and is not all digits and '-', and the thread number is optional. When
 		/// the thread number is missing, Thread is an empty string.
 		/// </summary>
-		static readonly System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex("//(?<host>[^/]+)(/.+)*/(?<board>[^/\\.0-9]+)(/(?<thread>[0-9]+))?", System.Text.RegularExpressions.RegexOptions.ExplicitCapture | System.Text.RegularExpressions.RegexOptions.Compiled);
+		static readonly System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex("//(?<host>[^/]+)(/.+)*/(?<board>[^/\\.]*[^/\\.0-9-][^/\\.]*)(/(?<thread>[0-9]+))?", System.Text.RegularExpressions.RegexOptions.ExplicitCapture | System.Text.RegularExpressions.RegexOptions.Compiled);
 	}
 	#endregion
 }

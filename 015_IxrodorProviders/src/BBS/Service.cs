@@ -7,9 +7,9 @@ namespace Ixrodor.Providers.BBS
 	{
 		/// <summary>
 		/// The board is the last path segment before an optional numeric thread segment; it may not
-		/// contain digits or dots.
+		/// contain dots, nor be all digits and '-'.
 		/// </summary>
-		static readonly Regex re = new Regex(@"//(?<host>[^/]+)(/.+)*/(?<board>[^/\.0-9]+)(/(?<thread>[0-9]+))?");
+		static readonly Regex re = new Regex(@"//(?<host>[^/]+)(/.+)*/(?<board>[^/\.]*[^/\.0-9-][^/\.]*)(/(?<thread>[0-9]+))?");
 
 		public readonly string Host;
 		public readonly string Board;

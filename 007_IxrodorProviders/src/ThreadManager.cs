@@ -57,7 +57,7 @@ namespace Ixrodor.Providers {
         }
 
         public bool IsTerminated {
-            get { return thread.ThreadState == ThreadState.Stopped || article.IsTerminated; }
+            get { return (thread.ThreadState & ThreadState.Stopped) != 0 || article.IsTerminated; }
         }
 
         public TimeSpan Duration {

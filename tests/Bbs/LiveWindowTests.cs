@@ -127,7 +127,7 @@ namespace Ixrodor.Tests.Bbs
 					case 0:	// the thread's last comment shown: a new one comes
 						if (!form.Visible || !browser.Document.Body.InnerText.Contains("きたー"))
 							return false;
-						Post(server, "balloon", "新着 >>1", "newid123");
+						Post(server, "balloon", "新着 http://example.com/ >>1", "newid123");
 						stage++;
 						return false;
 					case 1:	// it pops up; its anchor opens the quoted comment, its ID is made NG
@@ -137,6 +137,7 @@ namespace Ixrodor.Tests.Bbs
 						expected = new Rectangle(Screen.PrimaryScreen.WorkingArea.Left + 24, Screen.PrimaryScreen.WorkingArea.Top, 320, 240);
 						opacity = form.Opacity;
 						Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30).ToArgb(), form.BackColor.ToArgb());
+						Assert.Equal("http://example.com/", Find(browser, e => e.GetAttribute("href") == "http://example.com/").InnerText);
 						Find(browser, e => e.GetAttribute("kind") == "intMsgRef").RaiseEvent("onmouseover");
 						tip = Field<WebBrowser>(Application.OpenForms.OfType<Frontend.Views.BulletinBoard.BbsTip>().Single(), "browser").Document.Body.InnerText;
 						var yes = new System.Windows.Forms.Timer { Interval = 300 };

@@ -42,6 +42,8 @@ namespace Ixrodor.Tests.Data
 				Assert.Equal(new[] { "1500010100", "1500010200", "1500010000" }, candidates.Select(c => c.Key.Name));
 				Assert.Equal(new[] { "1500010000", "1500010100" }, monitored.Select(a => a.Key.Name));
 			}
+			// Titles are compared with voiced kana folded to their plain ones.
+			Assert.Equal("たちつつててとと", FilterUtility.NormalizeText("だぢつづてでとど"));
 		}
 
 		[Fact]

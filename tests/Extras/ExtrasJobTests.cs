@@ -71,6 +71,12 @@ namespace Ixrodor.Tests.Extras
 					Assert.True(Live.Wait(() => Showing(run, 100, 50), 30));
 					var saved = Path.Combine(folder.Path, "saved", DateTime.Now.AddHours(-4.5).ToString("yyyy-MM-dd"), "eximg", "a.png");
 					Assert.Equal(png, File.ReadAllBytes(saved));
+
+					// Saved also while images aren't shown.
+					Program.Preferences.OverlayWindow.ShowImage = false;
+					Image("b.png", 60, 30);
+					run.Post("i2", "あれ http://img.example/b.png");
+					Assert.True(Live.Wait(() => File.Exists(Path.Combine(Path.GetDirectoryName(saved), "b.png")), 30));
 				}
 			}
 		}
@@ -107,7 +113,8 @@ namespace Ixrodor.Tests.Extras
 				var base32 = new StringBuilder();
 				for (int bit = 0; bit < 135; bit += 5)
 					base32.Append("0123456789ABCDEFGHIJKLMNOPQRSTUV"[Enumerable.Range(bit, 5).Aggregate(0, (v, b) => v * 2 + (b < 128 && (md5[b / 8] & (0x80 >> b % 8)) != 0 ? 1 : 0))]);
-				File.WriteAllText("NGFiles.txt", base32 + "*見たくない画像\n", Encoding.GetEncoding("shift_jis"));
+				// The same file listed twice is one record.
+				File.WriteAllText("NGFiles.txt", base32 + "*見たくない画像\n" + base32 + "*見たくない画像\n", Encoding.GetEncoding("shift_jis"));
 				typeof(NgFilesDatabase).TypeInitializer.Invoke(null, null);
 				Assert.Equal(1, NgFilesDatabase.RecordCount);
 				Image("ok.png", 60, 30);

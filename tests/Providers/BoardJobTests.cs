@@ -74,6 +74,12 @@ namespace Ixrodor.Tests.Providers
 				Assert.Equal(3, news.Single().Number);
 				Assert.Equal(CommentType.Normal | CommentType.OptionalMask, news[0].Type);
 				Assert.Equal(3, article.LastCommentNumber);
+
+				// A dat that shrank is an error, and the reader reads it again from the start.
+				server.Write(dat, "名無し<><>2026/12/13(日) 21:00:00.00 ID:a<> 一 <>スレ\n", "shift_jis");
+				Assert.Throws<System.Net.WebException>(() => reader.GetNewComments());
+				reader.Reset();
+				Assert.Equal("一", reader.GetNewComments().Single().Body[0]);
 			}
 		}
 

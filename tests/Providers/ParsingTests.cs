@@ -62,6 +62,9 @@ namespace Ixrodor.Tests.Providers
 			Assert.Equal("55", contents.BeId);
 			Assert.Equal("スレタイ & 実況", contents.Title);
 			Assert.Equal(new[] { 2, 3 }, NichannelUtil.MatchAnchorRange(c.Body[1]).Select(r => r.StartNumber));
+			// A list of pointers ends at its last one, not at an earlier range's end.
+			var last = NichannelUtil.MatchAnchorRange(">>1-3,5").Single();
+			Assert.Equal(new[] { 5, 5 }, new[] { last.StartNumber, last.LastNumber });
 		}
 
 		[Fact]

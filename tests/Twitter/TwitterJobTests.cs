@@ -124,6 +124,7 @@ namespace Ixrodor.Tests.Twitter
 			p["file"] = "vacation.jpg";
 			Assert.Equal("tR3+Ty81lMeYAr/Fid0kMTYa/WM=", p.GetSignature("kd94hf93k423kf44", "pfkkdhi9sl3r4s00", "GET", "http://photos.example.net/photos"));
 			Assert.Equal("a%20b%26%2A~%E5%AE%9F", OAuthUtil.UrlEncode("a b&*~実"));
+			Assert.Equal("%F0%9F%98%80", OAuthUtil.UrlEncode("\U0001F600"));
 		}
 	}
 }

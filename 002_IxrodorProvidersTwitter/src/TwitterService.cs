@@ -217,13 +217,13 @@ namespace Ixrodor.Providers.Twitter {
 
         #endregion
 
-        #region ExtractCommectContents
+        #region ExtractCommentContents
 
         /// <summary>
         /// Expects at least four Data entries; the fourth must match "yyyy/MM/dd HH:mm:ss.FFF" or
         /// ParseExact throws. It is read as UTC.
         /// </summary>
-        protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment) {
+        protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment) {
             return new CommentContents(
                 comment,
                 comment.Data[0],

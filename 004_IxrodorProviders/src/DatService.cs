@@ -119,10 +119,10 @@ namespace Ixrodor.Providers
 			throw new NotSupportedException();
 		}
 	 
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
 			if (comment.Data != null) {
-				return NichannelUtil.ExtractCommectContents(comment);
+				return NichannelUtil.ExtractCommentContents(comment);
 			}
 			else {
 				// Replies without data keep only their time.

@@ -220,7 +220,7 @@ namespace Ixrodor.Providers
         /// <summary>
         /// Returns null when the comment carries fewer than three data fields.
         /// </summary>
-        public static CommentContents ExtractCommectContents(Comment comment)
+        public static CommentContents ExtractCommentContents(Comment comment)
         {
             if (comment.Data == null || comment.Data.Length < 3) {
                 return null;

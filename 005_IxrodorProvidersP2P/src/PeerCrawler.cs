@@ -100,7 +100,7 @@ namespace Ixrodor.Providers.P2P {
 
 			// A closing session is dropped instead of asked; if it was the last one, Quit shuts
 			// the crawler down.
-			if (first.Key.InShudown) {
+			if (first.Key.InShutdown) {
 				// 가장 오래된 놈이 죽기 시작했다면
 				this.Quit(first.Key);
 				return TimeSpan.Zero;

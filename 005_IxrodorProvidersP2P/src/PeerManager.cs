@@ -213,7 +213,7 @@ namespace Ixrodor.Providers.P2P {
 				values.Skip(5).Take(lines).ToArray(), values.Skip(5 + lines).ToArray(), (CommentType)int.Parse(values[3]));
 			receivedFrom.Add(comment, session);
 			var article = Service.SearchArticle(key);
-			var contents = article == null ? null : article.Service.ExtractCommectContents(key, comment);
+			var contents = article == null ? null : article.Service.ExtractCommentContents(key, comment);
 			var handler = OnReceiveMessage;
 			if(handler != null) handler(new Message(MessageType.Warning, key, contents ?? new CommentContents(comment, null, null, null, comment.Time)));
 		}

@@ -76,7 +76,7 @@ namespace Ixrodor.Providers.P2P {
 		/// "侵入的な"終了. 内部でRECVスレッドの終了を検知した際、SENDスレッドを無理やり終わらせる。そしてBYEをSENDスレッドに送る。
 		/// </summary>
 		public void ShutdownActively() {
-			InShudown = true;
+			InShutdown = true;
 			manager.UnregisterPeerSession(this);
 			writer.ShutdownAsync();
 		}
@@ -84,7 +84,7 @@ namespace Ixrodor.Providers.P2P {
 		/// "受動的な"終了. 内部でRECVスレッドを切り離す。
 		/// </summary>
 		public void ShutdownPassively() {
-			InShudown = true;
+			InShutdown = true;
 			manager.UnregisterPeerSession(this);
 			reader.ShutdownAsync();
 			writer.ShutdownAsync();
@@ -96,7 +96,7 @@ namespace Ixrodor.Providers.P2P {
 		public bool WaitForReaderExit(TimeSpan duration) {
 			return reader.WaitForExit(duration);
 		}
-		public bool InShudown { get; private set; }
+		public bool InShutdown { get; private set; }
 
 		int seed;
 

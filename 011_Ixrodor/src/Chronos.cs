@@ -221,7 +221,7 @@ namespace Ixrodor
 
         public static void Sleep(TimeSpan timeout) => Thread.Sleep(timeout);
 
-        public static void Sleep(int milisecondsTimeout) => Thread.Sleep(milisecondsTimeout);
+        public static void Sleep(int millisecondsTimeout) => Thread.Sleep(millisecondsTimeout);
 
         public static void QueueUserWorkItem(WaitCallback callback, Object state) => ThreadPool.QueueUserWorkItem(callback, state);
 

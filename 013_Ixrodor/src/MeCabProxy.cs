@@ -13,7 +13,7 @@ namespace Ixrodor
 	/// </summary>
 	class MeCabProxy : DisposableImpl
 	{
-		const int SIMILARITY_THRETHOULD = 75;
+		const int SIMILARITY_THRESHOLD = 75;
 
 		bool stub;
 
@@ -135,7 +135,7 @@ namespace Ixrodor
 
 				// Text with no nouns or verbs gives len 0 and joins the first candidate; the first
 				// match wins.
-				if (len == 0 || (100 * sum / len >= SIMILARITY_THRETHOULD)) {
+				if (len == 0 || (100 * sum / len >= SIMILARITY_THRESHOLD)) {
 					return true;
 				}
 			}

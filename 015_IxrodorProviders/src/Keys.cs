@@ -70,7 +70,7 @@ namespace Ixrodor.Providers
 		{
 		}
 
-		public bool IsInvaild { get { return Domain == null; } }
+		public bool IsInvalid { get { return Domain == null; } }
 
 		/// <summary>
 		/// The path is board then name, so a board with a slash gives three segments.

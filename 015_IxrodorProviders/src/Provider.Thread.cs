@@ -277,7 +277,7 @@ namespace Ixrodor.Providers
 			if (OnReceiveComment != null) OnReceiveComment(sender.Article, comment);
 			if (OnReceive != null) {
 				ArticleKey key = sender.Article.Key;
-				CommentContents contents = service.ExtractCommectContents(key, comment) ?? new CommentContents(comment, null, null, null, comment.Time);
+				CommentContents contents = service.ExtractCommentContents(key, comment) ?? new CommentContents(comment, null, null, null, comment.Time);
 				OnReceive(new Message(key, contents));
 			}
 		}

@@ -15,7 +15,7 @@ namespace Ixrodor.Providers
 
 		public static void Record(Service service, BoardKey board, Article article, Comment comment)
 		{
-			var contents = service.ExtractCommectContents(article.Key, comment);
+			var contents = service.ExtractCommentContents(article.Key, comment);
 			var line = string.Join("<>",
 				contents.Author, contents.Mail,
 				((contents.Time.HasValue ? contents.Time.Value.ToLocalTime().ToString("yyyy/MM/dd HH:mm:ss.ff") : "") + (string.IsNullOrEmpty(contents.Hash) ? "" : " ID:" + contents.Hash)).Trim(),

@@ -71,7 +71,7 @@ namespace Ixrodor.Providers
 		protected abstract ArticleReader CreateArticleReaderImpl(ArticleDesc desc, bool realtime);
 		protected virtual ArticleReader CreateArticleReaderImpl(Stream stream) { throw new NotSupportedException(); }
 		protected abstract CommentType CheckCommentTypeImpl(int number, string[] body, string[] data);
-		protected abstract CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment);
+		protected abstract CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment);
 		protected abstract PostingSession CreatePostingSessionImpl(ArticleDesc desc, string author, string mailto, string[] body);
 
 		/// <summary>
@@ -177,9 +177,9 @@ namespace Ixrodor.Providers
 			return CreateArticleReaderImpl(desc, realtime);
 		}
 
-		public CommentContents ExtractCommectContents(ArticleKey articleKey, Comment comment)
+		public CommentContents ExtractCommentContents(ArticleKey articleKey, Comment comment)
 		{
-			return ExtractCommectContentsImpl(articleKey, comment);
+			return ExtractCommentContentsImpl(articleKey, comment);
 		}
 
 		public PostingSession CreatePostingSession(ArticleDesc desc, string author, string mailto, string[] body)

@@ -66,7 +66,7 @@ namespace Ixrodor
 
 		Lambda onDestroyed;
 		MessageHandler onReceiveMessage;
-		MessageHandler onSupressMessage;
+		MessageHandler onSuppressMessage;
 		MessageHandler onHitCache;
 		CommentHandler onReceiveComment;
 		readonly Dictionary<string, Func<DataManager, string, string, string[], string>> queryHandlers = new Dictionary<string, Func<DataManager, string, string, string[], string>>();
@@ -103,9 +103,9 @@ namespace Ixrodor
 		/// <summary>
 		/// Occurs when suppressed of receiving a message.
 		/// </summary>
-		public event MessageHandler OnSupressMessage {
-			add { onSupressMessage += value; }
-			remove { onSupressMessage -= value; }
+		public event MessageHandler OnSuppressMessage {
+			add { onSuppressMessage += value; }
+			remove { onSuppressMessage -= value; }
 		}
 
 		/// <summary>
@@ -430,7 +430,7 @@ namespace Ixrodor
 			// happens before, and regardless of, local monitoring.
 			if (p2pnet != null && msg.Source != null) {
 				var key = msg.ArticleKey;
-				if (!key.IsInvaild && msg.Number >= 0) {
+				if (!key.IsInvalid && msg.Number >= 0) {
 					p2pnet.Broadcast(msg.Source, msg.ArticleKey, msg.Comment);
 				}
 			}
@@ -463,8 +463,8 @@ namespace Ixrodor
 				}
 			}
 			else {
-				if (onSupressMessage != null) {
-					onSupressMessage(msg);
+				if (onSuppressMessage != null) {
+					onSuppressMessage(msg);
 				}
 			}
 		}

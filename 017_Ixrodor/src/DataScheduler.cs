@@ -86,7 +86,7 @@ namespace Ixrodor
 		/// </summary>
 		public void SetManualDelay(TimeSpan? delay)
 		{
-			FireUpdateDelayPerp();
+			FireUpdateDelayPrep();
 			fixedDelay = delay;
 			FireUpdateDelayDone();
 			signalReceive.Set();
@@ -134,7 +134,7 @@ namespace Ixrodor
 		/// <summary>
 		/// Raises the <see cref="Nicort.DataScheduler"/> of UpdateDelayPrep event.
 		/// </summary>
-		private void FireUpdateDelayPerp()
+		private void FireUpdateDelayPrep()
 		{
 			if (onUpdateDelayPrep != null) {
 				onUpdateDelayPrep(this, interval.Current, CurrentDelay);

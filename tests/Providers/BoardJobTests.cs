@@ -98,7 +98,7 @@ namespace Ixrodor.Tests.Providers
 				Assert.Contains("<!-- 2ch_X:true -->", page);
 				var posted = reader.GetNewComments().Single();
 				Assert.Equal(new[] { "書きこみ", "二行目" }, posted.Body);
-				var contents = service.ExtractCommectContents(a.Value.Key, posted);
+				var contents = service.ExtractCommentContents(a.Value.Key, posted);
 				Assert.Equal("名無し", contents.Author);
 				Assert.StartsWith("◆", contents.Trip);
 				Assert.Equal("sage", contents.Mail);

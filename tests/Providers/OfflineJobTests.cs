@@ -33,7 +33,7 @@ namespace Ixrodor.Tests.Providers
 				"名無し<><>2026/12/13(日) 21:00:01.00 ID:b<> 一秒後 <>",
 				"名無し<><>2026/12/13(日) 22:00:00.00 ID:c<> 一時間後 <>",
 			};
-			var comments = dat.Select((line, i) => NichannelUtil.ExtractCommectContents(
+			var comments = dat.Select((line, i) => NichannelUtil.ExtractCommentContents(
 				NichannelUtil.ParseCommentLine(DateTime.UtcNow, i + 1, line, CommentType.OptionalMask, true, false))).ToArray();
 			var url = DatService.RegisterDataSet(comments, comments[1].Time.Value);
 			BoardDesc? b;
@@ -44,7 +44,7 @@ namespace Ixrodor.Tests.Providers
 			{
 				Assert.Equal(new[] { "最初", "一秒後" }, reader.GetNewComments().Select(c => c.Body[0]));
 				Assert.Empty(reader.GetNewComments());
-				Assert.Equal("実況スレ", service.ExtractCommectContents(article.Key, article.FindComment(1)).Title);
+				Assert.Equal("実況スレ", service.ExtractCommentContents(article.Key, article.FindComment(1)).Title);
 			}
 			DatService.ReleaseDataSet(url);
 		}

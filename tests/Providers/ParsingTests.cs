@@ -14,7 +14,7 @@ namespace Ixrodor.Tests.Providers
 			Assert.Equal("http://jbbs.livedoor.jp/game/1234/1300000000", key.ToString());
 			Assert.Equal(key, ArticleKey.Parse(key.ToString()));
 			Assert.Equal(new ArticleKey("2ch.net", "livenhk", "1300000000"), new ArticleKey("2ch.net", "livenhk", "1300000000.dat"));
-			Assert.True(ArticleKey.Invalid.IsInvaild);
+			Assert.True(ArticleKey.Invalid.IsInvalid);
 			Assert.Throws<FormatException>(() => ArticleKey.Parse("http://2ch.net/livenhk/"));
 			Assert.Equal(new BoardKey("2ch.net", "livenhk"), BoardKey.Parse("http://2ch.net/livenhk"));
 		}
@@ -54,7 +54,7 @@ namespace Ixrodor.Tests.Providers
 			Assert.Equal(new[] { "一行目", ">>2 >>3" }, c.Body);
 			Assert.Equal(new DateTime(2026, 12, 13, 12, 0, 1, 500, DateTimeKind.Utc), c.Time);
 			Assert.Equal(CommentType.Normal | CommentType.OptionalMask, c.Type);
-			var contents = NichannelUtil.ExtractCommectContents(c);
+			var contents = NichannelUtil.ExtractCommentContents(c);
 			Assert.Equal("名無し", contents.Author);
 			Assert.Equal("◆Trip12", contents.Trip);
 			Assert.Equal("sage", contents.Mail);

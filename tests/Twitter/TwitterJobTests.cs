@@ -71,7 +71,7 @@ namespace Ixrodor.Tests.Twitter
 			{
 				var first = Follow(reader, "A&B <見てる>\n\n#nicovideo 実況");
 				Assert.Equal(new[] { "A&B <見てる> 実況" }, first.Body);
-				Assert.Equal("nicort_test", service.ExtractCommectContents(article.Key, first).Author);
+				Assert.Equal("nicort_test", service.ExtractCommentContents(article.Key, first).Author);
 				var second = Follow(reader, "二つ目 #NicoVideo");
 				Assert.Equal(2, second.Number);
 				Assert.Equal(2, article.LastCommentNumber);

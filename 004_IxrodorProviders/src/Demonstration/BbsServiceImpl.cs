@@ -62,7 +62,7 @@ namespace Ixrodor.Providers.Demonstration
 			return CommentType.General;
 		}
 		
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
 			return new CommentContents(comment, null, null, null, comment.Time);
 		}

@@ -82,9 +82,9 @@ namespace Ixrodor.Providers.LiveRacing
 			return NichannelUtil.CheckCommentType(number, data[0], data[1], data[2], false);
 		}
 
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
-			return NichannelUtil.ExtractCommectContents(comment);
+			return NichannelUtil.ExtractCommentContents(comment);
 		}
 
 		protected override PostingSession CreatePostingSessionImpl(ArticleDesc desc, string author, string mailto, string[] body)

@@ -189,9 +189,9 @@ namespace Ixrodor.Providers.Nichannel
 			return NichannelUtil.CheckCommentType(number, data[0], data[1], data[2], false);
 		}
 
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
-			return NichannelUtil.ExtractCommectContents(comment);
+			return NichannelUtil.ExtractCommentContents(comment);
 		}
 
 		// override of AbstractBbsService

@@ -136,8 +136,8 @@ namespace Ixrodor.Providers.Nichannel
             var response = request.GetResponse() as HttpWebResponse;
 			try {
                 var responseStream = response.GetResponseStream();
-                var responsetReader = new System.IO.StreamReader(responseStream, this.Encoding);
-                String responseText = responsetReader.ReadToEnd();
+                var responseReader = new System.IO.StreamReader(responseStream, this.Encoding);
+                String responseText = responseReader.ReadToEnd();
                 // Hidden inputs in the reply are copied into formdata so that the next post sends
                 // them back.
                 UpdateFromHtml(responseText, context);

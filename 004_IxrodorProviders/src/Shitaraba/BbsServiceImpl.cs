@@ -75,9 +75,9 @@ namespace Ixrodor.Providers.Shitaraba
 			return NichannelUtil.CheckCommentType(number, data[0], data[1], data[2], true);
 		}
 
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
-			return NichannelUtil.ExtractCommectContents(comment);
+			return NichannelUtil.ExtractCommentContents(comment);
 		}
 		
 		

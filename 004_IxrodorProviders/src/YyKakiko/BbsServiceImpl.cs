@@ -72,9 +72,9 @@ namespace Ixrodor.Providers.YyKakiko
 			return NichannelUtil.CheckCommentType(number, data[0], data[1], data[2], false);
 		}
 
-		protected override CommentContents ExtractCommectContentsImpl(ArticleKey articleKey, Comment comment)
+		protected override CommentContents ExtractCommentContentsImpl(ArticleKey articleKey, Comment comment)
 		{
-			return NichannelUtil.ExtractCommectContents(comment);
+			return NichannelUtil.ExtractCommentContents(comment);
 		}
 
 		protected override PostingSession CreatePostingSessionImpl(

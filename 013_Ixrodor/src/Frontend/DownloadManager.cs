@@ -98,7 +98,7 @@ namespace Ixrodor.Frontend
 				var task = new DownloadTask()
 				{
 					Url = url, Owner = owner, UserInfo = userInfo,
-					PreprocessHander = preprocessHandler,
+					PreprocessHandler = preprocessHandler,
 					PostprocessHandler = postprocessHandler
 				};
 				// The task is queued before any thread is started, so a new thread always finds
@@ -179,7 +179,7 @@ namespace Ixrodor.Frontend
 				{
 					// The handler decides whether the download should go ahead and is told whether
 					// the host is down; refusing or throwing skips the task.
-					if (!arg.PreprocessHander(arg.Url, arg.UserInfo, this.serverDown))
+					if (!arg.PreprocessHandler(arg.Url, arg.UserInfo, this.serverDown))
 					{
 						Thread.Sleep(30);
 						return;
@@ -343,7 +343,7 @@ namespace Ixrodor.Frontend
 				public object Owner;
 				public object UserInfo;
 				public bool CancelPending;
-				public DownloadPreprocessHandler PreprocessHander;
+				public DownloadPreprocessHandler PreprocessHandler;
 				public DownloadCompleteHandler PostprocessHandler;
 			}
 		}

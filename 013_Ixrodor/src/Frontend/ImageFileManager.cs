@@ -87,23 +87,23 @@ namespace Ixrodor.Frontend
 		/// <param name="fileName">拡張子を変更するファイル名を指定します。</param>
 		/// <param name="imgGuid">ファイルの拡張子を決定するための画像タイプを指定します。</param>
 		/// <returns>指定されたファイル名の拡張子を、指定された画像タイプに対応する拡張子に変更した文字列を返します。</returns>
-		public static string SupplyProperExtention(string fileName, Guid imgGuid)
+		public static string SupplyProperExtension(string fileName, Guid imgGuid)
 		{
-			string extention = null;
-			if (imgGuid == System.Drawing.Imaging.ImageFormat.Bmp.Guid) extention = "bmp";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Emf.Guid) extention = "emf";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Exif.Guid) extention = "exif";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Gif.Guid) extention = "gif";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Icon.Guid) extention = "ico";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Jpeg.Guid) extention = "jpg";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Png.Guid) extention = "png";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Tiff.Guid) extention = "tif";
-			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Wmf.Guid) extention = "wmf";
+			string extension = null;
+			if (imgGuid == System.Drawing.Imaging.ImageFormat.Bmp.Guid) extension = "bmp";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Emf.Guid) extension = "emf";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Exif.Guid) extension = "exif";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Gif.Guid) extension = "gif";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Icon.Guid) extension = "ico";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Jpeg.Guid) extension = "jpg";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Png.Guid) extension = "png";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Tiff.Guid) extension = "tif";
+			else if (imgGuid == System.Drawing.Imaging.ImageFormat.Wmf.Guid) extension = "wmf";
 			// Unknown formats keep the name as given rather than guessing an extension.
-			if (extention == null)
+			if (extension == null)
 				return fileName;
 			else
-				return Path.ChangeExtension(fileName, extention);
+				return Path.ChangeExtension(fileName, extension);
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace Ixrodor.Frontend
 		public static bool IsImageFileExtension(string extension)
 		{
 			// The argument must include the leading period; "jpg" without it returns false. ".wmf"
-			// is not accepted here although the URL pattern and SupplyProperExtention know it.
+			// is not accepted here although the URL pattern and SupplyProperExtension know it.
 			switch (extension.ToLower())
 			{
 			case ".jpeg":
@@ -207,11 +207,11 @@ namespace Ixrodor.Frontend
 			if (Program.Preferences.DaysToHoldSavedImages < 0)
 				return;
 
-			var threshould = Chronos.Now.AddDays(-Program.Preferences.DaysToHoldSavedImages);
+			var threshold = Chronos.Now.AddDays(-Program.Preferences.DaysToHoldSavedImages);
 			// Only folders named like "yyyy-MM-dd" directly under the root are considered, so
 			// cleanup only works on the date-grouped layout. With 7 days to hold, a folder is
 			// chosen when its date is earlier than now minus 7 days.
-			var obsoleteDirs = EnumContainers().Where(dir => GetDateOfContainer(dir) < threshould).ToArray();
+			var obsoleteDirs = EnumContainers().Where(dir => GetDateOfContainer(dir) < threshold).ToArray();
 			if (obsoleteDirs.Length == 0)
 				return;
 

@@ -157,7 +157,7 @@ namespace Ixrodor.Frontend
 			if (frame == null) { return; }
 			try
 			{
-				LiveMessage msg = CreateMessgae(message, s, font, frame);
+				LiveMessage msg = CreateMessage(message, s, font, frame);
 				queue.Enqueue(msg);
 			}
 			catch (Exception)
@@ -166,7 +166,7 @@ namespace Ixrodor.Frontend
 		}
 
 		protected abstract DynamicFrame LocateMessage(string msg, RectangleF rect, RectangleF collision, bool keepAttention);
-		protected abstract LiveMessage CreateMessgae(Message message, string text, TextFormat font, DynamicFrame frame);
+		protected abstract LiveMessage CreateMessage(Message message, string text, TextFormat font, DynamicFrame frame);
 
 		protected override bool LayoutSelf(Visualet mother, long time)
 		{

@@ -66,7 +66,7 @@ namespace Ixrodor.Frontend
             this.OverlayForm.FormClosed += new FormClosedEventHandler(OverlayForm_FormClosed);
             this.OverlayForm.FontSizeChanged += new IntValueChangedHandler(OverlayForm_FontSizeChanged);
             this.OverlayForm.FrameRateChanged += new IntValueChangedHandler(OverlayForm_FrameRateChanged);
-            this.OverlayForm.ViewStyleChanged += new ViewStyleChangedHnadler(OverlayForm_ViewStyleChanged);
+            this.OverlayForm.ViewStyleChanged += new ViewStyleChangedHandler(OverlayForm_ViewStyleChanged);
             this.OverlayForm.WindowSizeChanged += new SizeValueChangedHandler(OverlayForm_WindowSizeChanged);
             this.OverlayForm.DumpStatusRequired += new MethodInvoker(OverlayForm_DumpStatusRequired);
             this.OverlayForm.PostMessageRequested += new TextChangedHandler(OverlayForm_PostMessageRequested);

@@ -144,7 +144,7 @@ namespace Ixrodor.Frontend {
             密度を低くToolStripMenuItem.Size = new System.Drawing.Size( 136, 22 );
             密度を低くToolStripMenuItem.Tag = "+8";
             密度を低くToolStripMenuItem.Text = "間隔を広く";
-            密度を低くToolStripMenuItem.Click += new System.EventHandler( this.ChangeDencityMenuItem_Click );
+            密度を低くToolStripMenuItem.Click += new System.EventHandler( this.ChangeDensityMenuItem_Click );
             // 
             // 密度を高くToolStripMenuItem
             // 
@@ -152,7 +152,7 @@ namespace Ixrodor.Frontend {
             密度を高くToolStripMenuItem.Size = new System.Drawing.Size( 136, 22 );
             密度を高くToolStripMenuItem.Tag = "-8";
             密度を高くToolStripMenuItem.Text = "間隔を狭く";
-            密度を高くToolStripMenuItem.Click += new System.EventHandler( this.ChangeDencityMenuItem_Click );
+            密度を高くToolStripMenuItem.Click += new System.EventHandler( this.ChangeDensityMenuItem_Click );
             // 
             // ConstraintMenuItem
             // 

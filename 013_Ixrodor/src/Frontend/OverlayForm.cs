@@ -343,7 +343,7 @@ namespace Ixrodor.Frontend {
         /// <summary>
         /// テキスト最小間隔の調整メニューのハンドラです。
         /// </summary>
-        private void ChangeDencityMenuItem_Click( object sender, EventArgs e ) {
+        private void ChangeDensityMenuItem_Click( object sender, EventArgs e ) {
             var delta = int.Parse( ((ToolStripMenuItem)sender).Tag.ToString() );
             // Tags are "+8" and "-8", so each click widens or narrows the gap by 8; no bound is
             // applied here.
@@ -360,7 +360,7 @@ namespace Ixrodor.Frontend {
                 this.ViewStyleChanged( level );
             }
         }
-        public event ViewStyleChangedHnadler ViewStyleChanged;
+        public event ViewStyleChangedHandler ViewStyleChanged;
 
         private void ConstraintMenuItem_Click( object sender, EventArgs e ) {
             string tag = ((ToolStripMenuItem)sender).Tag.ToString();

@@ -11,7 +11,7 @@ namespace Ixrodor.Frontend {
 	public delegate void RealValueChangedHandler(double value);
 	public delegate void SizeValueChangedHandler(Size size);
 	public delegate void TextChangedHandler(string text);
-	public delegate void ViewStyleChangedHnadler(ViewStyle style);
+	public delegate void ViewStyleChangedHandler(ViewStyle style);
 	/// <summary>
 	/// Returns what Motherlet.ProcessMouseMessage reports for the message; msg is passed by
 	/// reference.

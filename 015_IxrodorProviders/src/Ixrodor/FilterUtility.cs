@@ -89,7 +89,7 @@ namespace Ixrodor
                 .Where(t => t.Length > 0)
                 .Select(t => IsFilterBinaryOperator(t)
                     ? t.ToUpper() : (
-                        IsFilterAnaryOperator(t[0])
+                        IsFilterUnaryOperator(t[0])
                              ? t[0] + normalizer(t.Substring(1))
                              : normalizer(t)))
                 .ToArray();
@@ -182,7 +182,7 @@ namespace Ixrodor
             return false;
         }
 
-        private static bool IsFilterAnaryOperator(char ch)
+        private static bool IsFilterUnaryOperator(char ch)
         {
             switch(ch)
             {

@@ -54,7 +54,7 @@ namespace Ixrodor.Frontend.LiveDesigners
 		protected abstract bool LocateOverflowingMessage(ref Rectangle rect);
 
 		/// <summary>新しいメッセージを作成します。</summary>
-		protected sealed override LiveMessage CreateMessgae(Message message, string msg, TextFormat font, Rectangle rect)
+		protected sealed override LiveMessage CreateMessage(Message message, string msg, TextFormat font, Rectangle rect)
 		{
 			var m = this.CreateMessageImpl(msg, rect);
 			m.MoveTo(rect.Location);

@@ -7,7 +7,7 @@ namespace Ixrodor.Frontend.Visualets {
 
     sealed class Borders : Visualet {
 
-        private const int Tickness = 4;
+        private const int Thickness = 4;
         private const int Corner = 64;
 
         private readonly Motherlet mother;
@@ -28,7 +28,7 @@ namespace Ixrodor.Frontend.Visualets {
         }
 
         /// <summary>
-        /// Edges are Tickness pixels wide. Within Corner pixels of both a horizontal and a vertical
+        /// Edges are Thickness pixels wide. Within Corner pixels of both a horizontal and a vertical
         /// edge, the hit is reported as a corner.
         /// </summary>
         protected override int GetInteractionTypeAt(int x, int y) {
@@ -36,7 +36,7 @@ namespace Ixrodor.Frontend.Visualets {
             var t1y = Math.Abs(y);
             var t2x = Math.Abs(x - (this.Width - 1));
             var t2y = Math.Abs(y - (this.Height - 1));
-            if (Math.Min(t1x, t2x) <= Tickness || Math.Min(t1y, t2y) <= Tickness) {
+            if (Math.Min(t1x, t2x) <= Thickness || Math.Min(t1y, t2y) <= Thickness) {
                 // Near a single end of an edge but not at a corner, the code falls through to the
                 // plain edge tests below.
                 if (t1x <= Corner || t1y <= Corner || t2x <= Corner || t2y <= Corner) {
@@ -50,13 +50,13 @@ namespace Ixrodor.Frontend.Visualets {
                         return Frame.RightBottom;
                     }
                 }
-                if (x <= Tickness) {
+                if (x <= Thickness) {
                     return Frame.Left;
-                } else if (y <= Tickness) {
+                } else if (y <= Thickness) {
                     return Frame.Top;
-                } else if (x >= this.Width - Tickness) {
+                } else if (x >= this.Width - Thickness) {
                     return Frame.Right;
-                } else if (y >= this.Height - Tickness) {
+                } else if (y >= this.Height - Thickness) {
                     return Frame.Bottom;
                 }
             }

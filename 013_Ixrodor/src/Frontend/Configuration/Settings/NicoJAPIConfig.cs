@@ -16,10 +16,10 @@ namespace Ixrodor.Frontend.Configuration.Settings {
         /// </summary>
         public int MinRetrieveInterval {
             // Value in seconds between fetches of new posts.
-            get { return minRetieveInterval; }
-            set { minRetieveInterval = value; }
+            get { return minRetrieveInterval; }
+            set { minRetrieveInterval = value; }
         }
-        private int minRetieveInterval = 10;
+        private int minRetrieveInterval = 10;
     }
 
     /// <summary>

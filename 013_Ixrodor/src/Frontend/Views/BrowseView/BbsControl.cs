@@ -369,7 +369,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			foreach ( int n in ParseRangeExpression( rangeExpression ) ) {
 				Comment comment = article.FindComment( n );
 				if ( comment != default( Comment ) ) {
-					var contents = article.Service.ExtractCommectContents( article.Key, comment );
+					var contents = article.Service.ExtractCommentContents( article.Key, comment );
 					yield return new BbsCommentInfo( contents );
 				}
 				else {

@@ -1037,7 +1037,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
             if (Program.Preferences.SaveImage)
             {
               var file = ImageFileManager.ExtractFileNameFromUrl(url);
-              file = ImageFileManager.SupplyProperExtention(file, fmtGuid);
+              file = ImageFileManager.SupplyProperExtension(file, fmtGuid);
               var path = ImageFileManager.GetStoreFilePath(board, article, file);
 
               try
@@ -1173,7 +1173,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
         var comment = article.FindComment(num);
         if (comment != null)
         {
-          var content = article.Service.ExtractCommectContents(article.Key, comment);
+          var content = article.Service.ExtractCommentContents(article.Key, comment);
           yield return new BbsCommentInfo(article.Key, content);
         }
         else

@@ -447,7 +447,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
         /// Tags "+8" and "-8" widen or narrow the gap between comments by 8 units each click; no
         /// bound is applied here.
         /// </summary>
-        void ChangeDencityMenuItem_Click(object sender, EventArgs e)
+        void ChangeDensityMenuItem_Click(object sender, EventArgs e)
         {
             int diff = int.Parse(((ToolStripMenuItem)sender).Tag.ToString());
             StyleSettings.Distance += diff;
@@ -1394,7 +1394,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
             密度を低くToolStripMenuItem.Size = new System.Drawing.Size(125, 22);
             密度を低くToolStripMenuItem.Tag = "+8";
             密度を低くToolStripMenuItem.Text = "間隔を広く";
-            密度を低くToolStripMenuItem.Click += new System.EventHandler(this.ChangeDencityMenuItem_Click);
+            密度を低くToolStripMenuItem.Click += new System.EventHandler(this.ChangeDensityMenuItem_Click);
             // 
             // 密度を高くToolStripMenuItem
             // 
@@ -1402,7 +1402,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
             密度を高くToolStripMenuItem.Size = new System.Drawing.Size(125, 22);
             密度を高くToolStripMenuItem.Tag = "-8";
             密度を高くToolStripMenuItem.Text = "間隔を狭く";
-            密度を高くToolStripMenuItem.Click += new System.EventHandler(this.ChangeDencityMenuItem_Click);
+            密度を高くToolStripMenuItem.Click += new System.EventHandler(this.ChangeDensityMenuItem_Click);
             // 
             // menuAdvertise
             // 

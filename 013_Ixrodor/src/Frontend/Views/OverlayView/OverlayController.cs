@@ -96,7 +96,7 @@ namespace Ixrodor.Frontend.Views.OverlayView {
 			form.FormClosed += new FormClosedEventHandler(OverlayForm_FormClosed);
 			form.FontSizeChanged += new IntValueChangedHandler(OverlayForm_FontSizeChanged);
 			form.FrameRateChanged += new IntValueChangedHandler(OverlayForm_FrameRateChanged);
-			form.ViewStyleChanged += new ViewStyleChangedHnadler(OverlayForm_ViewStyleChanged);
+			form.ViewStyleChanged += new ViewStyleChangedHandler(OverlayForm_ViewStyleChanged);
 			form.WindowSizeChanged += new SizeValueChangedHandler(OverlayForm_WindowSizeChanged);
 			form.DumpStatusRequired += new MethodInvoker(OverlayForm_DumpStatusRequired);
 

@@ -279,7 +279,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			密度を低くToolStripMenuItem.Size = new System.Drawing.Size(136, 22);
 			密度を低くToolStripMenuItem.Tag = "+8";
 			密度を低くToolStripMenuItem.Text = "間隔を広く";
-			密度を低くToolStripMenuItem.Click += new System.EventHandler(ChangeDencityMenuItem_Click);
+			密度を低くToolStripMenuItem.Click += new System.EventHandler(ChangeDensityMenuItem_Click);
 			// 
 			// 密度を高くToolStripMenuItem
 			// 
@@ -287,7 +287,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			密度を高くToolStripMenuItem.Size = new System.Drawing.Size(136, 22);
 			密度を高くToolStripMenuItem.Tag = "-8";
 			密度を高くToolStripMenuItem.Text = "間隔を狭く";
-			密度を高くToolStripMenuItem.Click += new System.EventHandler(ChangeDencityMenuItem_Click);
+			密度を高くToolStripMenuItem.Click += new System.EventHandler(ChangeDensityMenuItem_Click);
 			// 
 			// ConstraintMenuItem
 			// 
@@ -840,7 +840,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 		}
 
 
-		private void ChangeDencityMenuItem_Click(object sender, EventArgs e)
+		private void ChangeDensityMenuItem_Click(object sender, EventArgs e)
 		{
 			int delta = int.Parse(((ToolStripMenuItem)sender).Tag.ToString());
 			// The tags are "+8" and "-8". No bound is applied here.

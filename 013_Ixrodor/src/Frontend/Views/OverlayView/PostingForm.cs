@@ -353,7 +353,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 		/// Selects the matching entry only when nothing is selected yet; a current selection is
 		/// never overridden.
 		/// </summary>
-		private void selelctArticleIfFree(ArticleKey key)
+		private void selectArticleIfFree(ArticleKey key)
 		{
 			if (articlelist.SelectedIndex >= 0)
 			{
@@ -429,11 +429,11 @@ namespace Ixrodor.Frontend.Views.OverlayView
 			// back to the first.
 			if (selectedKey.HasValue && articles.Select(item => item.Key).Contains(selectedKey.Value))
 			{
-				selelctArticleIfFree(selectedKey.Value);
+				selectArticleIfFree(selectedKey.Value);
 			}
 			else if (articles.Length > 0)
 			{
-				selelctArticleIfFree(articles[0].Key);
+				selectArticleIfFree(articles[0].Key);
 			}
 
 			if (articlelist.SelectedIndex < 0 && articlelist.Items.Count > 0)

@@ -98,7 +98,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
             return this.CreateFrame(userInfo.msg, rect);
         }
 
-        protected sealed override LiveMessage CreateMessgae(Message message, string text, TextFormat font, DynamicFrame frame)
+        protected sealed override LiveMessage CreateMessage(Message message, string text, TextFormat font, DynamicFrame frame)
         {
             var r = this.CreateMessageImpl(message, text, this.virtwnd, frame);
             var color = this.GetMessageColor(message);

@@ -146,9 +146,9 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
                 var article = Service.SearchArticle(this.Message.ArticleKey);
                 if (article != null)
                 {
-                    System.Windows.Forms.ToolStripMenuItem[] menues = (from range in cs
+                    System.Windows.Forms.ToolStripMenuItem[] menus = (from range in cs
                                                   select this.GetAnchoringMenuItem(article, range)).Take(10).ToArray();
-                    if (menues.Length != 0) menu.Items.AddRange(menues);
+                    if (menus.Length != 0) menu.Items.AddRange(menus);
                     else menu.Items.Add("(No anchors)");
                 }
                 else

@@ -45,7 +45,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners
                     }
                     else
                     {
-                        var contents = found.Service.ExtractCommectContents(article, comment);
+                        var contents = found.Service.ExtractCommentContents(article, comment);
                         var message = new Message(article, contents);
                         // EnqueueMessage may set message to null, which is shown as too big or
                         // filtered.

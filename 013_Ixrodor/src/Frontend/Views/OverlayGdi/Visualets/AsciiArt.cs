@@ -55,7 +55,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
       if (!BbsUtility.IsAsciiArt(comment.Body))
         return;
 
-      var cb = this.manager.Service.ExtractCommectContents(articleKey, comment);
+      var cb = this.manager.Service.ExtractCommentContents(articleKey, comment);
       var cx = new Message(articleKey, cb);
       // The NG settings may replace the message with null, which means the comment is filtered out
       // and never queued.

@@ -11,7 +11,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
   /// </summary>
   sealed class Borders : Visualet
   {
-    const int Tickness = 4;
+    const int Thickness = 4;
     const int Corner = 32;
 
     readonly Motherlet mother;

@@ -123,7 +123,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
                         case ".bmp":
                         case ".tif":
                             {
-                                var contents = manager.Service.ExtractCommectContents(articleKey, comment);
+                                var contents = manager.Service.ExtractCommentContents(articleKey, comment);
                                 var message = new Message(articleKey, contents);
 							
                                 // Comments filtered by the settings can set message to null. The

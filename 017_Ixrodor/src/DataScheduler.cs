@@ -185,12 +185,12 @@ namespace Ixrodor
 				FireUpdateDelayDone();
 			}
 
-			double ourDelayPrec = CurrentDelay.TotalSeconds;
+			double currentDelay = CurrentDelay.TotalSeconds;
 			var worstDelay = RetrieveInterval.TotalSeconds;
 			// A comment older than both the poll interval and the current delay would already be
 			// past due (example: worst 10 s, current 4 s, lag 12 s), unless all comments are
 			// scheduled. The filter is told so and decides; without one it is dropped.
-			bool isSlowMessage = delay.TotalSeconds > Math.Max(worstDelay, ourDelayPrec) && !ScheduleAllComments;
+			bool isSlowMessage = delay.TotalSeconds > Math.Max(worstDelay, currentDelay) && !ScheduleAllComments;
 			if (isSlowMessage && onEnqueue == null) {
 				return;
 			}

@@ -189,10 +189,10 @@ namespace Ixrodor
 		/// </summary>
 		public static IPAddress GetGlobalAddress()
 		{
-			string easl=NetUtility.QueryOfficialServer("p2p.php", false, "command=showaddress");
-			if (easl == null)
+			string address=NetUtility.QueryOfficialServer("p2p.php", false, "command=showaddress");
+			if (address == null)
 				return null;
-			return IPAddress.Parse(easl);
+			return IPAddress.Parse(address);
 		}
 
 		#endregion

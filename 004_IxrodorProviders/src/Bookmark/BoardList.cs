@@ -16,10 +16,10 @@ namespace Ixrodor.Providers.Bookmark
         /// </summary>
         public static BoardList Read()
         {
-            var xsl = new XmlSerializer(typeof(BoardList));
+            var serializer = new XmlSerializer(typeof(BoardList));
             try {
                 using (var fs = new FileStream("boardlist.xml", FileMode.Open)) {
-                    return (BoardList)xsl.Deserialize(fs);
+                    return (BoardList)serializer.Deserialize(fs);
                 }
             }
             catch (Exception) {

@@ -447,7 +447,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
       this.Document.Body.AppendChild(next);
     }
 
-    private static HtmlElementEventHandler pitc = new HtmlElementEventHandler(PerformImageTagClick);
+    private static HtmlElementEventHandler imageTagClickHandler = new HtmlElementEventHandler(PerformImageTagClick);
 
     /// <summary>
     /// In the colourful mode each comment takes the next hue, 30 to 329 degrees on from the last.
@@ -874,7 +874,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
         return;
 
       a.SetAttribute("href", fileUrl);
-      a.Click += pitc;
+      a.Click += imageTagClickHandler;
     }
 
     private static void PerformImageTagClick(object sender, HtmlElementEventArgs e)

@@ -426,21 +426,21 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
         void ChangeFontSizeMenuItem_Click(object sender, EventArgs e)
         {
             string tag = ((ToolStripMenuItem)sender).Tag.ToString();
-            float diff = Settings.Font.Size;
+            float newSize = Settings.Font.Size;
             if (tag.StartsWith("+") || tag.StartsWith("-"))
             {
-                diff += int.Parse(tag);
+                newSize += int.Parse(tag);
             }
             else
             {
-                diff = int.Parse(tag);
+                newSize = int.Parse(tag);
             }
             // Results below 4 pt or above 128 pt are dropped, and the size stays as it was.
-            if (diff < 4 || diff > 128)
+            if (newSize < 4 || newSize > 128)
             {
                 return;
             }
-            this.director.FontSize = (int)diff;
+            this.director.FontSize = (int)newSize;
         }
 
         /// <summary>

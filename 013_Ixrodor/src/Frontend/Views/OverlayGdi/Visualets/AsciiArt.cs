@@ -55,12 +55,12 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
       if (!BbsUtility.IsAsciiArt(comment.Body))
         return;
 
-      var cb = this.manager.Service.ExtractCommentContents(articleKey, comment);
-      var cx = new Message(articleKey, cb);
+      var contents = this.manager.Service.ExtractCommentContents(articleKey, comment);
+      var message = new Message(articleKey, contents);
       // The NG settings may replace the message with null, which means the comment is filtered out
       // and never queued.
-      Program.Preferences.NgSettings.ProcessMessage(LiveChatMode.Overlay, ref cx);
-      if (cx == null)
+      Program.Preferences.NgSettings.ProcessMessage(LiveChatMode.Overlay, ref message);
+      if (message == null)
         return;
 
       this.ReceiveAsciiArt(comment);

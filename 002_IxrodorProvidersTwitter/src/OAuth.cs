@@ -130,8 +130,7 @@ namespace Ixrodor.Providers.Twitter
                     {
                         var url = new Uri(signature.ToRequestableUrl());
                         var r = WebRequest.CreateDefault(url);
-                        var s = r.GetResponse();
-                        return (HttpWebResponse)s;
+                        return (HttpWebResponse)r.GetResponse();
                     }
 
                 case "POST":
@@ -152,8 +151,7 @@ namespace Ixrodor.Providers.Twitter
                         Utility.WriteBytes(s, content);
                         s.Flush();
                         s.Close();
-                        var res = r.GetResponse();
-                        return (HttpWebResponse)res;
+                        return (HttpWebResponse)r.GetResponse();
                     }
             }
             throw new InvalidOperationException();

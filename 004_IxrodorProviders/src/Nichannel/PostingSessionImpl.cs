@@ -47,8 +47,7 @@ namespace Ixrodor.Providers.Nichannel
 
 			this.Encoding = Encoding.GetEncoding("Shift_JIS");
 
-			char charSeparator = '#';
-			var tripSeparatorIndex = author.IndexOf(charSeparator);
+			var tripSeparatorIndex = author.IndexOf('#');
 			if (tripSeparatorIndex < 0) {
 				this.author = author;
 				this.trip = string.Empty;
@@ -204,7 +203,7 @@ namespace Ixrodor.Providers.Nichannel
             request.Referer = RefererUrl;
             request.KeepAlive = false;
             request.Timeout = (Int32)timeout.TotalMilliseconds;
-            request.ReadWriteTimeout = (Int32)request.Timeout;
+            request.ReadWriteTimeout = request.Timeout;
             // Redirects are not followed, so the cookies from the first response stay in
             // context.Cookies.
             request.AllowAutoRedirect = false;

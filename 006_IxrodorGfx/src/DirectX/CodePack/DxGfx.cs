@@ -549,7 +549,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack
 			// Converts points to device-independent pixels at 96 per inch, e.g. 12 pt / 72 * 96 =
 			// 16 DIPs; the original point size is kept separately in DxTextFormat so SizeInPoints
 			// returns the caller's value, not 16.
-			float sizeInDips = (float)sizeInPoints / 72.0f * 96.0f;
+			float sizeInDips = sizeInPoints / 72.0f * 96.0f;
 			TF tf = this.dwfactory.CreateTextFormat(
 				familyName, sizeInDips,
 				(Microsoft.WindowsAPICodePack.DirectX.DirectWrite.FontWeight)weight,

@@ -88,8 +88,7 @@ namespace Ixrodor.Frontend.Configuration.Settings {
             // Shifting the clock back 4.5 hours makes the weekday roll over at 04:30, so a session
             // running past midnight keeps using the same day's list.
             DateTime now = DateTime.Now.AddHours(-4.5);
-            DayOfWeek dayOfWeek = now.DayOfWeek;
-            return productMap[dayOfWeek];
+            return productMap[now.DayOfWeek];
         }
 
         /// <summary>

@@ -87,9 +87,9 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
 
             // Stored colours are RGB integers. Alpha is forced to 255 so the window and border
             // stay opaque.
-            this.BorderColor = Color.FromArgb(255, Color.FromArgb((int)Program.Preferences.BalloonWindow.BorderColor));
-            this.BackgroundColor = Color.FromArgb(255, Color.FromArgb((int)Program.Preferences.BalloonWindow.BackgroundColor));
-            this.NewArrivalColor = Color.FromArgb(255, Color.FromArgb((int)Program.Preferences.BalloonWindow.NewArrivalColor));
+            this.BorderColor = Color.FromArgb(255, Color.FromArgb(Program.Preferences.BalloonWindow.BorderColor));
+            this.BackgroundColor = Color.FromArgb(255, Color.FromArgb(Program.Preferences.BalloonWindow.BackgroundColor));
+            this.NewArrivalColor = Color.FromArgb(255, Color.FromArgb(Program.Preferences.BalloonWindow.NewArrivalColor));
 
             this.menuSoundEnabled.Checked = Program.Preferences.BalloonWindow.NotifySoundEnabled;
             this.menuColorful.Checked = Program.Preferences.BalloonWindow.Browser.Colorful;
@@ -455,7 +455,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             }
             set  {
                 colorBorder.Color = value;
-                Program.Preferences.BalloonWindow.BorderColor = (int)value.ToRgb();
+                Program.Preferences.BalloonWindow.BorderColor = value.ToRgb();
             }
         }
 
@@ -468,7 +468,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
                 // the colour as it was passed in.
                 BackColor = Color.FromArgb(255, value);
                 browser.BackgroundColor = value;
-                Program.Preferences.BalloonWindow.BackgroundColor = (int)value.ToRgb();
+                Program.Preferences.BalloonWindow.BackgroundColor = value.ToRgb();
             }
         }
 
@@ -478,7 +478,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             }
             set {
                 colorNewArrival.Color = value;
-                Program.Preferences.BalloonWindow.NewArrivalColor = (int)value.ToRgb();
+                Program.Preferences.BalloonWindow.NewArrivalColor = value.ToRgb();
             }
         }
 

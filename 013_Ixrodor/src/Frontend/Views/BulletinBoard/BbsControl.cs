@@ -614,7 +614,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
         foreach (var elm in EnumMessageElements())
         {
           if (elm.InnerText.Contains(id))
-            ((HtmlElement)elm.Children.Cast<HtmlElement>().Last()).InnerHtml = "<code>NG</code>";
+            elm.Children.Cast<HtmlElement>().Last().InnerHtml = "<code>NG</code>";
         }
       }
       e.ReturnValue = false;

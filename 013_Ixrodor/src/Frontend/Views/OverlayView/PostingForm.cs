@@ -319,7 +319,7 @@ namespace Ixrodor.Frontend.Views.OverlayView
 
 		protected override bool ProcessKeyPreview(ref System.Windows.Forms.Message m)
 		{
-			switch ((int)m.Msg)
+			switch (m.Msg)
 			{
 			// Alt+N, M and B move focus to the fields; Alt+W posts.
 			case 0x0104: // WM_SYSKEYDOWN

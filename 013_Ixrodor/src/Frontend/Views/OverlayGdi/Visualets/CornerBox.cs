@@ -64,8 +64,8 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 
       // Negative means the left or top edge, positive the right or bottom edge; the handle is
       // centred on that corner.
-      float x0 = this.posx < 0 ? 0.0f : (float)mother.X1;
-      float y0 = this.posy < 0 ? 0.0f : (float)mother.Y1;
+      float x0 = this.posx < 0 ? 0.0f : mother.X1;
+      float y0 = this.posy < 0 ? 0.0f : mother.Y1;
       x0 -= CORNER_SIZE;
       y0 -= CORNER_SIZE;
 

@@ -38,7 +38,7 @@ namespace Ixrodor.Win32
 		public static bool IsCompositionEnabled()
 		{
 			bool enabled;
-			return Api.DwmApi.DwmIsCompositionEnabled(out enabled) == 0 && enabled;
+			return Api.DwmApi.DwmIsCompositionEnabled(out enabled) == Api.DwmApi.S_OK && enabled;
 		}
 
 		public static HRESULT DwmEnableMMCSS_NoThrow(bool enable)
@@ -50,7 +50,7 @@ namespace Ixrodor.Win32
 		{
 			var raw = new Api.DWM_TIMING_INFO { cbSize = info.cbSize };
 			int hr = Api.DwmApi.DwmGetCompositionTimingInfo(hwnd, ref raw);
-			if (hr != 0)
+			if (hr != Api.DwmApi.S_OK)
 				throw new System.Runtime.InteropServices.COMException("DwmGetCompositionTimingInfo", hr);
 			info.qpcRefreshPeriod = raw.qpcRefreshPeriod;
 			info.qpcCompose = raw.qpcCompose;

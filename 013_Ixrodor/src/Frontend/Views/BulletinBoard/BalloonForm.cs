@@ -23,8 +23,6 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
         private const int LENGTH = RADIUS * 2;
         private const int MARGIN = LENGTH;
 
-        private const int WM_NCHITTEST = 0x0084;
-
         private const int HTLEFT = 10;
         private const int HTRIGHT = 11;
         private const int HTTOP = 12;
@@ -148,7 +146,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
         }
 
         protected override void WndProc(ref WindowsMessage m) {
-            if (m.Msg == WM_NCHITTEST) {
+            if (m.Msg == User32.WM_NCHITTEST) {
                 // The default hit test runs first so that any point outside the three resize zones
                 // keeps the result Windows computed; only the zones override it.
                 base.WndProc(ref m);

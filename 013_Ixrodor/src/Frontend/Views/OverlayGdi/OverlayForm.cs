@@ -216,8 +216,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
                 CreateParams p = base.CreateParams;
                 if (Program.Preferences.OverlayWindow.TransparentMouse)
                 {
-                    const uint WS_EX_TRANSPARENT = 0x00000020;
-                    p.ExStyle |= (int)WS_EX_TRANSPARENT;
+                    p.ExStyle |= (int)WindowStyles.WS_EX_TRANSPARENT;
                 }
                 return p;
             }

@@ -12,7 +12,7 @@ namespace Ixrodor.Providers.Twitter {
     /// /!\ NO SPECIFIC ALGORITHM /!\
     /// 
     ///     \--- NEED TO BE ADJUSTED BY EXPERIENCES,
-    ///     \--- looking for the best minimum value to prevent from EnhanceYourClam and NetworkError
+    ///     \--- looking for the best minimum value to prevent from 420 Enhance Your Calm and NetworkError
     /// 
     /// </summary>
     public class TwitterBackOffAlgorithm {

@@ -80,7 +80,7 @@ namespace Ixrodor.Overlay {
                       /* Size* psize  */ ref wndsize,
                       /* IntPtr hSrc  */ this.devcontext,      //memDC
                       /* Point  pprSrc*/ ref srcpoint,
-                      /* Int32  cr    */ 0,            //no sense as of UPDATE_LAYERED_WINDOW_FLAGS.UseLayerC
+                      /* Int32  cr    */ 0,            //no sense without ULW_COLORKEY
                       /* BlendFunc* pb*/ ref AlphaBlendFunction,
                       /* Int32 dwFlags*/ (int)UpdateLayeredWindowFlags.UseAlpha);
         if (!result) {

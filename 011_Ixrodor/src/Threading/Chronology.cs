@@ -68,7 +68,7 @@ namespace Ixrodor.Threading // Hiden Class, Chronology
             return res;
         }
 
-        // Blocks current thread to the timeout, like Win32::WaitForSignalObject or POSIX::sem_timedWait...
+        // Blocks current thread to the timeout, like Win32::WaitForSingleObject or POSIX::sem_timedwait...
         // Returns false if timeout.
         public static bool WaitForSignal(TimeSpan timeout, EventWaitHandleEx signal)
         {

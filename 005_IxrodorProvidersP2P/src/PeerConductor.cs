@@ -25,7 +25,7 @@ namespace Ixrodor.Providers.P2P {
 			}
 		}
 
-		DateTime earlyint = DateTime.MaxValue, letestint = DateTime.MinValue;
+		DateTime earliestTime = DateTime.MaxValue, latestTime = DateTime.MinValue;
 		protected override bool FilterTask(SubscriptionInfo task) {
 			// クローラ起動の対象になるのはアサイン対象となるパケットの送信者のみ
 			if(!task.Session.Passive) return false;

@@ -689,23 +689,23 @@ namespace Ixrodor.Gfx.DirectX.CodePack
 			MiscellaneousResourceOptions option = gdiCompatible ?
 				  MiscellaneousResourceOptions.DisplayableInGdi
 				: MiscellaneousResourceOptions.None;
-			UInt32 __w = (UInt32)width;
-			UInt32 __h = (UInt32)height;
-			Texture2D dsr = this.d3ddevice
+			UInt32 textureWidth = (UInt32)width;
+			UInt32 textureHeight = (UInt32)height;
+			Texture2D texture = this.d3ddevice
 				.CreateTexture2D(new Texture2DDescription()
 					{
 						ArraySize = 1,
 						BindingOptions = BindingOptions.RenderTarget | BindingOptions.ShaderResource,
 						Format = Format.B8G8R8A8_UNorm,
-						Width = __w,
-						Height = __h,
+						Width = textureWidth,
+						Height = textureHeight,
 						MipLevels = 1,
 						Usage = Usage.Default,
 						CpuAccessOptions = CpuAccessOptions.None,
 						SampleDescription = new SampleDescription(1, 0),
 						MiscellaneousResourceOptions = option,
 					});
-			return new DxCanvas2(this, this.d2factory, dsr);
+			return new DxCanvas2(this, this.d2factory, texture);
 		}
 	}
 	#endregion Device.

@@ -62,7 +62,7 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
 
             InitializeComponent();
 
-            this.manager.RegisterQueryHandler("UI/LIVEMODE", delegate(DataManager b, string c, string d, string[] e) {
+            this.manager.RegisterQueryHandler("UI/LIVEMODE", delegate(DataManager manager, string key, string query, string[] args) {
                 return "mode=" + LiveChatMode.Balloon.ToString();
             });
 

@@ -139,7 +139,7 @@ namespace Ixrodor.Frontend.Views.OverlayGdi
 
             this.manager.RegisterQueryHandler(
                 "UI/LIVEMODE",
-                (dm, key, qwry, param) =>
+                (manager, key, query, args) =>
                 {
                     return
                         "mode=" + LiveChatMode.Overlay.ToString() + "; " +

@@ -282,8 +282,8 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.LiveDesigners {
             }
             else {
                 var param = Program.Preferences.OverlayWindow;
-                float iv = param.CurrentBlendingAlpha;
-                c.DrawImage(this.Texture, dstRect, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, GraphicsUnit.Pixel, iv);
+                float alpha = param.CurrentBlendingAlpha;
+                c.DrawImage(this.Texture, dstRect, srcRect.X, srcRect.Y, srcRect.Width, srcRect.Height, GraphicsUnit.Pixel, alpha);
             }
         }
         private enum DragModes {

@@ -37,10 +37,10 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 
       float e = ((float)this.tick / TICK_MAX);
 
-      using (var ab = context.Surface.CreateBrush(1, 1, 1, 1))
-	g.FillRectangle(ab, new RectangleF(PointF.Empty, this.Size));
+      using (var background = context.Surface.CreateBrush(1, 1, 1, 1))
+	g.FillRectangle(background, new RectangleF(PointF.Empty, this.Size));
 
-      int hor = 0;
+      int hue = 0;
       int sat = 0;
       float xoff = 0;
       float y = 0;
@@ -65,8 +65,8 @@ namespace Ixrodor.Frontend.Views.OverlayGdi.Visualets
 	y = (int)(8f * e);
       }
 
-      var fcb = HsiColor.FromAhsi(hor, sat, 32).ToRgbColor();
-      using (var b = context.Surface.CreateBrush(fcb))
+      var color = HsiColor.FromAhsi(hue, sat, 32).ToRgbColor();
+      using (var b = context.Surface.CreateBrush(color))
 	g.DrawString(s, tf, b,
 	 (this.Width - sz.Width) / 2 + xoff,
 	 (this.Height - sz.Height) / 2 + y);

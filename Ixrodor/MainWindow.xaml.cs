@@ -192,16 +192,6 @@ namespace Ixrodor
 			}
 		}
 
-		void ChannelManager_OnDropArticle(Article article)
-		{
-			// Invoke runs Close on the form's own thread, whichever thread raised the event.
-			this.OverlayForm.Invoke(
-				new System.Windows.Forms.MethodInvoker(
-					() => {
-						this.OverlayForm.Close();
-					}));
-		}
-
 		private void ReloadBoardListButton_Click(object sender, RoutedEventArgs e)
 		{
 			// Each board is refreshed on its own pool thread, with the item passed as state rather

@@ -211,6 +211,8 @@ namespace Ixrodor.Frontend
 
 		private static void CloseDroppedForm(System.Windows.Forms.Form form)
 		{
+			// The drop event may come from a worker thread, so Close is marshalled to the form's
+			// thread.
 			if (form.IsDisposed || !form.IsHandleCreated) return;
 			try {
 				form.Invoke((System.Windows.Forms.MethodInvoker)delegate {
@@ -221,15 +223,6 @@ namespace Ixrodor.Frontend
 			}
 		}
 
-		void ChannelManager_OnDropArticle(Providers.Article article)
-		{
-			// The drop event may come from a worker thread, so Close is marshalled to the form's
-			// thread.
-			this.OverlayForm.Invoke((System.Windows.Forms.MethodInvoker)delegate {
-				this.OverlayForm.Close();
-			});
-		}
-		
 		private void ReloadArticleListButton_Click(object sender, RoutedEventArgs e)
 		{
 			var board = (Board)threadlist.Tag;

@@ -350,12 +350,13 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			}
 		}
 
-		static IEnumerable<int> ParseRangeExpression( string text ) {
+		// A range ends at lastNumber at most, the last comment received: none past it can be found.
+		static IEnumerable<int> ParseRangeExpression( string text, int lastNumber ) {
 			foreach ( Match m in NichannelUtil.MatchPointings( text ) ) {
 				int n0 = int.Parse( m.Groups["n0"].Value );
 				IEnumerable<int> indexes = Enumerable.Range( n0, 1 );
 				if ( m.Groups[ "n1" ].Success ) {
-					int n1 = int.Parse( m.Groups[ "n1" ].Value );
+					int n1 = Math.Min( int.Parse( m.Groups[ "n1" ].Value ), lastNumber );
 					if ( n1 >= n0 ) {
 						indexes = Enumerable.Range( n0, n1 - n0 + 1 );
 					}
@@ -366,7 +367,7 @@ namespace Ixrodor.Frontend.Views.BrowseView {
 			}
 		}
 		static IEnumerable<BbsCommentInfo> GetBbsCommentsInRange( Article article, string rangeExpression ) {
-			foreach ( int n in ParseRangeExpression( rangeExpression ) ) {
+			foreach ( int n in ParseRangeExpression( rangeExpression, article.LastCommentNumber ) ) {
 				Comment comment = article.FindComment( n );
 				if ( comment != default( Comment ) ) {
 					var contents = article.Service.ExtractCommentContents( article.Key, comment );

@@ -1151,7 +1151,10 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
       this.tooltip.Show(this);
     }
 
-    private static IEnumerable<int> ParseRangeExpression(string text)
+    /// <summary>
+    /// A range ends at lastNumber at most, the last comment received: none past it can be found.
+    /// </summary>
+    private static IEnumerable<int> ParseRangeExpression(string text, int lastNumber)
     {
       foreach (Match m in NichannelUtil.MatchPointings(text))
       {
@@ -1159,7 +1162,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
         var range = Enumerable.Range(n0, 1);
         if (m.Groups["n1"].Success)
         {
-          int n1 = int.Parse(m.Groups["n1"].Value);
+          int n1 = Math.Min(int.Parse(m.Groups["n1"].Value), lastNumber);
           if (n1 >= n0) range = Enumerable.Range(n0, n1 - n0 + 1);
         }
         foreach (var i in range) yield return i;
@@ -1168,7 +1171,7 @@ A.hash:hover { text-decoration:underline; cursor:pointer; }
 
     private static IEnumerable<BbsCommentInfo> GetBbsCommentsInRange(Article article, string rangeExpression)
     {
-      foreach (var num in ParseRangeExpression(rangeExpression))
+      foreach (var num in ParseRangeExpression(rangeExpression, article.LastCommentNumber))
       {
         var comment = article.FindComment(num);
         if (comment != null)

@@ -373,11 +373,9 @@ namespace Ixrodor.Frontend.Views.BulletinBoard {
             FormUtility.InvokeAsync(this, new MethodInvoker(delegate() {
                 if (!this.timerQueue.Enabled) {
                     this.timerWait.Stop();
-                    // With keep-visible on, the queue is not drained here. New comments wait until
-                    // something else calls the queue tick.
-                    if (!this.menuKeepVisible.Checked) {
-                        this.timerQueue.Start();
-                    }
+                    // Keep-visible only stops the balloon fading (ShowBalloon); new comments are
+                    // still shown.
+                    this.timerQueue.Start();
                 }
             }));
 

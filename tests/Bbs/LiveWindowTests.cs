@@ -124,15 +124,17 @@ namespace Ixrodor.Tests.Bbs
 					var browser = Field<WebBrowser>(form, "browser");
 					switch (stage)
 					{
-					case 0:	// the thread's last comment shown: a new one comes
+					case 0:	// the thread's last comment shown: a new one comes while it is kept visible
 						if (!form.Visible || !browser.Document.Body.InnerText.Contains("きたー"))
 							return false;
-						Post(server, "balloon", "新着 http://example.com/ >>1", "newid123");
+						Field<ToolStripMenuItem>(form, "menuKeepVisible").PerformClick();
+						Post(server, "balloon", "新着 http://example.com/ >>1-2147483647", "newid123");
 						stage++;
 						return false;
-					case 1:	// it pops up; its anchor opens the quoted comment, its ID is made NG
+					case 1:	// it pops up; its anchor opens the quoted comments, its ID is made NG
 						if (!form.Visible || !browser.Document.Body.InnerText.Contains("新着"))
 							return false;
+						Field<ToolStripMenuItem>(form, "menuKeepVisible").PerformClick();
 						bounds = form.Bounds;
 						expected = new Rectangle(Screen.PrimaryScreen.WorkingArea.Left + 24, Screen.PrimaryScreen.WorkingArea.Top, 320, 240);
 						opacity = form.Opacity;
@@ -182,7 +184,7 @@ namespace Ixrodor.Tests.Bbs
 					case 0:
 						if (!body.InnerText.Contains("レス30"))
 							return false;
-						Post(server, "bbslist", ">>1 新着", "newid123");
+						Post(server, "bbslist", ">>1-2147483647 新着", "newid123");
 						stage++;
 						return false;
 					default:	// the new one listed at the end, scrolled down to

@@ -48,12 +48,13 @@ namespace Ixrodor
 		/// <summary>
 		/// Events arrive on network threads, so the update is posted to the UI thread when needed;
 		/// a network thread never waits on the UI thread, which waits on it while a node stops.
+		/// The form is asked, as the row is not in the list before it is added or after it is removed.
 		/// </summary>
 		public void UpdateStatus()
 		{
 			MethodInvoker					d	= null;
-			if (this.ListView.InvokeRequired)
-				this.ListView.BeginInvoke(d ?? (d = delegate
+			if (this.Form.InvokeRequired)
+				this.Form.BeginInvoke(d ?? (d = delegate
 			{
 				this.UpdateStatusInternal();
 			}));

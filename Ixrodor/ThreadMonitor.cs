@@ -217,8 +217,8 @@ namespace Ixrodor
         {
             if (!feedbacked)
             {
-                feedbacked = true;
                 firstfeedback = lastfeedback = DateTime.Now;
+                feedbacked = true;
             }
             else
                 lastfeedback = DateTime.Now;

@@ -143,9 +143,8 @@ namespace Ixrodor.Providers {
                 // becomes interval minus work time.
                 TimeSpan sleep = timeBegin - DateTime.Now; // 実行にかかった時間
                 if (feedbacked) {
-                    // lastfeedback is only ever set at or after firstfeedback, so this holds
-                    // unless the two are written in between by GiveFeedbackTiming on another
-                    // thread.
+                    // lastfeedback is only ever set at or after firstfeedback, and
+                    // GiveFeedbackTiming writes both before it sets the flag, so this holds.
                     if (firstfeedback > lastfeedback) {
                         throw new Exception();
                     }
@@ -185,8 +184,8 @@ namespace Ixrodor.Providers {
         // 投稿した フィードバックタイミングを取る
         public void GiveFeedbackTiming() {
             if (!feedbacked) {
-                feedbacked = true;
                 firstfeedback = lastfeedback = DateTime.Now;
+                feedbacked = true;
             } else {
                 lastfeedback = DateTime.Now;
             }

@@ -109,6 +109,9 @@ namespace Ixrodor.Providers
 						wresp.Close();
 						return null;
 					}
+					// Other statuses go on with the exception; its response is closed to free the
+					// connection, and its status stays readable.
+					wresp.Close();
 				}
 				throw;
 			}
@@ -142,6 +145,8 @@ namespace Ixrodor.Providers
 							handler(null, null, state);
 							return;
 						}
+						if (e.Status == WebExceptionStatus.ProtocolError)
+							e.Response.Close();
 						throw;
 					}
 					handler(Accept(webResponse), null, state);

@@ -63,6 +63,8 @@ namespace Hosting
             StartJobs(container);
 
             app.Use(typeof(RedirectMiddleware));
+            // A client-side route, rewritten to the root above, is served index.html.
+            ConfigureStaticFiles(app);
 
             app.UseMiddlewareFromContainer<ProxyMiddleware>();
         }
